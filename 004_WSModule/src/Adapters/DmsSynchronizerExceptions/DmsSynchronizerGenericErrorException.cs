@@ -1,0 +1,10 @@
+namespace WSModule.Adapters.DmsSynchronizerExceptions
+{
+    public class DmsSynchronizerGenericErrorException : DmsSynchronizerException
+    {
+        public DmsSynchronizerGenericErrorException()
+            : base("Wystąpił nieoczekiwany błąd działania serwera DMS.")
+        {
+        }
+    }
+}

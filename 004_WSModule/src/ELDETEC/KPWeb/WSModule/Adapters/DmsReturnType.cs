@@ -1,0 +1,18 @@
+namespace ELDETEC.KPWeb.WSModule.Adapters
+{
+    public enum DmsReturnType
+    {
+        DMS_OK,
+        DMS_GENERIC_ERROR,
+        DMS_FILE_ALREADY_LOCKED,
+        DMS_INVALID_ID,
+        DMS_NET_ERROR,
+        DMS_FILE_ALREADY_EXISTS,
+        DMS_UNKNOWN_FILE_OPERATION,
+        DMS_FILE_OPERATION_FAILED,
+        DMS_FILE_OPERATION_FAILED_NO_PERMISSION,
+        DMS_INVALID_TOKEN,
+        DMS_INVALID_DATABASE,
+        DMS_JAVA_SERVICE_ERROR
+    }
+}

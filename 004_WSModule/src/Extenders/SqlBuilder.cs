@@ -1,0 +1,27 @@
+using System;
+using System.Text;
+using DAL;
+
+namespace WSModule.Extenders
+{
+    public static class SqlBuilder
+    {
+        public static void GlueWhereEqual(this StringBuilder sb, ConnectionProvider cp, string filterField, string fieldName)
+        {
+            if(!string.IsNullOrEmpty(filterField))
+            {
+                sb.Append(" and upper(c.").Append(fieldName).Append(") = @").Append(fieldName);
+                cp.AddParameter("@" + fieldName, filterField.ToUpper());
+            }
+        }
+
+        public static void GlueWhereContains(this System.Text.StringBuilder sb, ConnectionProvider cp, string filterField, string fieldName)
+        {
+            if (!string.IsNullOrEmpty(filterField))
+            {
+                sb.Append(" and upper(c.").Append(fieldName).Append(") like ('%' || @").Append(fieldName).Append(" || '%')");
+                cp.AddParameter("@" + fieldName, filterField.ToUpper());
+            }
+        }
+    }
+}

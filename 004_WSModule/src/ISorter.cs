@@ -1,0 +1,7 @@
+namespace WSModule
+{
+    public interface ISorter
+    {
+        void Sort(string nazwaPolaSortowania, bool rosnaco);
+    }
+}
