@@ -20,7 +20,7 @@ namespace BO
 
 		private void pobierzKomunikaty(string kodBledu)
 		{
-			var x = XDocument.Load(BaseConfiguration.BinPath + "\\Komunikaty.xml").Descendants("tresc")
+			var x = XDocument.Load(System.IO.Path.Combine(BaseConfiguration.BinPath, "Komunikaty.xml")).Descendants("tresc")
 				.Where(tresc => tresc.Attribute("id").Value.Equals(kodBledu)).Select(tresc => new
 				{
 					klient = tresc.Element("klient").Value,
@@ -70,7 +70,7 @@ namespace BO
 
 		public static string SprawdzPlikZKomunikatami()
 		{
-			var xDoc = XDocument.Load(BaseConfiguration.BinPath + "\\Komunikaty.xml");
+			var xDoc = XDocument.Load(System.IO.Path.Combine(BaseConfiguration.BinPath, "Komunikaty.xml"));
 		    var r = from w in xDoc.Descendants("tresc")
                 where xDoc.Descendants("tresc").Where(ww => ww.Attribute("id").Value.Equals(w.Attribute("id").Value)).Count() > 1
                 select w.Attribute("id");

@@ -5,7 +5,7 @@ namespace BO
 {
   public class BOLicencja
   {
-    public enum TKluczProgramType { kptSilver, kptGold, kptPlatinum, kptCorporate }    
+    public enum TKluczProgramType { kptSilver, kptGold, kptPlatinum, kptCorporate, DMS, DMSpro }    
 
     private DateTime _dataLicencjiKp;
 
@@ -64,6 +64,12 @@ namespace BO
           break;
         case "Gold":
           _typKlucza = TKluczProgramType.kptGold;
+          break;
+        case "DMS":
+          _typKlucza = TKluczProgramType.DMS;
+          break;
+        case "DMSpro":
+          _typKlucza = TKluczProgramType.DMSpro;
           break;
       }
     }

@@ -5,6 +5,9 @@ namespace BO
 {
 	public class BOUser
 	{
+		/// <summary>Poziom prawa zwracany przez WSBase.getPrawo (2 = edycja).</summary>
+		public enum Prawo { Edycja = 2 }
+
 		private string _login;
 		private string _haslo;
         private int _prAdmin;

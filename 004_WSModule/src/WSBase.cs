@@ -13,7 +13,7 @@ using WSModule.ListGenerators;
 using WSModule.InsertModifiers;
 using System.Security.Principal;
 using NLog;
-using BO.Resources;
+using ListRowDeclaration = WSModule.ListGenerators.ListRowDeclaration;
 
 namespace WSModule
 {

@@ -686,7 +686,7 @@ namespace WSModule
                         modyfikator.modyfikuj( cp, changeLog, dodawanie );
                         zadajemyAlert = checkIfShouldCreateUpdateAlert( cp, changeLog );
                     }
-                    dt = insert( cp, (int)TypDokumentu.Zadanie, "zadania", modyfikator, wymusUpdate, data, dane ); 
+                    dt = insert( cp, TableId.ZADANIA_TABLE_ID, "zadania", modyfikator, wymusUpdate, data, dane ); 
 
                     if ( !((bool)dt.Rows[ 0 ][ "UDALO_SIE" ]) && sukces )
                         sukces = false;
@@ -1051,33 +1051,33 @@ namespace WSModule
                     int stan = (int)dr[ "STAN" ];
                     switch ( stan )
                     {
-                        case (int)BO.DokumentyWersje.Stan.Biezacy:
+                        case (int)WSModule.Enums.DmsDocumentStatus.BIEZACA:
                             s = "Bieżący";
                             break;
 
-                        case (int)BO.DokumentyWersje.Stan.Edytowany:
+                        case (int)WSModule.Enums.DmsDocumentStatus.EDYTOWANY:
                             s = "Edytowany";
                             break;
 
-                        case (int)BO.DokumentyWersje.Stan.Finalny:
+                        case (int)WSModule.Enums.DmsDocumentStatus.FINALNY:
                             s = "Finalny";
                             break;
 
-                        case (int)BO.DokumentyWersje.Stan.Historyczny:
+                        case (int)WSModule.Enums.DmsDocumentStatus.HISTORYCZNY:
                             s = "Historyczny";
                             break;
 
-                        case (int)BO.DokumentyWersje.Stan.EdytowanyNaZewnatrz:
+                        case (int)WSModule.Enums.DmsDocumentStatus.EDYTOWANY_POZA:
                             s = "Edytowany na zewnątrz";
                             break;
 
-                        case (int)BO.DokumentyWersje.Stan.Anulowany:
+                        case (int)WSModule.Enums.DmsDocumentStatus.ANULOWANY:
                             s = "Anulowany";
                             break;
                     }
 
                     dr[ "STATUS" ] = s;
-                    dr[ "EDYTOWANY" ] = ( stan == (int)BO.DokumentyWersje.Stan.Edytowany || stan == (int)BO.DokumentyWersje.Stan.EdytowanyNaZewnatrz );
+                    dr[ "EDYTOWANY" ] = ( stan == (int)WSModule.Enums.DmsDocumentStatus.EDYTOWANY || stan == (int)WSModule.Enums.DmsDocumentStatus.EDYTOWANY_POZA );
 
                     dr.EndEdit();
                 }

@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using BO;
-using Kancelaria;
 using DAL;
 using NLog;
 using WSModule.Enums;

@@ -73,6 +73,7 @@ namespace WSModule.Enums
         /// Aktualna, finalna
         /// </summary>
         BIEZACA = 0,
+        NORMALNY = BIEZACA,
         /// <summary>
         /// Nowa, edytowana w DMSie
         /// </summary>

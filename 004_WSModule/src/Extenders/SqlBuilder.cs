@@ -6,22 +6,24 @@ namespace WSModule.Extenders
 {
     public static class SqlBuilder
     {
-        public static void GlueWhereEqual(this StringBuilder sb, ConnectionProvider cp, string filterField, string fieldName)
+        public static StringBuilder GlueWhereEqual(this StringBuilder sb, ConnectionProvider cp, string filterField, string fieldName)
         {
             if(!string.IsNullOrEmpty(filterField))
             {
                 sb.Append(" and upper(c.").Append(fieldName).Append(") = @").Append(fieldName);
                 cp.AddParameter("@" + fieldName, filterField.ToUpper());
             }
+            return sb;
         }
 
-        public static void GlueWhereContains(this System.Text.StringBuilder sb, ConnectionProvider cp, string filterField, string fieldName)
+        public static StringBuilder GlueWhereContains(this System.Text.StringBuilder sb, ConnectionProvider cp, string filterField, string fieldName)
         {
             if (!string.IsNullOrEmpty(filterField))
             {
                 sb.Append(" and upper(c.").Append(fieldName).Append(") like ('%' || @").Append(fieldName).Append(" || '%')");
                 cp.AddParameter("@" + fieldName, filterField.ToUpper());
             }
+            return sb;
         }
     }
 }

@@ -5,7 +5,7 @@ using System.Data;
 using System.Data.Common;
 using System.Linq;
 using System.Text;
-using static WSModule.ListGenerators.ListRowDeclaration;
+using WSModule.ListGenerators.ListRowDeclaration;
 using WSModule.Extenders;
 
 namespace WSModule.ListGenerators

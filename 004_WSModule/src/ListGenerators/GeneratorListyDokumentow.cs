@@ -4,7 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Text;
-using static WSModule.ListGenerators.ListRowDeclaration;
+using WSModule.ListGenerators.ListRowDeclaration;
 using WSModule.Extenders;
 using System.Data.Common;
 using System.Linq;

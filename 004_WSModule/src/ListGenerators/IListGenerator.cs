@@ -19,14 +19,14 @@ namespace WSModule.ListGenerators
         /// <param name="nStrony">Numer strony</param>
         /// <returns></returns>
         public abstract string SelectListaQuery(int ilNaStronie, int nStrony);
-        public abstract string SelectFoldersQuery();
+        public virtual string SelectFoldersQuery() { return null; }
         public abstract string FromQuery(bool isAdmin, string login, ConnectionProvider cp, BOUser user);
         /// <summary>
         /// Zwraca warunki SQL dla wybranego modułu.
         /// </summary>
         /// <returns></returns>
         public abstract string WhereQuery(ConnectionProvider cp, List<int> firmyList, List<int> sprawyList, bool isSprawyFilterEnabled);
-        public abstract string QueryValueHash();
+        public virtual string QueryValueHash() { return null; }
         public abstract string QueryFilter();
         public virtual string SelectTreeQuery()
         {
