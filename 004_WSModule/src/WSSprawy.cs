@@ -1145,7 +1145,7 @@ namespace WSModule
                 using (var cp = CreateConnectionProvider())
                 {
                     cp.CommandText = "select f.EDYC_OS_WPR_SPR from faktury_ustawienia f";
-                    result.Rows[0]["EDYC_OS_WPR_SPR"] = (cp.ExecuteNonQuery() == 1);
+                    result.Rows[0]["EDYC_OS_WPR_SPR"] = ((int)cp.ExecuteScalar() == 1);
                 }
             }
             else

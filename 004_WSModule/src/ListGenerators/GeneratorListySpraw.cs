@@ -310,19 +310,20 @@ namespace WSModule.ListGenerators
         public override string PrepareFilterXml(string oldFilter, ConnectionProvider cp, string filterTableId)
         {
             XmlFilterCreator filterCreator = new XmlFilterCreator(oldFilter);
+            Func<string, string> tekst = w => w ?? "";
             filterCreator.UpdateFiled("Zakonczona", _zakonczone);
             filterCreator.UpdateFiled("Przyjete", _przyjete);
             filterCreator.UpdateFiled("SprRodzajSad", string.IsNullOrEmpty(_typ) ? -1 : Int32.Parse(_typ));
-            filterCreator.UpdateFiled("Sprawa", _nazwa);
-            filterCreator.UpdateFiled("NumerWew", _numer_wewnetrzny);
-            filterCreator.UpdateFiled("NumerPorz", _numer_porzadkowy);
-            filterCreator.UpdateFiled("KategoriaSpr", _kategoria);
-            filterCreator.UpdateFiled("OsobaZlecSp", _osoba_zlecajaca);
-            filterCreator.UpdateFiled("OsobaWykSp", _osoba_prowadzaca);
-            filterCreator.UpdateFiled("Etap", _etap);
-            filterCreator.UpdateFiled("Sygn", _sygnatura);
-            filterCreator.UpdateFiled("Sad", _sad);
-            filterCreator.UpdateFiled("Pozwany", _strona);
+            filterCreator.UpdateFiled("Sprawa", tekst(_nazwa));
+            filterCreator.UpdateFiled("NumerWew", tekst(_numer_wewnetrzny));
+            filterCreator.UpdateFiled("NumerPorz", tekst(_numer_porzadkowy));
+            filterCreator.UpdateFiled("KategoriaSpr", tekst(_kategoria));
+            filterCreator.UpdateFiled("OsobaZlecSp", tekst(_osoba_zlecajaca));
+            filterCreator.UpdateFiled("OsobaWykSp", tekst(_osoba_prowadzaca));
+            filterCreator.UpdateFiled("Etap", tekst(_etap));
+            filterCreator.UpdateFiled("Sygn", tekst(_sygnatura));
+            filterCreator.UpdateFiled("Sad", tekst(_sad));
+            filterCreator.UpdateFiled("Pozwany", tekst(_strona));
             filterCreator.UpdateFiled("DataPrzyOd", string.IsNullOrEmpty(_data_przyjecia_od) ? 0 : DateTime.Parse(_data_przyjecia_od).ToOADate());
             filterCreator.UpdateFiled("DataPrzyDo", string.IsNullOrEmpty(_data_przyjecia_do) ? 0 : DateTime.Parse(_data_przyjecia_do).ToOADate());
             filterCreator.UpdateFiled("DataZakOd", string.IsNullOrEmpty(_data_zakonczenia_od) ? 0 : DateTime.Parse(_data_zakonczenia_od).ToOADate());
