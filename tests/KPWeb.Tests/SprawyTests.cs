@@ -77,7 +77,7 @@ namespace KPWeb.Tests
             var pola = new[] { ("ID", id.ToString()), ("ID_FIRMY", idFirmy.ToString()), ("NAZWA", nazwa), ("KATEGORIA", kategoria),
                 ("OS_PROWADZACA", Adm), ("OSOBA_ZLECAJACA", Adm), ("NUMER_WEWNETRZNY", "W-" + nazwa), ("DATA_PRZYJECIA", przyjecie),
                 ("ZAKONCZONA", zakonczona.ToString()), ("DATA_ZAKONCZENIA", zakonczona == 1 ? przyjecie : null), ("POLA_DANE", null) };
-            return ws.Sprawy_Insert(false, data, Dane(pola.Concat(inne).ToArray()), repertorium, prowadzacy);
+            return ws.Sprawy_Insert(false, data, Dane(pola.Where(p => !inne.Any(i => i.Item1 == p.Item1)).Concat(inne).ToArray()), repertorium, prowadzacy);
         }
 
         private static int NowaSprawa(KPWebServices ws, int idFirmy, string nazwa, string kategoria = "Ogólna", string przyjecie = "2024-01-10",
@@ -264,6 +264,16 @@ namespace KPWeb.Tests
             {
                 Sql("update faktury_ustawienia set edyc_os_wpr_spr = 0");
             }
+
+            // pola dodatkowe kategorii z szablonem: odnośnik do nieistniejącej czynności wyczyszczony
+            Sql("insert into kategorie_spraw_pola (id, szablon) values (902, '<CaseFieldsTemplate/>')");
+            Sql("insert into kategorie_spraw (nazwa, id_pola) values ('S-KatPola', 902)");
+            var zPolami = (int)Zapisz(ws, 0, f, "Z polami", new string[0][][], new string[0], "S-KatPola", null, 0, "",
+                ("POLA_DANE", "<CaseFieldsValues><Val id=\"1\" type=\"date_activity\" idmodule=\"999999\">45000</Val></CaseFieldsValues>")).Tables["Sprawy.Insert"].Rows[0]["ID"];
+            var pola = ws.Sprawy_GetDaneSzczegolowe(zPolami).Tables["Sprawy.GetDaneSzczegolowe"].Rows[0];
+            Assert.Equal("<CaseFieldsTemplate/>", pola["SZABLON"]);
+            Assert.Contains("<Val id=\"1\" type=\"date_activity\" idmodule=\"\"></Val>", (string)pola["POLA_DANE"]);
+
             Assert.Equal("10003", Assert.Throws<BOException>(() => ws.Sprawy_GetDaneSzczegolowe((int)Sql("select id from sprawy where nazwa = '!@nieprzypisany@!'"))).Kod);
             Assert.Equal("10020", Assert.Throws<BOException>(() => ws.Sprawy_GetDaneSzczegolowe(999999)).Kod);
         }
