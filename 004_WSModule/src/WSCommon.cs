@@ -158,72 +158,180 @@ namespace WSModule
 
         public DataTable GetWaluty()
         {
-            throw new NotImplementedException();
+            using (var cp = CreateConnectionProvider())
+            {
+                cp.CommandText = "select symbol as id, symbol as nazwa, nazwa as opis, domyslna from waluty order by symbol";
+                return cp.GetDataTable("Common.GetWaluty", "domyslna");
+            }
         }
 
         public string GetWersja()
         {
-            throw new NotImplementedException();
+            using (var cp = CreateConnectionProvider())
+            {
+                cp.CommandText = "select wersja from ustawienia";
+                return (cp.ExecuteScalar() as string ?? "").Trim();
+            }
         }
 
         public DataTable GetPracownicy(BOUser user, bool ukryjNieaktywnych)
         {
-            throw new NotImplementedException();
+            using (var cp = CreateConnectionProvider())
+            {
+                cp.CommandText = zapytaniePracownikow + (ukryjNieaktywnych ? " and p.aktywny = 1" : "") + " order by p.symbol";
+                cp.AddParameter("@login", user.Login);
+                return cp.GetDataTable("Common.GetPracownicy", "aktywny", "domyslna");
+            }
         }
+
+        //Pracownicy kancelarii (bez loginow klientow), zalogowany domyslny
+        private const string zapytaniePracownikow =
+            "select p.symbol as id, trim(p.symbol) || ': ' || trim(coalesce(p.imie, '') || ' ' || coalesce(p.nazwisko, '')) as nazwa, p.aktywny, " +
+            "case when p.symbol = @login then 1 else 0 end as domyslna from pracownicy p " +
+            "where not exists (select 1 from pracownicy_firmy pf where pf.symbol = p.symbol)";
 
         public DataTable GetKonfiguracja()
         {
-            throw new NotImplementedException();
+            //Przed zalogowaniem - bez bazy
+            var result = new DataTable("Common.GetKonfiguracja");
+            result.Columns.Add("MASKA_DATY", typeof(string));
+            result.Columns.Add("MASKA_CZASU", typeof(string));
+            result.Columns.Add("MASKA_DATY_I_CZASU", typeof(string));
+            result.Rows.Add(BOKonfiguracja.MaskaDaty(), BOKonfiguracja.MaskaCzasu(), BOKonfiguracja.MaskaDatyICzasu());
+            return result;
         }
 
         public bool CzyBazaSadowDziala()
         {
-            throw new NotImplementedException();
+            try
+            {
+                using (var cp = CreateConnectionProvider())
+                {
+                    cp.CommandText = "select count(*) from instytucja";
+                    return (int)cp.ExecuteScalar() > 0;
+                }
+            }
+            catch (Exception ex)
+            {
+                logger.Warn(ex, "Baza sadow nie dziala");
+                return false;
+            }
         }
 
         public int GetOknoPoczatkowe()
         {
-            throw new NotImplementedException();
+            using (var cp = CreateConnectionProvider())
+            {
+                cp.CommandText = "select okno_poczatkowe from pracownicy where symbol = @login";
+                cp.AddParameter("@login", user.Login);
+                return cp.ExecuteScalar() as int? ?? 0;
+            }
         }
 
         public DataTable GetGrupy()
         {
-            throw new NotImplementedException();
+            using (var cp = CreateConnectionProvider())
+            {
+                cp.CommandText = "select nazwa as id, nazwa from grupa order by nazwa";
+                return cp.GetDataTable("Common.GetGrupy");
+            }
         }
 
         public DataSet GetDrzewkoInstytucji()
         {
-            throw new NotImplementedException();
+            using (var cp = CreateConnectionProvider())
+            {
+                cp.CommandText = "select id, nazwa, poziom, id_nadrzedny as id_parent from regiony order by poziom, nazwa";
+                return new DataSet { Tables = { cp.GetDataTable("Common.GetDrzewkoInstytucji") } };
+            }
         }
 
         public int GetEdycjaCzasTworca()
         {
-            throw new NotImplementedException();
+            int edycjaCzasTworca = 0;
+
+            using (ConnectionProvider cp = CreateConnectionProvider())
+            {
+                cp.CommandText = "select EDYT_CZAS_TWORCA from FAKTURY_USTAWIENIA";
+                DbDataReader dr = cp.ExecuteReader();
+
+                if (dr.Read())
+                {
+                    edycjaCzasTworca = dr.GetInt32(dr.GetOrdinal("EDYT_CZAS_TWORCA"));
+                }
+            }
+
+            return edycjaCzasTworca;
         }
 
         public DataTable GetInstytucjeWybranegoRegionu(bool b, int poziom, int id)
         {
-            throw new NotImplementedException();
+            //b - tylko sady; id = 0 - wszystkie regiony, inaczej region (id, poziom) z podregionami
+            using (var cp = CreateConnectionProvider())
+            {
+                if (id == 0)
+                    cp.CommandText = "select i.id, i.nazwa, i.ulica, i.kod, i.miasto, i.id_regionu from instytucja i where 1 = 1";
+                else
+                {
+                    cp.CommandText = "with recursive r as (select id from regiony where id = @id and poziom = @poziom " +
+                        "union all select g.id from regiony g join r on g.id_nadrzedny = r.id) " +
+                        "select i.id, i.nazwa, i.ulica, i.kod, i.miasto, i.id_regionu from instytucja i join r on r.id = i.id_regionu where 1 = 1";
+                    cp.AddParameter("@id", id);
+                    cp.AddParameter("@poziom", poziom);
+                }
+                if (b)
+                    cp.CommandText += " and i.sad = 1";
+                cp.CommandText += " order by i.nazwa";
+                return cp.GetDataTable("Common.GetInstytucjeWybranegoRegionu");
+            }
         }
 
         public DataTable GetPracownicyFak(BOUser user)
         {
-            throw new NotImplementedException();
+            using (var cp = CreateConnectionProvider())
+            {
+                cp.CommandText = zapytaniePracownikow + " and p.aktywny = 1 order by p.symbol";
+                cp.AddParameter("@login", user.Login);
+                return cp.GetDataTable("Common.GetPracownicyFak", "aktywny", "domyslna");
+            }
         }
 
         public DataTable GetWydzialyWybranejInstytucji(int idInstytucji)
         {
-            throw new NotImplementedException();
+            using (var cp = CreateConnectionProvider())
+            {
+                cp.CommandText = "select id, nazwa, id_instytucji from wydzialy where id_instytucji = @idInstytucji order by nazwa";
+                cp.AddParameter("@idInstytucji", idInstytucji);
+                return cp.GetDataTable("Common.GetWydzialyWybranejInstytucji");
+            }
         }
 
         public int IdRegionuDlaInstytucji(int idInstytucji, out int poziomInstytucji)
         {
-            throw new NotImplementedException();
+            poziomInstytucji = 0;
+            using (var cp = CreateConnectionProvider())
+            {
+                cp.CommandText = "select r.id, r.poziom from instytucja i join regiony r on r.id = i.id_regionu where i.id = @idInstytucji";
+                cp.AddParameter("@idInstytucji", idInstytucji);
+                using (var dr = cp.ExecuteReader())
+                {
+                    if (!dr.Read())
+                        return 0;
+                    poziomInstytucji = dr.GetInt32(1);
+                    return dr.GetInt32(0);
+                }
+            }
         }
 
         public static int obliczStrone(IComparable id, int nrStrony, int iloscNaStronie, int aktualnaPozycja, int il)
         {
-            throw new NotImplementedException();
+            //Strona (od 1), na ktorej jest wiersz id (aktualnaPozycja, -1 gdy go nie ma), inaczej zadana strona w granicach listy
+            if (nrStrony == 0 || iloscNaStronie <= 0)
+                return nrStrony;
+            if (aktualnaPozycja >= 0)
+                return aktualnaPozycja / iloscNaStronie + 1;
+            int iloscStron = Math.Max(1, (il + iloscNaStronie - 1) / iloscNaStronie);
+            return Math.Min(Math.Max(nrStrony, 1), iloscStron);
         }
 
     }
