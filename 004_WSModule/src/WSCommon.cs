@@ -51,7 +51,11 @@ namespace WSModule
 
         public int GetNrKpWeb()
         {
-            throw new NotImplementedException();
+            using (var cp = CreateConnectionProvider())
+            {
+                cp.CommandText = "select nr_kp_web from ustawienia";
+                return (int)cp.ExecuteScalar();
+            }
         }
 
         public bool CzyKlient(string connectionString, string user)
@@ -71,37 +75,68 @@ namespace WSModule
 
         public static DateTime GetCurrentDbDate(string connectionString, DAL.ConnectionProvider cp)
         {
-            throw new NotImplementedException();
+            if (cp != null)
+                return cp.AktulanyCzas(true);
+            using (cp = new ConnectionProvider(connectionString, null))
+                return cp.AktulanyCzas(true);
         }
 
         public bool CzyUzytkownikAktywny(string user)
         {
-            throw new NotImplementedException();
+            return czyPracownik(user, "aktywny = 1");
         }
 
         public bool CzyZablokowanyUzytkownik(string user)
         {
-            throw new NotImplementedException();
+            return czyPracownik(user, "zablokowany = 1");
         }
 
         public bool CzyUzytownikMusiZmienicHaslo(string user)
         {
-            throw new NotImplementedException();
+            return czyPracownik(user, "zmien_haslo = 1");
         }
+
+        private bool czyPracownik(string user, string warunek)
+        {
+            using (var cp = CreateConnectionProvider())
+            {
+                cp.CommandText = "select count(*) from pracownicy where symbol = @login and " + warunek;
+                cp.AddParameter("@login", user);
+                return (int)cp.ExecuteScalar() > 0;
+            }
+        }
+
+        //Zalogowani webowo: wpis w SESJE_WWW odswiezony w czasie sesji (Session.Timeout = 3 minuty przy logowaniu)
+        private const string zalogowaniWWW = "from sesje_www s where s.data_odswiezenia > dateadd(-3 minute to current_timestamp)";
 
         public bool CzyZalogownyUzytkownik(string user, string connectionString, DAL.ConnectionProvider cp)
         {
-            throw new NotImplementedException();
+            cp.ClearParameters();
+            cp.CommandText = "select count(*) " + zalogowaniWWW + " and s.symbol = @login";
+            cp.AddParameter("@login", user);
+            return (int)cp.ExecuteScalar() > 0;
         }
 
         public bool CzyDobraLiczbaKlientow(int usersCountWWW, string user)
         {
-            throw new NotImplementedException();
+            return liczbaZalogowanychWWW(user, true) < usersCountWWW;
         }
 
         public bool CzyDobraLiczbaUzytkownikow(int usersCountWeb, string user)
         {
-            throw new NotImplementedException();
+            return liczbaZalogowanychWWW(user, false) < usersCountWeb;
+        }
+
+        //Inni zalogowani webowo klienci (loginy z firmami w PRACOWNICY_FIRMY) albo pracownicy
+        private int liczbaZalogowanychWWW(string user, bool klienci)
+        {
+            using (var cp = CreateConnectionProvider())
+            {
+                cp.CommandText = "select count(*) " + zalogowaniWWW + " and s.symbol <> @login and " + (klienci ? "" : "not ") +
+                    "exists (select 1 from pracownicy_firmy pf where pf.symbol = s.symbol)";
+                cp.AddParameter("@login", user);
+                return (int)cp.ExecuteScalar();
+            }
         }
 
         public BOUser StworzUzytkownika(string user, string password, BOLicencja licencja)
@@ -138,22 +173,43 @@ namespace WSModule
 
         public bool GetAreAlertsEnabled()
         {
-            throw new NotImplementedException();
+            using (var cp = CreateConnectionProvider())
+            {
+                cp.CommandText = "select alerty from ustawienia";
+                return cp.ExecuteScalar() as int? == 1;
+            }
         }
 
         public void ZalogujUzytkownika(string user)
         {
-            throw new NotImplementedException();
+            using (var cp = CreateConnectionProvider())
+            {
+                cp.CommandText = "update or insert into sesje_www (symbol, data_zalogowania, data_odswiezenia) " +
+                    "values (@login, current_timestamp, current_timestamp) matching (symbol)";
+                cp.AddParameter("@login", user);
+                cp.ExecuteNonQuery();
+            }
         }
 
         public void WylogujUzytkownika(string login, string connectionString)
         {
-            throw new NotImplementedException();
+            using (var cp = new ConnectionProvider(connectionString, null))
+            {
+                cp.CommandText = "delete from sesje_www where symbol = @login";
+                cp.AddParameter("@login", login);
+                cp.ExecuteNonQuery();
+            }
         }
 
         public bool OdswiezSesje(string login, string connectionString)
         {
-            throw new NotImplementedException();
+            //false gdy wpisu nie ma (uzytkownik wylogowany)
+            using (var cp = new ConnectionProvider(connectionString, null))
+            {
+                cp.CommandText = "update sesje_www set data_odswiezenia = current_timestamp where symbol = @login";
+                cp.AddParameter("@login", login);
+                return cp.ExecuteNonQuery() > 0;
+            }
         }
 
         public DataTable GetWaluty()
