@@ -137,7 +137,7 @@ namespace WSModule.ListGenerators
             if (!string.IsNullOrEmpty(_osoba))
             {
                 where.Append(" and c.id in (select id_firmy from kontakty_firmy where UPPER(nazwisko) like @osoba)");
-                cp.AddParameter("@osoba", "%" + _osoba + "%");
+                cp.AddParameter("@osoba", "%" + _osoba.ToUpper() + "%");
             }
             
             if (!string.IsNullOrEmpty(_kancelaria))
