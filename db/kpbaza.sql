@@ -1097,6 +1097,14 @@ BEGIN
     END
 END^
 
+/* FIRMY: NIP czytany na liście kontaktów bez sprawdzania NULL (klient wysyła puste pole jako NULL) */
+CREATE TRIGGER FIRMY_BIU FOR FIRMY
+ACTIVE BEFORE INSERT OR UPDATE POSITION 0
+AS
+BEGIN
+    NEW.NIP = coalesce(NEW.NIP, '');
+END^
+
 /* SPRAWY: numer porządkowy nr/MM/rrrr nadawany przez serwer */
 CREATE TRIGGER SPRAWY_BI FOR SPRAWY
 ACTIVE BEFORE INSERT POSITION 0
