@@ -10,6 +10,8 @@ using System.Xml.Linq;
 using BO;
 using DAL;
 using WSModule.Extenders;
+using WSModule.InsertModifiers;
+using WSModule.ListGenerators;
 
 namespace WSModule
 {
@@ -229,7 +231,43 @@ namespace WSModule
 
         public DataTable GetCzynnosciNiepodpieteWybor(int idSprawy, int idDokumentu)
         {
-            throw new NotImplementedException();
+            DataTable czynnosciW;
+
+            using (ConnectionProvider cp = CreateConnectionProvider())
+            {
+                cp.ClearParameters();
+                cp.CommandText = "select c.ID, c.OPIS_WYKONANIA, c.CZAS, c.OS_WYKONUJACA, c.DATA_WYKONANIA " +
+                    "from (czynnosci c join prawa_czynnosci(1, @login) pr on c.id = pr.id_czynnosci) " +
+                    "join sprawy s on s.id = c.id_sprawy and s.id = @idSprawy " +
+                    "where c.ID not in (select dtc.czynnosc_id from dokumenty_terminy_czynnosci dtc where dtc.dokument_id = @idDokumentu and dtc.czynnosc_id is not null)";
+                cp.AddParameter("@login", user.Login);
+                cp.AddParameter("@idDokumentu", idDokumentu);
+                cp.AddParameter("@idSprawy", idSprawy);
+
+                czynnosciW = new DataTable("Czynnosci.GetCzynnosciNiepodpieteWybor");
+                czynnosciW.Columns.Add("ID", typeof(int));
+                czynnosciW.Columns.Add("OPIS_WYKONANIA", typeof(string));
+                czynnosciW.Columns.Add("CZAS", typeof(double));
+                czynnosciW.Columns.Add("OS_WYKONUJACA", typeof(string));
+                czynnosciW.Columns.Add("DATA_WYKONANIA", typeof(string));
+
+                DbDataReader reader = cp.ExecuteReader();
+                while (reader.Read())
+                {
+                    DataRow drow = czynnosciW.NewRow();
+                    drow.BeginEdit();
+                    drow["ID"] = reader.GetInt32(reader.GetOrdinal("ID"));
+                    drow["OPIS_WYKONANIA"] = reader.IsDBNull(reader.GetOrdinal("OPIS_WYKONANIA")) ? "" : reader.GetString(reader.GetOrdinal("OPIS_WYKONANIA"));
+                    drow["CZAS"] = reader.GetDouble(reader.GetOrdinal("CZAS"));
+                    drow["OS_WYKONUJACA"] = reader.GetString(reader.GetOrdinal("OS_WYKONUJACA"));
+                    drow["DATA_WYKONANIA"] = reader.GetDateTime(reader.GetOrdinal("DATA_WYKONANIA")).ToString(maskaDaty);
+                    drow.EndEdit();
+
+                    czynnosciW.Rows.Add(drow);
+                }
+            }
+
+            return czynnosciW;
         }
 
         public DataTable GetCzynnosciWybor(int idSprawy)
@@ -358,7 +396,13 @@ namespace WSModule
 
         public int GetIdSadu(int id)
         {
-            throw new NotImplementedException();
+            using (ConnectionProvider cp = CreateConnectionProvider())
+            {
+                cp.CommandText = "select id_sad from czynnosci where id = @id";
+                cp.AddParameter("@id", id);
+                object idSadu = cp.ExecuteScalar();
+                return idSadu == null || idSadu == DBNull.Value ? 0 : (int)idSadu;
+            }
         }
 
         public DataTable GetKategorie()
@@ -684,27 +728,68 @@ namespace WSModule
 
         public DataSet GetLista(int id, List<int> listaFirm, List<int> listaSpraw, int nrStrony, int iloscNaStronie, string poleSortowania, bool rosnaco, int fakturowanie, int poczta, string os_wykonujaca, string grupa, string data_wykonania_od, string data_wykonania_do, string kategoria, string opis_wykonania, string nazwa_odbiorcy, string wysylka, string numer_wewnetrzny, string numer_porzadkowy, string numer_poleconego, int zatwierdzone, WSBase.PoprzedniaGetLista poprzedniaGetLista, int obciazac, bool pierwszeWejscie)
         {
-            throw new NotImplementedException();
+            GeneratorListyCzynnosci generatorListyCzynnosci = new GeneratorListyCzynnosci(user, fakturowanie, poczta, os_wykonujaca, grupa,
+                data_wykonania_od, data_wykonania_do, kategoria, opis_wykonania, nazwa_odbiorcy, wysylka, numer_wewnetrzny, numer_porzadkowy,
+                numer_poleconego, zatwierdzone, obciazac, GetZatwierdzanieCzynnosci());
+
+            string poleSortowaniaModified = null;
+            switch (poleSortowania)
+            {
+                case "NAZWA_FIRMY":
+                    poleSortowaniaModified = "f.NAZWA";
+                    break;
+                case "NAZWA_SPRAWY":
+                    poleSortowaniaModified = "s.NAZWA";
+                    break;
+            }
+
+            if (new string[] { "ID", "NUMER_PORZADKOWY", "DATA_WYKONANIA", "KATEGORIA", "OS_WYKONUJACA", "CZAS", "CZAS_FAK", "OPIS_WYKONANIA", "UWAGI" }.Contains(poleSortowania))
+                poleSortowaniaModified = "c." + poleSortowania;
+
+            bool odswiezDrzewo = CzyOdswiezycDrzewo(pierwszeWejscie, poprzedniaGetLista, DAL.TableId.CZYNNOSCI_TABLE_ID);
+
+            if (!pierwszeWejscie && wymusPierwszeWejscieJesliDaneSieZmienily(poprzedniaGetLista, DAL.TableId.CZYNNOSCI_TABLE_ID))
+            {
+                pierwszeWejscie = true;
+            }
+
+            return GetListaBase(id, nrStrony, iloscNaStronie, poleSortowaniaModified, rosnaco, listaFirm, listaSpraw, generatorListyCzynnosci, poprzedniaGetLista, pierwszeWejscie, odswiezDrzewo);
         }
 
         public DataTable GetNumeryPoleconych()
         {
-            throw new NotImplementedException();
+            using (ConnectionProvider cp = CreateConnectionProvider())
+            {
+                cp.CommandText = "select distinct numer_poleconego as id, numer_poleconego as nazwa from czynnosci where numer_poleconego is not null order by nazwa";
+                return cp.GetDataTable("Czynnosci.GetNumeryPoleconych");
+            }
         }
 
         public DataTable GetNumeryPorzadkowe()
         {
-            throw new NotImplementedException();
+            using (ConnectionProvider cp = CreateConnectionProvider())
+            {
+                cp.CommandText = "select distinct numer_porzadkowy as id, numer_porzadkowy as nazwa from czynnosci where numer_porzadkowy is not null order by nazwa";
+                return cp.GetDataTable("Czynnosci.GetNumeryPorzadkowe");
+            }
         }
 
         public DataTable GetNumeryWewnetrzne()
         {
-            throw new NotImplementedException();
+            using (ConnectionProvider cp = CreateConnectionProvider())
+            {
+                cp.CommandText = "select distinct numer_wewnetrzny as id, numer_wewnetrzny as nazwa from czynnosci where numer_wewnetrzny is not null order by nazwa";
+                return cp.GetDataTable("Czynnosci.GetNumeryWewnetrzne");
+            }
         }
 
         public DataTable GetOdbiorcy()
         {
-            throw new NotImplementedException();
+            using (ConnectionProvider cp = CreateConnectionProvider())
+            {
+                cp.CommandText = "select distinct nazwa_obiorcy as id, nazwa_obiorcy as nazwa from czynnosci where nazwa_obiorcy is not null order by nazwa";
+                return cp.GetDataTable("Czynnosci.GetOdbiorcy");
+            }
         }
 
         public DataTable GetOpisy(string kategoria, int p2)
@@ -734,22 +819,138 @@ namespace WSModule
 
         public DataTable GetSposobyWysylki()
         {
-            throw new NotImplementedException();
+            using (ConnectionProvider cp = CreateConnectionProvider())
+            {
+                cp.CommandText = "select distinct wysylka as id, wysylka as nazwa from czynnosci where wysylka is not null order by nazwa";
+                return cp.GetDataTable("Czynnosci.GetSposobyWysylki");
+            }
         }
 
         public DataTable GetSprawy(int id, int idFirmy)
         {
-            throw new NotImplementedException();
+            //pobranie idSprawy czynnosci
+            int idSprawyCzynnosci;
+            bool idSprawyCzynnosciJest;
+            DataTable tabela;
+            using (ConnectionProvider cp = CreateConnectionProvider())
+            {
+                cp.CommandText = @"select s.ID, s.NAZWA, 1 as DOMYSLNA 
+                                   from czynnosci c join sprawy s on c.id_sprawy = s.id 
+                                   where c.id = @idCzynnosci and s.id_firmy = @idFirmy";
+                cp.ClearParameters();
+                cp.AddParameter("@idFirmy", idFirmy);
+                cp.AddParameter("@idCzynnosci", id);
+
+                DataTable tmp = cp.ExecuteReader().ToDataTable();
+
+                if (user.JestKlientem)
+                {
+                    return cp.ExecuteReader().ToDataTable();
+                }
+
+                if (tmp.Rows.Count > 0)
+                {
+                    idSprawyCzynnosciJest = true;
+                    idSprawyCzynnosci = (int)tmp.Rows[0]["ID"];
+                }
+                else
+                {
+                    idSprawyCzynnosciJest = false;
+                    idSprawyCzynnosci = 0;
+                }
+
+                cp.CommandText = "select distinct s.id, s.nazwa " +
+                                    "from sprawy s join prawa_sprawy(1, @login) p on ((s.id = p.id_sprawy and s.zakonczona = 0) or s.id = @idSprawy) and s.id <> @idNieprzypisanej " +
+                                    "where s.id_firmy = @idFirmy";
+                cp.AddParameter("@login", user.Login);
+                cp.AddParameter("@idSprawy", idSprawyCzynnosci);
+                cp.AddParameter("@idNieprzypisanej", GetIdSprawyNieprzypisanej());
+                cp.AddParameter("@idFirmy", idFirmy);
+
+                tabela = cp.ExecuteReader().ToDataTable();
+                tabela.Columns.Add("DOMYSLNA", typeof(bool));
+
+                for (int i = 0; i < tabela.Rows.Count; i++)
+                    tabela.Rows[i]["DOMYSLNA"] = idSprawyCzynnosciJest && ((int)tabela.Rows[i]["ID"] == idSprawyCzynnosci);
+            }
+            if (id.Equals(0) && tabela.Rows.Count > 0)
+                tabela.Rows[0]["DOMYSLNA"] = true;
+            return tabela;
         }
 
         public DataTable GetSzablon(string kategoria)
         {
-            throw new NotImplementedException();
+            DataTable result = new DataTable("Czynnosci.GetSzablon");
+            result.Columns.Add("SZABLON");
+            DataRow row = result.NewRow();
+            result.Rows.Add(row);
+
+            using (ConnectionProvider cp = CreateConnectionProvider())
+            {
+                DbDataReader reader = null;
+                cp.CommandText = "select p.SZABLON " +
+                                 "from kategorie_czynnosci k join kategorie_spraw_pola p " +
+                                 "on k.NAZWA = @nazwa and k.ID_POLA = p.ID";
+                cp.AddParameter("@nazwa", kategoria);
+                reader = cp.ExecuteReader();
+                if (reader.Read())
+                {
+                    result.Rows[0]["SZABLON"] = reader.IsDBNull(reader.GetOrdinal("SZABLON")) ? "" : Encoding.UTF8.GetString(Encoding.GetEncoding("windows-1250").GetBytes(reader.GetString(reader.GetOrdinal("SZABLON"))));
+                }
+                if (!reader.IsClosed) reader.Close();
+            }
+            return result;
         }
 
         public DataTable GetTerminy(int id)
         {
-            throw new NotImplementedException();
+            DataTable result;
+            using (ConnectionProvider cp = CreateConnectionProvider())
+            {
+                if (user.JestKlientem)
+                {
+                    cp.CommandText = @"select t.ID, OPIS, DATA_OD as DATA_OD_DT, DATA_DO as DATA_DO_DT, OS_WYKONUJACA, DATA_WYKONANIA as DATA_WYKONANIA_DT 
+								   from terminy t 
+										join czynnosci_terminy ct on t.id = ct.id_terminy where ct.id_czynnosci = @idCzynnosci";
+                }
+                else
+                {
+                    string whereString = "";
+                    if (user.PrTerGrupy == 1)
+                    {
+                        whereString = @"
+                             and (t.OS_WYKONUJACA in( select DISTINCT symbol from grupy_osoby where grupa in (select grupa from grupy_osoby where symbol = @login))
+                                or t.OS_WPROWADZAJACA in( select DISTINCT symbol from grupy_osoby where grupa in (select grupa from grupy_osoby where symbol = @login))) ";
+                    }
+                    else if (user.PrTerGrupy == 2)
+                        whereString = " and (t.OS_WYKONUJACA = @login or t.OS_WPROWADZAJACA = @login) ";
+                    cp.CommandText = @"select t.ID, OPIS, DATA_OD as DATA_OD_DT, DATA_DO as DATA_DO_DT, OS_WYKONUJACA, DATA_WYKONANIA as DATA_WYKONANIA_DT 
+								   from terminy t 
+										join prawa_terminy(1, @login) pr on t.id = pr.id_terminu
+										join czynnosci_terminy ct on t.id = ct.id_terminy where ct.id_czynnosci = @idCzynnosci " + whereString;
+                    cp.AddParameter("@login", user.Login);
+                }
+                cp.AddParameter("@idCzynnosci", id);
+                result = cp.GetDataTable("Czynnosci.GetTerminy");
+
+                result.Columns.Add("DATA_OD", typeof(string));
+                result.Columns.Add("DATA_DO", typeof(string));
+                result.Columns.Add("DATA_WYKONANIA", typeof(string));
+                for (int i = 0; i < result.Rows.Count; i++)
+                {
+                    DataRow row = result.Rows[i];
+                    row.BeginEdit();
+                    row["DATA_WYKONANIA"] = row.IsNull("DATA_WYKONANIA_DT") ? "" : ((DateTime)row["DATA_WYKONANIA_DT"]).ToString(BOKonfiguracja.MaskaDaty());
+                    row["DATA_OD"] = ((DateTime)row["DATA_OD_DT"]).ToString(BOKonfiguracja.MaskaDaty());
+                    row["DATA_DO"] = ((DateTime)row["DATA_DO_DT"]).ToString(BOKonfiguracja.MaskaDaty());
+                    row.EndEdit();
+                }
+                result.Columns.Remove("DATA_WYKONANIA_DT");
+                result.Columns.Remove("DATA_OD_DT");
+                result.Columns.Remove("DATA_DO_DT");
+                result.AcceptChanges();
+            }
+            return result;
         }
 
         public string GetUstawienieSzukaja()
@@ -810,22 +1011,229 @@ namespace WSModule
 
         public DataTable GetZadania(int id)
         {
-            throw new NotImplementedException();
+            using (ConnectionProvider cp = CreateConnectionProvider())
+            {
+                DataTable zadania;
+
+                if (user.JestKlientem)
+                {
+                    cp.CommandText = @"select z.ID, OPIS, DATA_OD as DATA_OD_DT, DATA_DO as DATA_DO_DT, CZAS, OS_WYKONUJACA, OS_ZLECAJACA, DATA_WYKONANIA as DATA_WYKONANIA_DT, STATUS, PRIORYTET
+								   from zadania z 
+									join czynnosci_zadania cz on z.id = cz.id_zadania where cz.id_czynnosci = @idCzynnosci";
+                }
+                else
+                {
+                    string filtrOsWpr = "";
+                    if (user.PrZadGrupy == 1)
+                        filtrOsWpr = @"
+                             and (z.OS_WYKONUJACA in( select DISTINCT symbol from grupy_osoby where grupa in (select grupa from grupy_osoby where symbol = @login))
+                                or z.OS_ZLECAJACA in( select DISTINCT symbol from grupy_osoby where grupa in (select grupa from grupy_osoby where symbol = @login))
+                                or z.OS_WPROWADZAJACA in( select DISTINCT symbol from grupy_osoby where grupa in (select grupa from grupy_osoby where symbol = @login))) ";
+                    else if (user.PrZadGrupy == 2)
+                        filtrOsWpr = " and (z.OS_WYKONUJACA = @login or z.OS_ZLECAJACA = @login or z.OS_WPROWADZAJACA = @login) ";
+
+                    cp.CommandText = @"select z.ID, OPIS, DATA_OD as DATA_OD_DT, DATA_DO as DATA_DO_DT, CZAS, OS_WYKONUJACA, OS_ZLECAJACA, DATA_WYKONANIA as DATA_WYKONANIA_DT, STATUS, PRIORYTET
+								   from zadania z 
+									join prawa_zadania(1, @login) pr on z.id = pr.id_zadania
+									join czynnosci_zadania cz on z.id = cz.id_zadania where cz.id_czynnosci = @idCzynnosci " + filtrOsWpr;
+                }
+
+                cp.AddParameter("@login", user.Login);
+                cp.AddParameter("@idCzynnosci", id);
+                zadania = cp.GetDataTable("Czynnosci.GetZadania");
+
+                zadania.Columns.Add("DATA_DO", typeof(string));
+                zadania.Columns.Add("DATA_OD", typeof(string));
+                zadania.Columns.Add("DATA_WYKONANIA", typeof(string));
+
+                for (int i = 0; i < zadania.Rows.Count; i++)
+                {
+                    DataRow drow = zadania.Rows[i];
+                    drow.BeginEdit();
+
+                    drow["DATA_WYKONANIA"] = drow.IsNull("DATA_WYKONANIA_DT") ? "" : ((DateTime)drow["DATA_WYKONANIA_DT"]).ToString(BOKonfiguracja.MaskaDaty());
+                    drow["DATA_DO"] = ((DateTime)drow["DATA_DO_DT"]).ToString(BOKonfiguracja.MaskaDaty());
+                    drow["DATA_OD"] = drow.IsNull("DATA_OD_DT") ? "" : ((DateTime)drow["DATA_OD_DT"]).ToString(BOKonfiguracja.MaskaDaty());
+
+                    drow.EndEdit();
+                }
+
+                zadania.Columns.Remove("DATA_WYKONANIA_DT");
+                zadania.Columns.Remove("DATA_DO_DT");
+                zadania.Columns.Remove("DATA_OD_DT");
+                zadania.AcceptChanges();
+
+                return zadania;
+            }
         }
 
         public DataTable Insert(bool wymusUpdate, DateTime date, Dictionary<string, string> dane, List<int> idDolaczonychKosztow, List<int> idDolaczonychZadan, List<int> idDolaczonychTerminow, List<int> idDolaczonychDokumentow)
         {
-            throw new NotImplementedException();
+            DataTable result;
+            using (ConnectionProvider cp = CreateConnectionProvider())
+            {
+                cp.BeginTransaction();
+
+                ModyfikatorCzynnosci modyfikator = new ModyfikatorCzynnosci(GetIdFirmyNieprzypisanej(), GetIdSprawyNieprzypisanej());
+
+                result = insert(cp, DAL.TableId.CZYNNOSCI_TABLE_ID, "czynnosci", modyfikator, wymusUpdate, date, dane);
+
+                if ((bool)result.Rows[0]["UDALO_SIE"])
+                {
+                    int id = int.Parse(dane["ID"]);
+                    UpdateKosztowCzynnosci(cp, id, idDolaczonychKosztow);
+                    UpdateZadanCzynnosci(cp, id, idDolaczonychZadan);
+                    UpdateTerminowCzynnosci(cp, id, idDolaczonychTerminow);
+                    UpdateDokumentowCzynnosci(cp, id, idDolaczonychDokumentow);
+
+                    cp.EndTransaction();
+                }
+                else
+                {
+                    cp.RollBackTransaction();
+                }
+            }
+            return result;
+        }
+
+        private void UpdateKosztowCzynnosci(ConnectionProvider cp, int idCzynnosci, List<int> idDolaczonychKosztow)
+        {
+            cp.CommandText = "delete from czynnosci_koszty where id_czynnosci = @id";
+            cp.ClearParameters();
+            cp.AddParameter("@id", idCzynnosci);
+            cp.ExecuteNonQuery();
+
+            foreach (int idKosztu in idDolaczonychKosztow)
+            {
+                cp.CommandText = "insert into czynnosci_koszty(id,id_koszty,id_czynnosci) values(GEN_ID(GEN_CZYNNOSCI_KOSZTY, 1),@id_kosztu,@id_czynnosci)";
+                cp.ClearParameters();
+                cp.AddParameter("@id_kosztu", idKosztu);
+                cp.AddParameter("@id_czynnosci", idCzynnosci);
+                cp.ExecuteNonQuery();
+            }
+        }
+
+        private void UpdateZadanCzynnosci(ConnectionProvider cp, int idCzynnosci, List<int> idDolaczonychZadan)
+        {
+            cp.CommandText = "delete from czynnosci_zadania where id_czynnosci = @id";
+            cp.ClearParameters();
+            cp.AddParameter("@id", idCzynnosci);
+            cp.ExecuteNonQuery();
+
+            foreach (int idZadania in idDolaczonychZadan)
+            {
+                cp.CommandText = "insert into czynnosci_zadania(id,id_zadania,id_czynnosci) values(GEN_ID(GEN_CZYNNOSCI_KOSZTY, 1),@id_zadania,@id_czynnosci)";
+                cp.ClearParameters();
+                cp.AddParameter("@id_zadania", idZadania);
+                cp.AddParameter("@id_czynnosci", idCzynnosci);
+                cp.ExecuteNonQuery();
+            }
+        }
+
+        private void UpdateTerminowCzynnosci(ConnectionProvider cp, int idCzynnosci, List<int> idDolaczonychTerminow)
+        {
+            cp.CommandText = "delete from czynnosci_terminy where id_czynnosci = @id";
+            cp.ClearParameters();
+            cp.AddParameter("@id", idCzynnosci);
+            cp.ExecuteNonQuery();
+
+            foreach (int idTerminu in idDolaczonychTerminow)
+            {
+                cp.CommandText = "insert into czynnosci_terminy(id,id_czynnosci,id_terminy) values(GEN_ID(GEN_CZYNNOSCI_TERMINY_ID, 1), @id_czynnosci, @id_terminu)";
+                cp.ClearParameters();
+                cp.AddParameter("@id_terminu", idTerminu);
+                cp.AddParameter("@id_czynnosci", idCzynnosci);
+                cp.ExecuteNonQuery();
+            }
+        }
+
+        private void UpdateDokumentowCzynnosci(ConnectionProvider cp, int id, List<int> idDolaczonychDokumentow)
+        {
+            List<int> idDokumentowCzynnosci = new List<int>();
+
+            cp.CommandText = "select dokument_id from DOKUMENTY_TERMINY_CZYNNOSCI where czynnosc_id = @id";
+            cp.ClearParameters();
+            cp.AddParameter("@id", id);
+            DbDataReader reader = cp.ExecuteReader();
+
+            while (reader.Read())
+            {
+                idDokumentowCzynnosci.Add((int)reader["dokument_id"]);
+            }
+            reader.Close();
+
+            List<int> idDoUsuniecia = idDokumentowCzynnosci.Where(x => !idDolaczonychDokumentow.Contains(x)).ToList();
+
+            foreach (var idDokumentu in idDoUsuniecia)
+            {
+                cp.CommandText = "delete from DOKUMENTY_TERMINY_CZYNNOSCI where czynnosc_id = @id and dokument_id = @idDokumentu";
+                cp.ClearParameters();
+                cp.AddParameter("@id", id);
+                cp.AddParameter("@idDokumentu", idDokumentu);
+                cp.ExecuteNonQuery();
+            }
+
+            foreach (int idDokumentu in idDolaczonychDokumentow)
+            {
+                if (!idDokumentowCzynnosci.Contains(idDokumentu))
+                {
+                    cp.CommandText = "INSERT INTO DOKUMENTY_TERMINY_CZYNNOSCI (ID, DOKUMENT_ID, CZYNNOSC_ID) values (GEN_ID(GEN_DOK_CZY_TER,1), @idDokumentu, @idCzynnosci)";
+                    cp.ClearParameters();
+                    cp.AddParameter("@idCzynnosci", id);
+                    cp.AddParameter("@idDokumentu", idDokumentu);
+                    cp.ExecuteNonQuery();
+                }
+            }
         }
 
         public void NieObciazaj(int[] id, BOUser user)
         {
-            throw new NotImplementedException();
+            if (user.PrCzynnosci > 0)
+            {
+                foreach (int idCzynnosci in id)
+                {
+                    bool czyEdytowalnaPozycja = false;
+                    using (ConnectionProvider cp = CreateConnectionProvider())
+                    {
+                        czyEdytowalnaPozycja = getPrawo(user, user.PrCzynnosciAdmin, user.PrCzynnosci, "czynnosci", idCzynnosci, cp) > 1;
+                    }
+
+                    if (czyEdytowalnaPozycja)
+                    {
+                        using (ConnectionProvider cp = CreateConnectionProvider())
+                        {
+                            cp.CommandText = "update czynnosci set OBCIAZYC = 0 where id_kpir is null and id = @id";
+                            cp.AddParameter("@id", idCzynnosci);
+                            cp.ExecuteNonQuery();
+                        }
+                    }
+                }
+            }
         }
 
         public void Zatwierdz(int[] id, BOUser user)
         {
-            throw new NotImplementedException();
+            if (user.PrCzynnosci > 0)
+            {
+                foreach (int idCzynnosci in id)
+                {
+                    bool czyEdytowalnaPozycja = false;
+                    using (ConnectionProvider cp = CreateConnectionProvider())
+                    {
+                        czyEdytowalnaPozycja = getPrawo(user, user.PrCzynnosciAdmin, user.PrCzynnosci, "czynnosci", idCzynnosci, cp) > 1;
+                    }
+
+                    if (czyEdytowalnaPozycja)
+                    {
+                        using (ConnectionProvider cp = CreateConnectionProvider())
+                        {
+                            cp.CommandText = "update czynnosci set ZATWIERDZONA = 1 where id_kpir is null and id = @id";
+                            cp.AddParameter("@id", idCzynnosci);
+                            cp.ExecuteNonQuery();
+                        }
+                    }
+                }
+            }
         }
 
         public bool czyEdycjaCzynnosci(BOUser user, int id, DAL.ConnectionProvider cp)

@@ -225,7 +225,7 @@ namespace WSModule.ListGenerators
                 NAZWA_FIRMY = reader.GetString(reader.GetOrdinal("NAZWA_FIRMY")),
                 NAZWA_SPRAWY = reader.GetString(reader.GetOrdinal("NAZWA_SPRAWY")),
                 NUMER_PORZADKOWY = reader.GetString(reader.GetOrdinal("NUMER_PORZADKOWY")),
-                DATA_WYKONANIA = reader.IsDBNull(reader.GetOrdinal("DATA_WYKONANIA")) ? "" : reader.GetString(reader.GetOrdinal("DATA_WYKONANIA")),
+                DATA_WYKONANIA = reader.IsDBNull(reader.GetOrdinal("DATA_WYKONANIA")) ? "" : reader.GetDateTime(reader.GetOrdinal("DATA_WYKONANIA")).ToString(BO.BOKonfiguracja.MaskaDatyICzasu()),
                 KATEGORIA = reader.GetString(reader.GetOrdinal("KATEGORIA")),
                 OS_WYKONUJACA = reader.GetString(reader.GetOrdinal("OS_WYKONUJACA")),
                 CZAS = reader.GetDouble(reader.GetOrdinal("CZAS")),
