@@ -176,9 +176,10 @@ namespace KPWeb.Tests
             var a2 = Lista(ws, new[] { a }, zakonczone: 1).Tables["GetLista"].Rows[0];
             Assert.Equal(new object[] { "czerwony", "16711680" }, new[] { a2["KOLOR_CZCIONKI"], a2["KOLOR"] });
 
-            // drzewko firm z listy, strony po 2, zapisany filtr
-            var wszystkie = Lista(ws, new[] { a, b }, kategoria: "Sądowa");
-            Assert.Equal(new[] { "S-Alfa", "S-Beta" }, Kolumna(wszystkie.Tables["GetDrzewkoFirmy"], "NAZWA"));
+            // drzewko: firmy ze sprawami pasującymi do filtra (bez zawężenia do wybranych firm), strony po 2, zapisany filtr
+            var drzewko = Kolumna(Lista(ws, new[] { a }, kategoria: "Sądowa").Tables["GetDrzewkoFirmy"], "NAZWA");
+            Assert.Contains("S-Alfa", drzewko);
+            Assert.Contains("S-Beta", drzewko);
             string filtr = (string)Sql("select spr from szukaj where symbol = @s", ("@s", Adm));   // zapis jak w WSBase: UTF-8 czytany jako windows-1250
             Assert.Contains("<property name=\"KategoriaSpr\" type=\"String\">Sądowa</property>", System.Text.Encoding.UTF8.GetString(System.Text.Encoding.GetEncoding("windows-1250").GetBytes(filtr)));
             var strona2 = Lista(ws, new[] { a }, sortowanie: "NAZWA_SPRAWY", nrStrony: 2, ileNaStronie: 2);
@@ -246,6 +247,9 @@ namespace KPWeb.Tests
             var id = (int)Zapisz(ws, 0, f, "Szczegóły", new[] { Uczestnik("S-Dłużnik", 0), Uczestnik("S-Sąd", 1, "V GC 3/24") }, new[] { Adm }, "Sądowa",
                 "2024-05-06", 0, "", ("ETAP", "Pozew"), ("UWAGI", "pilne")).Tables["Sprawy.Insert"].Rows[0]["ID"];
             Prawo(id, Adm, 2);
+            int czynnosc = (int)Sql("insert into czynnosci (id, id_sprawy, data_wykonania, kategoria, os_wykonujaca) values (gen_id(gen_czynnosci, 1), @s, current_timestamp, 'Telefon', @o) returning id",
+                ("@s", id), ("@o", Adm));
+            Sql("update or insert into prawa_czynnosci_os (id_czynnosci, osoba, prawo) values (@c, @o, 2)", ("@c", czynnosc), ("@o", Adm));
             Sql("update faktury_ustawienia set edyc_os_wpr_spr = 1");
             try
             {
@@ -259,6 +263,9 @@ namespace KPWeb.Tests
                 Assert.Equal(new[] { "V GC 3/24" }, Kolumna(d.Tables["Sprawy.GetTabelkiRepertorium1"], "SYGNATURA"));
                 Assert.Equal(new[] { Adm }, d.Tables["Sprawy.OsobyProwadzace"].Rows.Cast<DataRow>().Where(r => Convert.ToInt32(r["SELECTED"]) == 1).Select(r => ((string)r["SYMBOL"]).Trim()));
                 Assert.Contains("Sprawy.GetKategorie", d.Tables.Cast<DataTable>().Select(t => t.TableName));
+                Assert.Contains("S-Szczegoly", Kolumna(d.Tables["Kontakty.GetFirmy"], "NAZWA"));
+                Assert.NotEmpty(d.Tables["Common.GetPracownicy"].Rows);
+                Assert.Equal(new[] { czynnosc.ToString() }, Kolumna(d.Tables["Czynnosci.GetCzynnosci"], "ID"));
             }
             finally
             {
@@ -366,12 +373,21 @@ namespace KPWeb.Tests
         }
 
         [Fact]
-        public void GetDrzewkoSadow_SadyZBazyProgramu()
+        public void GetDrzewkoSadow_ZBazySadowIZBazyProgramu()
         {
             var ws = Admin();
             int sad = Firma("S-Sąd Apelacyjny", "Sąd");
             Firma("S-Zwykły klient");
-            var d = ws.Sprawy_GetDrzewkoSadow(false, 0);
+            Sql("insert into regiony (id, poziom, nazwa) values (9101, 1, 'S-Apelacja')");
+            Sql("insert into instytucja (id, id_regionu, nazwa, sad) values (9102, 9101, 'S-SA baza', 1)");
+            Sql("insert into wydzialy (id, id_instytucji, nazwa) values (9103, 9102, 'S-I Wydzial')");
+
+            Assert.Equal(new[] { "Sprawy.GetRepertoriumSadyZBazyProgramu", "Common.GetInstytucjeWybranegoRegionu", "Common.GetWydzialyWybranejInstytucji" }.OrderBy(n => n),
+                ws.Sprawy_GetDrzewkoSadow(false, 9102).Tables.Cast<DataTable>().Select(t => t.TableName).OrderBy(n => n));
+            var d = ws.Sprawy_GetDrzewkoSadow(true, 9102);
+            Assert.Contains("S-Apelacja", Kolumna(d.Tables["Common.GetDrzewkoInstytucji"], "NAZWA"));
+            Assert.Contains("S-SA baza", Kolumna(d.Tables["Common.GetInstytucjeWybranegoRegionu"], "NAZWA"));
+            Assert.Equal(new[] { "S-I Wydzial" }, Kolumna(d.Tables["Common.GetWydzialyWybranejInstytucji"], "NAZWA"));
             var sady = d.Tables["Sprawy.GetRepertoriumSadyZBazyProgramu"];
             var w = sady.Rows.Cast<DataRow>().Single(r => (string)r["label"] == "S-Sąd Apelacyjny");
             Assert.Equal(new object[] { sad.ToString(), "Prosta 1\n00-001 Warszawa" }, new[] { w["ID"], w["ADRES_FIRMY"] });
