@@ -35,6 +35,9 @@ namespace KPWeb.Tests
             }
         }
 
+        /// <summary>Pierwsza kolumna zapytania o rekord @id jako tekst.</summary>
+        private string Pole(string zapytanie, int id) => Sql(zapytanie, ("@id", id))?.ToString().Trim();
+
         private int Firma(string nazwa, string kategoria = "Klient")
         {
             return (int)Sql("insert into firmy (id, nazwa, nazwa_pelna, kategoria, firma_obs, ulica, kod, miasto) values (gen_id(gen_firmy, 1), @n, @n, @k, 1, 'Prosta 1', '00-001', 'Warszawa') returning id",
@@ -109,7 +112,6 @@ namespace KPWeb.Tests
         public void Insert_ZapisujeSpraweZRepertoriumIProwadzacymi_UpdateZmieniaJe()
         {
             var ws = Admin();
-            Logowanie.UtworzPracownika(baza, "SPRO");
             int f = Firma("S-Insert");
             var wynik = Zapisz(ws, 0, f, "Pozew", new[] { Uczestnik("S-Nowak", 0), Uczestnik("S-Sąd Okręgowy", 1, "I C 7/24") }, new[] { "SPRO" });
 
@@ -119,18 +121,18 @@ namespace KPWeb.Tests
             Assert.Equal(new[] { "S-Nowak" }, Kolumna(wynik.Tables["Sprawy.GetTabelkiRepertorium0"], "NAZWA_FIRMY"));
             Assert.Equal(new[] { "I C 7/24" }, Kolumna(wynik.Tables["Sprawy.GetTabelkiRepertorium1"], "SYGNATURA"));
             // wpisujący = zalogowany; prowadzący = wpisujący, więc data przyjęcia = dziś
-            Assert.Equal(Adm, ((string)Sql("select os_wpisujaca from sprawy where id = @id", ("@id", id))).Trim());
+            Assert.Equal(Adm, Pole("select os_wpisujaca from sprawy where id = @id", id));
             Assert.Equal(DateTime.Today, (DateTime)Sql("select data_przyjecia from sprawy where id = @id", ("@id", id)));
-            Assert.Equal("SPRO", ((string)Sql("select symbol from sprawy_inni_prowadzacy where id_sprawy = @id", ("@id", id))).Trim());
+            Assert.Equal("SPRO", Pole("select symbol from sprawy_inni_prowadzacy where id_sprawy = @id", id));
 
             // update: nowa nazwa, zostaje tylko sąd (jego ID), inny prowadzący
             int idSadu = (int)Sql("select id from rep_firmy where id_repertorium = @id and znacznik = 1", ("@id", id));
             var zmiana = Zapisz(ws, id, f, "Pozew o zapłatę", new[] { Uczestnik("S-Sąd Okręgowy", 1, "I C 8/24", idSadu) }, new[] { Adm });
             Assert.True((bool)zmiana.Tables["Sprawy.Insert"].Rows[0]["UDALO_SIE"]);
-            Assert.Equal("Pozew o zapłatę", ((string)Sql("select nazwa from sprawy where id = @id", ("@id", id))).Trim());
+            Assert.Equal("Pozew o zapłatę", Pole("select nazwa from sprawy where id = @id", id));
             Assert.Equal(1, Sql("select count(*) from rep_firmy where id_repertorium = @id", ("@id", id)));
-            Assert.Equal("I C 8/24", ((string)Sql("select sygnatura from rep_firmy where id = @id", ("@id", idSadu))).Trim());
-            Assert.Equal(Adm, ((string)Sql("select symbol from sprawy_inni_prowadzacy where id_sprawy = @id", ("@id", id))).Trim());
+            Assert.Equal("I C 8/24", Pole("select sygnatura from rep_firmy where id = @id", idSadu));
+            Assert.Equal(Adm, Pole("select symbol from sprawy_inni_prowadzacy where id_sprawy = @id", id));
         }
 
         [Fact]
@@ -148,7 +150,7 @@ namespace KPWeb.Tests
             var w = Zapisz(ws, id, f, "Jedna (SADM)", new string[0][][], new string[0], data: pobrano).Tables["Sprawy.Insert"].Rows[0];
             Assert.False((bool)w["UDALO_SIE"]);
             Assert.Equal("SADN", w["KTO"]);
-            Assert.Equal("Jedna (SADN)", ((string)Sql("select nazwa from sprawy where id = @id", ("@id", id))).Trim());
+            Assert.Equal("Jedna (SADN)", Pole("select nazwa from sprawy where id = @id", id));
         }
 
         [Fact]
@@ -327,7 +329,7 @@ namespace KPWeb.Tests
             Prawo(id, Adm, 1);
             var d = ws.Sprawy_GetSzukaj();
             Assert.Contains("W-Szukana", Kolumna(d.Tables["Sprawy.GetNumeryWewnetrzne"], "NAZWA"));
-            Assert.Contains((string)Sql("select numer_porzadkowy from sprawy where id = @id", ("@id", id)), Kolumna(d.Tables["Sprawy.GetNumeryPorzadkowe"], "NAZWA"));
+            Assert.Contains(Pole("select numer_porzadkowy from sprawy where id = @id", id), Kolumna(d.Tables["Sprawy.GetNumeryPorzadkowe"], "NAZWA"));
             Assert.Contains("Szukana", Kolumna(d.Tables["Sprawy.GetWszystkieSprawy"], "NAZWA"));
             Assert.Contains("S-Pozwany", Kolumna(d.Tables["Sprawy.GetStrony"], "NAZWA"));
             Assert.Contains("S-Sąd Szukaj", Kolumna(d.Tables["Sprawy.GetSady"], "NAZWA"));
@@ -367,9 +369,9 @@ namespace KPWeb.Tests
             Assert.Equal(new[] { "Otwarta:czarny", "Zamknięta:czerwony" }, sprawyFirmy.Rows.Cast<DataRow>().Select(r => ((string)r["NAZWA"]).Trim() + ":" + r["KOLOR_CZCIONKI"]).OrderBy(x => x));
             Assert.Contains("Zamknięta", Kolumna(ws.Sprawy_GetWszystkieSprawy(), "NAZWA"));
             Assert.Equal(new[] { "W-Otwarta" }, Kolumna(ws.Sprawy_GetNumeryWewnetrzne(), "NAZWA").Where(n => n.Contains("Otwarta")));
-            Assert.Contains((string)Sql("select numer_porzadkowy from sprawy where id = @id", ("@id", otwarta)), Kolumna(ws.Sprawy_GetNumeryPorzadkowe(), "NAZWA"));
+            Assert.Contains(Pole("select numer_porzadkowy from sprawy where id = @id", otwarta), Kolumna(ws.Sprawy_GetNumeryPorzadkowe(), "NAZWA"));
             // numery tylko spraw, do których login ma prawo (PRAWA_SPRAWY)
-            Assert.DoesNotContain((string)Sql("select numer_porzadkowy from sprawy where id = @id", ("@id", zamknieta)), Kolumna(ws.Sprawy_GetNumeryPorzadkowe(), "NAZWA"));
+            Assert.DoesNotContain(Pole("select numer_porzadkowy from sprawy where id = @id", zamknieta), Kolumna(ws.Sprawy_GetNumeryPorzadkowe(), "NAZWA"));
         }
 
         [Fact]
