@@ -69,7 +69,7 @@ namespace KPWeb.Tests
             Assert.True((bool)po.Rows[0]["CZY_ZALOGOWANY"]);
         }
 
-        [Fact(Skip = "needs WSKontakty.GetKonfiguracja/GetUstawienieSzukaja (issue 6), WSCzynnosci.GetKonfiguracja/GetUstawienieSzukaja (issue 8)")]
+        [Fact]
         public void KonfiguracjeModulow_PrawaIUstawieniaZapisaneDlaLoginu_FirmyKlienta()
         {
             wstawInstytucje();
@@ -139,7 +139,7 @@ namespace KPWeb.Tests
             Assert.Equal(DateTime.Now.ToString("yyyy-MM-dd"), ws.Common_GetData());
         }
 
-        [Fact(Skip = "needs WSCzynnosci.GetKategorie (issue 8)")]
+        [Fact]
         public void SzukajTerminow_ZwracaGrupyZBazy()
         {
             sql("update or insert into grupa (nazwa) values ('CGrupa T')");
@@ -259,7 +259,7 @@ namespace KPWeb.Tests
             Assert.DoesNotContain(803, wiersze(sady, "Common.GetInstytucjeWybranegoRegionu").Select(r => (int)r["ID"]));
         }
 
-        [Fact(Skip = "needs WSCzynnosci.GetDaneSzczegolowe, GetIdSadu, GetKategorie, GetOpisy, GetZadania, GetTerminy, GetSprawy (issue 8), WSKontakty.GetFirmy (issue 6)")]
+        [Fact]
         public void DaneSzczegoloweCzynnosci_PracownicyFakIInstytucjeRegionuSadu()
         {
             wstawInstytucje();
