@@ -145,7 +145,7 @@ namespace KPWeb.Tests
             Assert.Contains("<property name=\"Kontakt\" type=\"String\">Nowak</property>", (string)Wartosc("select kon from szukaj where symbol = 'KLIS' and 0 = @id", 0));
         }
 
-        [Fact(Skip = "needs WSCommon.GetPracownicy (issue 5)")]
+        [Fact]
         public void GetDaneSzczegolowe_FormularzZOsobamiOdbiorcamiIWalidacja()
         {
             var ws = Admin();
@@ -180,7 +180,7 @@ namespace KPWeb.Tests
             Assert.Equal(new object[] { "Skrytka 5", "80-001", "Gdańsk" }, new[] { poczta["ULICA"], poczta["KOD"], poczta["MIASTO"] });
         }
 
-        [Fact(Skip = "needs WSCommon.GetPracownicy (issue 5)")]
+        [Fact]
         public void GetDaneSzczegoloweReset_SlownikiNowegoKontaktu()
         {
             var dane = Admin().Kontakty_GetDaneSzczegoloweReset(0);
@@ -229,7 +229,7 @@ namespace KPWeb.Tests
             Assert.Equal(1, ws.Kontakty_GetPrawo(id));
         }
 
-        [Fact(Skip = "needs WSCommon.GetPracownicy (issue 5)")]
+        [Fact]
         public void GetSzukaj_SlownikiFormularzaWyszukiwania()
         {
             var ws = Admin();
