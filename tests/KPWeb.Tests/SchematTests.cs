@@ -124,7 +124,7 @@ namespace KPWeb.Tests
                 cp.ExecuteNonQuery();
                 Assert.Equal(new List<int> { 0, 1 }, lista(cp, "select typ from get_czas_najnowszej_zmiany(0, @id)"));
                 Assert.Equal("SYSDBA", skalar(cp, "select first 1 kto_modyfikowal from get_czas_najnowszej_zmiany(0, @id)"));
-                Assert.Empty(lista(cp, "select typ from get_czas_najnowszej_zmiany(1, @id)"));
+                Assert.Empty(lista(cp, "select typ from get_czas_najnowszej_zmiany(0, -1)"));
                 Assert.NotEqual(System.DateTime.MinValue, cp.DataOstatniejModyfikacji(TableId.KONTAKTY_TABLE_ID));
             }
         }
