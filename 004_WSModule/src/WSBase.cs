@@ -779,7 +779,7 @@ namespace WSModule
                             if (id > 0)
                             {
                                 logger.Trace("szukanie id i ustalanie jego pozycji");
-                                cp.CommandText = "select c.id, " + poleSortowania + " " +
+                                cp.CommandText = "select c.id" + (string.IsNullOrEmpty(poleSortowania) ? "" : ", " + poleSortowania) + " " +
                                     generatorListy.FromQuery(user.PrAdmin > 0, user.Login, cp, user) + generatorListy.WhereQuery(cp, firmyList, sprawyList, true) + orderby;
                                 logger.Trace("4: " + cp.CommandText);
                                 dr = cp.ExecuteReader();

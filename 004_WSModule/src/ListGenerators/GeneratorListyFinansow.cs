@@ -193,7 +193,7 @@ namespace WSModule.ListGenerators
                 FORMA_PLATNOSCI = reader.IsDBNull(reader.GetOrdinal("FORMA")) ? "" : reader.GetString(reader.GetOrdinal("FORMA")),
                 ZATWIERDZONO = reader.GetInt32(reader.GetOrdinal("WYSTAWIONO")) == 1 ? "tak" : "nie",
                 KONTO = reader.IsDBNull(reader.GetOrdinal("KONTO")) ? "" : reader.GetString(reader.GetOrdinal("KONTO")).Trim(),
-                OSTATECZNE = wartoscWyznacznika != "wezwanie" ? "" : (wezw_ostateczne == 0 ? "nie" : "tak"),
+                OSTATECZNE = reader.GetString(reader.GetOrdinal("WYZNACZNIK")).Trim() != "wezwanie" ? "" : (wezw_ostateczne == 0 ? "nie" : "tak"),
                 KLIENT = reader.GetString(reader.GetOrdinal("KLIENT")),
                 KWOTA_PODATEK = reader.GetString(reader.GetOrdinal("KWOTA_PODATEK")),
                 UWAGI = _user.UwagiNaGridach && !reader.IsDBNull(reader.GetOrdinal("UWAGI")) ? reader["UWAGI"] as string : ""
