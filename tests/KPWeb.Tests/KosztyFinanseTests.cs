@@ -275,7 +275,7 @@ namespace KPWeb.Tests
             Assert.Contains(ds.Tables["Koszty.GetRodzaje"].Rows.Cast<DataRow>(), r => (string)r["NAZWA"] == "Poczta");
         }
 
-        [Fact(Skip = "needs WSKontakty.GetFirmy(0, ...) without DOMYSLNA, which Koszty_GetDaneSzczegoloweReset adds itself (issue 6)")]
+        [Fact]
         public void GetDaneSzczegoloweReset_FormularzDlaKlienta()
         {
             var ws = Logowanie.Usluga(admin("FRES"));
