@@ -30,8 +30,8 @@ namespace KPWeb
         public WSKalendarz CreateWSKalendarz() => new WSKalendarz(stanSesji.ConnectionString, stanSesji.User, "", CreateWSDokumentyDms(), stanSesji.dmsAdapter as DmsAdapter);
         public WSZadania CreateWSZadania() => new WSZadania(stanSesji.ConnectionString, stanSesji.User, "", CreateWSDokumentyDms(), stanSesji.dmsAdapter as DmsAdapter);
 
-        /// <summary>Moduł dokumentów bez DMS; null przy licencji DMS.</summary>
-        public WSDokumenty CreateWSDokumenty() => czyLicencjaDms() ? null : new WSDokumenty(stanSesji.ConnectionString, stanSesji.User, "");
+        /// <summary>Moduł dokumentów bez DMS; przy licencji DMS moduł DokumentyDms też z niego czyta (rodzaje, sprawy, koszty, zadania).</summary>
+        public WSDokumenty CreateWSDokumenty() => new WSDokumenty(stanSesji.ConnectionString, stanSesji.User, "");
 
         /// <summary>Moduł dokumentów DMS; null bez licencji DMS albo gdy DMS nie działa (powód w KomunikatDms).</summary>
         public WSDokumentyDms CreateWSDokumentyDms()

@@ -295,8 +295,8 @@ namespace WSModule.Adapters
                     int operationsCount;
 
                     handleDmsSynchronizerResult(dmsGetDocumentOperations(token, docVersionId, userLogin, userLogin.Length, ref v, out operationsCount));
-                    int[] managedArray = new int[operationsCount + 2];
-                    Marshal.Copy(v, managedArray, 0, operationsCount * 3);
+                    int[] managedArray = new int[operationsCount];
+                    Marshal.Copy(v, managedArray, 0, operationsCount);
                     return managedArray.Select(s => (DmsOperation)s).ToList();
                 }
                 catch (Exception e)
@@ -414,8 +414,9 @@ namespace WSModule.Adapters
                     var file = new FileInfo(path);
 
                     //for .doc files needed for word extensions
+                    if (Environment.OSVersion.Platform == PlatformID.Win32NT) {
                     file.GetAccessControl().SetAccessRuleProtection(false, true);
-                    file.GetAccessControl().SetAuditRuleProtection(false, true);
+                    file.GetAccessControl().SetAuditRuleProtection(false, true); }
 
                     handleDmsSynchronizerResult(dmsWrite(token, id, path, path.Length));
                     File.Delete(path);

@@ -1,0 +1,217 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.Specialized;
+using System.Data;
+using System.Linq;
+using System.Text;
+using BO;
+using DAL;
+using WSModule.Factories;
+using Xunit;
+
+namespace KPWeb.Tests
+{
+    /// <summary>
+    /// Moduł DokumentyDms przez KPWebServices z licencją DMS i zastępnikiem klienta DMS (stubs/KPDMSClient),
+    /// który pracuje na tej samej bazie testowej. Dokumenty wersjonowane: id w module to id wersji.
+    /// </summary>
+    [Collection("Baza")]
+    public class DokumentyDmsTests
+    {
+        private readonly BazaTestowa baza;
+
+        public DokumentyDmsTests(BazaTestowa baza)
+        {
+            this.baza = baza;
+        }
+
+        /// <summary>Pracownik z prawem dodawania dokumentów, zalogowany z licencją DMS (DmsAdapter tworzy fabryka).</summary>
+        private StanSesji zaloguj(string login, params (string, object)[] prawa)
+        {
+            var stan = Logowanie.Zaloguj(baza, login, new[] { ("PR_DOKUMENTY", (object)2) }.Concat(prawa).ToArray());
+            stan.Licencja = Logowanie.Licencja(login, "DMS");
+            stan.DmsDziala = true;
+            return stan;
+        }
+
+        private int sql(string polecenie, params (string, object)[] parametry)
+        {
+            using (var cp = new ConnectionProvider(baza.ConnectionString, null))
+            {
+                cp.CommandText = polecenie;
+                foreach (var p in parametry)
+                    cp.AddParameter(p.Item1, p.Item2);
+                var wynik = cp.ExecuteScalar();
+                return wynik is int i ? i : 0;
+            }
+        }
+
+        /// <summary>Klient i sprawa, do której login ma prawo; zwraca id sprawy.</summary>
+        private int sprawa(string nazwa, params string[] loginy)
+        {
+            int idFirmy = sql("select gen_id(gen_firmy, 1) from rdb$database");
+            sql("insert into firmy (id, nazwa, kategoria, firma_obs) values (@id, @n, 'Klient', 1)", ("@id", idFirmy), ("@n", nazwa));
+            int idSprawy = sql("select gen_id(gen_sprawy, 1) from rdb$database");
+            sql("insert into sprawy (id, id_firmy, nazwa, kategoria) values (@id, @f, @n, 'Ogólna')", ("@id", idSprawy), ("@f", idFirmy), ("@n", nazwa));
+            foreach (var login in loginy)
+                sql("insert into prawa_sprawy_os (id_sprawy, osoba, prawo) values (@id, @l, 2)", ("@id", idSprawy), ("@l", login));
+            return idSprawy;
+        }
+
+        private static string[][][] pola(params (string nazwa, string wartosc)[] p)
+        {
+            return p.Select(x => new[] { new[] { x.nazwa }, new[] { x.wartosc }, new[] { "System.String" } }).ToArray();
+        }
+
+        /// <summary>Nowy dokument przez DokumentyDms_Insert; zwraca id pierwszej wersji.</summary>
+        private int nowyDokument(KPWebServices ws, int idSprawy, string nazwa, string rodzaj = "Pismo")
+        {
+            var wynik = ws.DokumentyDms_Insert("", 0, pola(("ID", "0"), ("ID_SPRAWY", idSprawy.ToString()), ("NAZWA", nazwa), ("RODZAJ", rodzaj),
+                ("UWAGI", "uwagi " + nazwa), ("OPIS_WERSJI", "pierwsza")), false, 0, "", new List<int>(), new List<int>(), new List<int>(), new List<int>(),
+                null, null, null, 0, 0, 0);
+            Assert.True((bool)wynik.Rows[0]["UDALO_SIE"]);
+            return (int)wynik.Rows[0]["ID"];
+        }
+
+        private (int head, int stan, int licznik) wersja(int id)
+        {
+            return (sql("select head from dokumenty_wersje where id = @id", ("@id", id)), sql("select stan from dokumenty_wersje where id = @id", ("@id", id)),
+                sql("select licznik_zmian from dokumenty_wersje where id = @id", ("@id", id)));
+        }
+
+        private static byte[] tekst(string s) => Encoding.UTF8.GetBytes(s);
+
+        [Fact]
+        public void Insert_NowyDokumentTworzySerwerDms_PlikZapisanyWracaZNazwa()
+        {
+            var stan = zaloguj("MDA");
+            var ws = Logowanie.Usluga(stan);
+            int idSprawy = sprawa("Sprawa MDA insert", "MDA");
+
+            int idWersji = nowyDokument(ws, idSprawy, "umowa.txt", "Umowa");
+
+            Assert.True(stan.User.DmsSessionId > 0);
+            int idDok = sql("select id_dokumentu from dokumenty_wersje where id = @id", ("@id", idWersji));
+            Assert.Equal(idSprawy, sql("select id_sprawy from dokumenty where id = @id and nazwa = 'umowa.txt' and rodzaj = 'Umowa' and uwagi = 'uwagi umowa.txt' and os_wprowadzajaca = 'MDA'", ("@id", idDok)));
+            Assert.Equal((1, 0, 0), wersja(idWersji));
+            Assert.Equal(2, sql("select prawo from prawa_dokumenty_os where id_dokumentu = @id and osoba = 'MDA'", ("@id", idDok)));
+            Assert.Equal(1, sql("select count(*) from dms_powiadomienia where typ = 'DOCUMENT_CREATE' and id_obiektu = @id and symbol = 'MDA'", ("@id", idDok)));
+
+            // pierwsza treść pustej wersji przez punkt przesyłania plików, potem odczyt
+            Assert.Equal(idWersji, PlikDms.Przyjmij(stan, new NameValueCollection { { "id", idWersji.ToString() } }, tekst("Treść umowy")));
+            var plik = PlikDms.Wyslij(stan, idWersji, out string nazwa);
+            Assert.Equal("Treść umowy", Encoding.UTF8.GetString(plik));
+            Assert.Equal("umowa.txt", nazwa.Trim());
+            // zapisana treść wersji bieżącej się nie zmienia
+            Assert.Throws<WSModule.Adapters.DmsSynchronizerExceptions.DmsSynchronizerFileOperationFailedException>(
+                () => PlikDms.Przyjmij(stan, new NameValueCollection { { "id", idWersji.ToString() } }, tekst("inna")));
+        }
+
+        [Fact]
+        public void NowaWersja_Zapisz_GlowaPrzechodziPoprzedniaHistoryczna()
+        {
+            var stan = zaloguj("MDB");
+            var ws = Logowanie.Usluga(stan);
+            int v1 = nowyDokument(ws, sprawa("Sprawa MDB", "MDB"), "pismo.txt");
+            PlikDms.Przyjmij(stan, new NameValueCollection { { "id", v1.ToString() } }, tekst("wersja 1"));
+
+            var nowa = ws.DokumentyDms_NowaWersja(v1, 0);
+            Assert.True((bool)nowa.Rows[0]["UDALO_SIE"]);
+            int v2 = (int)nowa.Rows[0]["ID"];
+            Assert.NotEqual(v1, v2);
+            Assert.Equal((1, 1, 1), wersja(v2));
+            Assert.Equal(0, wersja(v1).head);
+            Assert.Equal("wersja 1", Encoding.UTF8.GetString(PlikDms.Wyslij(stan, v2, out _)));
+
+            PlikDms.Przyjmij(stan, new NameValueCollection { { "id", v2.ToString() } }, tekst("wersja 2"));
+            var zapis = ws.DokumentyDms_ZapiszWersje(v2, "pismo2.txt", "poprawki", null, 1);
+            Assert.True((bool)zapis.Rows[0]["UDALO_SIE"]);
+            Assert.Equal(v2, (int)zapis.Rows[0]["ID"]);
+            Assert.Equal("Bieżący", zapis.Rows[0]["STAN_OPIS"]);
+            Assert.Equal((1, 0, 2), wersja(v2));
+            Assert.Equal((0, 4), (wersja(v1).head, wersja(v1).stan));
+            Assert.Equal(1, sql("select count(*) from dokumenty_wersje where id = @id and nazwa = 'pismo2.txt' and opis = 'poprawki'", ("@id", v2)));
+            Assert.Equal("wersja 1", Encoding.UTF8.GetString(PlikDms.Wyslij(stan, v1, out _)));
+            Assert.Equal("wersja 2", Encoding.UTF8.GetString(PlikDms.Wyslij(stan, v2, out _)));
+
+            // nieaktualny licznik zmian: odmowa bez zmiany stanu
+            var stary = ws.DokumentyDms_NowaWersja(v2, 1);
+            Assert.False((bool)stary.Rows[0]["UDALO_SIE"]);
+            Assert.Equal(2, sql("select count(*) from dokumenty_wersje where id_dokumentu = (select id_dokumentu from dokumenty_wersje where id = @id)", ("@id", v2)));
+
+            // nowa wersja z historycznej staje się bieżącą po zapisie, a dotychczasowa bieżąca historyczną
+            var zHistorycznej = ws.DokumentyDms_NowaWersjaZHistorycznej(v1, "pismo.txt", "powrót", null, 0);
+            int v3 = (int)zHistorycznej.Rows[0]["ID"];
+            Assert.Equal((1, 1), (wersja(v3).head, wersja(v3).stan));
+            Assert.Equal("wersja 1", Encoding.UTF8.GetString(PlikDms.Wyslij(stan, v3, out _)));
+            ws.DokumentyDms_ZapiszWersje(v3, "pismo.txt", "powrót", null, 1);
+            Assert.Equal((0, 4), (wersja(v2).head, wersja(v2).stan));
+        }
+
+        [Fact]
+        public void AnulujWersje_PrzywracaPoprzedniaJakoBiezaca()
+        {
+            var stan = zaloguj("MDC");
+            var ws = Logowanie.Usluga(stan);
+            int v1 = nowyDokument(ws, sprawa("Sprawa MDC", "MDC"), "anulowana.txt");
+            int v2 = (int)ws.DokumentyDms_NowaWersja(v1, 0).Rows[0]["ID"];
+
+            var wynik = ws.DokumentyDms_AnulujWersje(v2, "anulowana.txt", "", null, 1);
+
+            Assert.True((bool)wynik.Rows[0]["UDALO_SIE"]);
+            Assert.Equal(v1, (int)wynik.Rows[0]["ID"]);
+            Assert.Equal((1, 0), (wersja(v1).head, wersja(v1).stan));
+            Assert.Equal((0, 16), (wersja(v2).head, wersja(v2).stan));
+        }
+
+        [Fact]
+        public void Finalna_UtworzIAnuluj_WFinalnejNieMaNowejWersji()
+        {
+            var stan = zaloguj("MDD");
+            var ws = Logowanie.Usluga(stan);
+            int v1 = nowyDokument(ws, sprawa("Sprawa MDD", "MDD"), "finalna.txt");
+
+            Assert.True((bool)ws.DokumentyDms_UtworzFinalna(v1, 0).Rows[0]["UDALO_SIE"]);
+            Assert.Equal(2, wersja(v1).stan);
+
+            var odmowa = ws.DokumentyDms_NowaWersja(v1, 1);
+            Assert.False((bool)odmowa.Rows[0]["UDALO_SIE"]);
+            Assert.Equal("Operacja niedostępna w obecnym stanie dokumentu.", odmowa.Rows[0]["KOMUNIKAT"]);
+
+            var anuluj = ws.DokumentyDms_AnulujFinalna(v1, 1);
+            Assert.True((bool)anuluj.Rows[0]["UDALO_SIE"]);
+            Assert.Equal((0, 2), ((int)anuluj.Rows[0]["STAN"], (int)anuluj.Rows[0]["LICZNIK_ZMIAN"]));
+            Assert.Equal(0, wersja(v1).stan);
+        }
+
+        [Fact]
+        public void Usun_DoKoszaIPrzywroc_CudzegoUsunieciaNiePrzywraca_CalkowiteKasuje()
+        {
+            var stanA = zaloguj("MDE");
+            var stanB = zaloguj("MDF");
+            var wsA = Logowanie.Usluga(stanA);
+            var wsB = Logowanie.Usluga(stanB);
+            int idSprawy = sprawa("Sprawa MDE", "MDE", "MDF");
+            int v1 = nowyDokument(wsA, idSprawy, "kosz.txt");
+            int idDok = sql("select id_dokumentu from dokumenty_wersje where id = @id", ("@id", v1));
+            sql("insert into prawa_dokumenty_os (id_dokumentu, osoba, prawo) values (@id, 'MDF', 2)", ("@id", idDok));
+
+            // B usuwa do kosza (przez id dokumentu głównego); A nie może przywrócić cudzego usunięcia
+            Assert.Empty(wsB.DokumentyDms_UsunDokument(new[] { idDok }, false, false));
+            Assert.Equal(1, sql("select count(*) from dokumenty where id = @id and usuniety = 1 and os_usuwajaca = 'MDF'", ("@id", idDok)));
+            var odmowa = wsA.DokumentyDms_PrzywrocDokumenty(new[] { v1 });
+            Assert.Equal("Nie można przywrócić pliku 'kosz.txt', który został usunięty przez innego użytkownika: MDF.", Assert.Single(odmowa));
+            Assert.Equal(1, sql("select usuniety from dokumenty where id = @id", ("@id", idDok)));
+
+            Assert.Empty(wsB.DokumentyDms_PrzywrocDokumenty(new[] { v1 }));
+            Assert.Equal(0, sql("select usuniety from dokumenty where id = @id", ("@id", idDok)));
+
+            // całkowite usunięcie tylko z kosza
+            Assert.Single(wsA.DokumentyDms_UsunDokument(new[] { v1 }, true, true));
+            Assert.Empty(wsA.DokumentyDms_UsunDokument(new[] { v1 }, false, true));
+            Assert.Empty(wsA.DokumentyDms_UsunDokument(new[] { v1 }, true, true));
+            Assert.Equal(0, sql("select count(*) from dokumenty where id = @id", ("@id", idDok)));
+            Assert.Equal(0, sql("select count(*) from dokumenty_wersje where id = @id", ("@id", v1)));
+        }
+    }
+}
