@@ -424,7 +424,7 @@ namespace WSModule
                     biblioteka.Rows.Add(idSprawyNieprzypisanej, "Biblioteka", true);
                     return biblioteka;
                 }
-                if (user.JestKlientem)
+                if (user.JestKlientem || user.PrAdmin > 0 || user.PrSprawyAdmin > 0)
                     cp.CommandText = "select s.id, s.nazwa from sprawy s where s.id_firmy = @idFirmy and (s.zakonczona = 0 or s.id = @idSprawy) order by s.nazwa";
                 else
                 {
@@ -486,12 +486,13 @@ namespace WSModule
             }
         }
 
-        /// <summary>Czynność, do której nowy dokument będzie dołączony.</summary>
+        /// <summary>Czynność, do której nowy dokument będzie dołączony (jak Czynnosci.GetCzynnosciDokumentu).</summary>
         public DataTable GetCzynnosc(int idCzynnosci)
         {
             using (var cp = CreateConnectionProvider())
             {
-                cp.CommandText = "select c.ID, c.OPIS, c.DATA_WYKONANIA as DATA_WYKONANIA_DT, c.OS_WYKONUJACA, c.KATEGORIA from czynnosci c where c.id = @idCzynnosci";
+                cp.CommandText = "select c.ID, c.OPIS_WYKONANIA, c.CZAS, c.OS_WYKONUJACA, c.DATA_WYKONANIA as DATA_WYKONANIA_DT, c.ID_KPIR, c.OBCIAZYC, kc.KOLOR " +
+                    "from czynnosci c join kategorie_czynnosci kc on c.kategoria = kc.nazwa where c.id = @idCzynnosci";
                 if (!user.JestKlientem && user.PrAdmin <= 0 && user.PrCzynnosciAdmin <= 0)
                 {
                     cp.CommandText += " and c.id in (select id_czynnosci from prawa_czynnosci(1, @login))";
@@ -500,9 +501,15 @@ namespace WSModule
                 cp.AddParameter("@idCzynnosci", idCzynnosci);
                 var tabela = cp.GetDataTable("Czynnosci.GetCzynnosciDokumentu");
                 tabela.Columns.Add("DATA_WYKONANIA", typeof(string));
+                tabela.Columns.Add("KOLOR_CZCIONKI", typeof(string));
                 foreach (DataRow wiersz in tabela.Rows)
-                    wiersz["DATA_WYKONANIA"] = wiersz["DATA_WYKONANIA_DT"] is DateTime data ? data.ToString(maskaDaty) : "";
+                {
+                    wiersz["DATA_WYKONANIA"] = ((DateTime)wiersz["DATA_WYKONANIA_DT"]).ToString(maskaDaty);
+                    wiersz["KOLOR_CZCIONKI"] = wiersz.IsNull("ID_KPIR") && (int)wiersz["OBCIAZYC"] == 1 ? BOColor.czarny : BOColor.szary;
+                }
                 tabela.Columns.Remove("DATA_WYKONANIA_DT");
+                tabela.Columns.Remove("ID_KPIR");
+                tabela.Columns.Remove("OBCIAZYC");
                 tabela.AcceptChanges();
                 return tabela;
             }

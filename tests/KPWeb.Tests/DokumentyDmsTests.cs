@@ -28,7 +28,7 @@ namespace KPWeb.Tests
         /// <summary>Pracownik z prawem dodawania dokumentów, zalogowany z licencją DMS (DmsAdapter tworzy fabryka).</summary>
         private StanSesji zaloguj(string login, params (string, object)[] prawa)
         {
-            var stan = Logowanie.Zaloguj(baza, login, new[] { ("PR_DOKUMENTY", (object)2) }.Concat(prawa).ToArray());
+            var stan = Logowanie.Zaloguj(baza, login, prawa.Any(p => p.Item1 == "PR_DOKUMENTY") ? prawa : new[] { ("PR_DOKUMENTY", (object)2) }.Concat(prawa).ToArray());
             stan.Licencja = Logowanie.Licencja(login, "DMS");
             stan.DmsDziala = true;
             return stan;
@@ -212,6 +212,148 @@ namespace KPWeb.Tests
             Assert.Empty(wsA.DokumentyDms_UsunDokument(new[] { v1 }, true, true));
             Assert.Equal(0, sql("select count(*) from dokumenty where id = @id", ("@id", idDok)));
             Assert.Equal(0, sql("select count(*) from dokumenty_wersje where id = @id", ("@id", v1)));
+        }
+
+        private DataTable lista(KPWebServices ws, int idSprawy, string pole, bool rosnaco, string kategoria = "")
+        {
+            var wynik = ws.DokumentyDms_GetLista("0", new int[0], new[] { idSprawy }, null, 1, 50, pole, rosnaco, "", "", "", kategoria, "", "", "", "", "", "", "",
+                -1, "", "", "", -1, true);
+            return wynik.Tables["DokumentyDms.GetLista"];
+        }
+
+        [Fact]
+        public void GetLista_FiltrISortowanie_PelnotekstoweZawezaIWylaczeniePrzywraca()
+        {
+            var stan = zaloguj("MDG");
+            var ws = Logowanie.Usluga(stan);
+            int idSprawy = sprawa("Sprawa MDG", "MDG");
+            int vRaport = nowyDokument(ws, idSprawy, "raport roczny.txt");
+            nowyDokument(ws, idSprawy, "zalacznik.txt", "Umowa");
+            int vTresc = nowyDokument(ws, idSprawy, "aneks.txt", "Umowa");
+            PlikDms.Przyjmij(stan, new NameValueCollection { { "id", vTresc.ToString() } }, tekst("w treści jest słowo Tajnehaslo"));
+
+            var wszystkie = lista(ws, idSprawy, "NAZWA", false);
+            Assert.Equal(new[] { "zalacznik.txt", "raport roczny.txt", "aneks.txt" }, wszystkie.AsEnumerable().Select(r => r.Field<string>("NAZWA")));
+            var pierwszy = wszystkie.AsEnumerable().Single(r => r.Field<string>("NAZWA") == "raport roczny.txt");
+            Assert.Equal((vRaport.ToString(), "Bieżący", "Sprawa MDG"), (pierwszy.Field<string>("ID"), pierwszy.Field<string>("STATUS"), pierwszy.Field<string>("NAZWA_SPRAWY")));
+            Assert.Equal(new[] { "aneks.txt", "zalacznik.txt" }, lista(ws, idSprawy, "NAZWA", true, "Umowa").AsEnumerable().Select(r => r.Field<string>("NAZWA")));
+
+            ws.DokumentyDms_FullTextSearch("ROCZNY");
+            Assert.Equal(new[] { "raport roczny.txt" }, lista(ws, idSprawy, "NAZWA", true).AsEnumerable().Select(r => r.Field<string>("NAZWA")));
+            ws.DokumentyDms_FullTextSearch("tajnehaslo");
+            Assert.Equal(new[] { "aneks.txt" }, lista(ws, idSprawy, "NAZWA", true).AsEnumerable().Select(r => r.Field<string>("NAZWA")));
+
+            ws.DokumentyDms_ClearFullTextSearch();
+            Assert.Equal(3, lista(ws, idSprawy, "NAZWA", true).Rows.Count);
+            Assert.Equal(0, sql("select count(*) from dms_wyszukiwanie where symbol = 'MDG'"));
+        }
+
+        [Fact]
+        public void GetDaneSzczegolowe_PoPobraniuNowegoPliku_WersjeOperacjeIKopia()
+        {
+            var stan = zaloguj("MDH", ("PR_FIRMY_ADMIN", 1));
+            var ws = Logowanie.Usluga(stan);
+            int idSprawy = sprawa("Sprawa MDH", "MDH");
+
+            int idWersji = PlikDms.Przyjmij(stan, new NameValueCollection { { "idSprawy", idSprawy.ToString() }, { "nazwa", "notatka.txt" }, { "rodzaj", "Pismo" } },
+                tekst("notatka"));
+            var ds = ws.DokumentyDms_GetDaneSzczegolowePoPobraniu(0);
+
+            Assert.Equal(0, stan.DmsNoweIdDokumentu);
+            var dane = ds.Tables["DokumentyDms.GetDaneSzczegolowe"].Rows[0];
+            Assert.Equal((idWersji, "notatka.txt", "Bieżący", true), ((int)dane["ID"], (string)dane["NAZWA"], (string)dane["STAN_OPIS"], (bool)dane["CZY_EDYTOWALNY"]));
+            Assert.Equal("DMS_CREATE_NEW_VERSION,DMS_CREATE_NEW_VERSION_CHECKOUT,DMS_CREATE_FINAL_VERSION,DMS_DELETE", dane["OPERACJE"]);
+            Assert.Equal(idSprawy, (int)ds.Tables["Dokumenty.GetSprawy"].Select("DOMYSLNA = true")[0]["ID"]);
+            Assert.Single(ds.Tables["DokumentyDms.GetWersje"].Rows);
+            int idDok = (int)dane["ID_DOKUMENTU"];
+            Assert.Equal(idWersji, (int)ws.DokumentyDms_GetDaneSzczegolowe(idDok, true).Tables[0].Rows[0]["ID"]);
+
+            var kopia = ws.DokumentyDms_GetDaneSzczegoloweKopiuj(idWersji).Tables["DokumentyDms.GetDaneSzczegolowe"].Rows[0];
+            Assert.Equal((0, 1, idWersji), ((int)kopia["ID"], (int)kopia["STAN"], (int)kopia["idDokumentuZrodlowego"]));
+            var wynik = ws.DokumentyDms_Insert("", 0, pola(("ID", "0"), ("ID_SPRAWY", idSprawy.ToString()), ("NAZWA", "kopia.txt"), ("RODZAJ", "Pismo")), false,
+                idWersji, "", null, null, null, null, null, null, null, 0, 0, 1);
+            Assert.Equal("notatka", Encoding.UTF8.GetString(PlikDms.Wyslij(stan, (int)wynik.Rows[0]["ID"], out _)));
+
+            // bez prawa do dokumentu
+            var obcy = Logowanie.Usluga(zaloguj("MDI"));
+            Assert.Equal("50079", Assert.Throws<BOException>(() => obcy.DokumentyDms_GetDaneSzczegolowe(idWersji, false)).Kod);
+        }
+
+        [Fact]
+        public void Insert_ZmianaIstniejacego_PolaIPowiazania_NieaktualnyLicznikIBrakPrawaOdrzucone()
+        {
+            var stan = zaloguj("MDJ");
+            var ws = Logowanie.Usluga(stan);
+            int idSprawy = sprawa("Sprawa MDJ", "MDJ");
+            int v1 = nowyDokument(ws, idSprawy, "zmiana.txt");
+            int idDok = sql("select id_dokumentu from dokumenty_wersje where id = @id", ("@id", v1));
+            int idKosztu = sql("select gen_id(gen_koszty, 1) from rdb$database");
+            sql("insert into koszty (id, id_sprawy, opis, rodzaj, data, osoba_wpr, kwota) values (@id, @s, 'opłata', 'Inny', current_date, 'MDJ', 100)", ("@id", idKosztu), ("@s", idSprawy));
+
+            var zmiana = ws.DokumentyDms_Insert("", v1, pola(("ID", v1.ToString()), ("ID_SPRAWY", idSprawy.ToString()), ("NAZWA", "inna.txt"), ("RODZAJ", "Umowa"),
+                ("UWAGI", "nowe uwagi"), ("OPIS_WERSJI", "opis wersji")), false, 0, "", null, null, new List<int> { idKosztu }, null, null, null, null, 1, 0, 0);
+
+            Assert.True((bool)zmiana.Rows[0]["UDALO_SIE"]);
+            Assert.Equal((v1, idDok), ((int)zmiana.Rows[0]["ID"], (int)zmiana.Rows[0]["ID_DOKUMENTU"]));
+            Assert.Equal(1, sql("select count(*) from dokumenty where id = @id and nazwa = 'zmiana.txt' and rodzaj = 'Umowa' and uwagi = 'nowe uwagi'", ("@id", idDok)));
+            Assert.Equal(1, sql("select count(*) from dokumenty_wersje where id = @id and opis = 'opis wersji' and licznik_zmian = 1", ("@id", v1)));
+            Assert.Equal(idKosztu, sql("select id_koszty from dokumenty_koszty where id_dokumenty = @id", ("@id", idDok)));
+
+            var nieaktualny = ws.DokumentyDms_Insert("", v1, pola(("ID", v1.ToString()), ("UWAGI", "stare")), false, 0, "", null, null, null, null, null, null, null, 1, 0, 0);
+            Assert.False((bool)nieaktualny.Rows[0]["UDALO_SIE"]);
+            Assert.Equal(1, sql("select count(*) from dokumenty where id = @id and uwagi = 'nowe uwagi'", ("@id", idDok)));
+
+            var bezPrawa = Logowanie.Usluga(zaloguj("MDK"));
+            Assert.Equal("50005", Assert.Throws<BOException>(() => bezPrawa.DokumentyDms_Insert("", v1, pola(("ID", v1.ToString()), ("UWAGI", "x")), true, 0, "",
+                null, null, null, null, null, null, null, 1, 1, 0)).Kod);
+            var tylkoOdczyt = Logowanie.Usluga(zaloguj("MDL", ("PR_DOKUMENTY", 1)));
+            Assert.Equal("50068", Assert.Throws<BOException>(() => nowyDokument(tylkoOdczyt, idSprawy, "nie.txt")).Kod);
+        }
+
+        [Fact]
+        public void GetDaneSzczegoloweReset_FormularzNowegoZKosztemICzynnoscia_TylkoZPrawemDodawania()
+        {
+            var stan = zaloguj("MDM", ("PR_ADMIN", 1));
+            var ws = Logowanie.Usluga(stan);
+            int idSprawy = sprawa("Sprawa MDM");
+            int idFirmy = sql("select id_firmy from sprawy where id = @id", ("@id", idSprawy));
+            int idKosztu = sql("select gen_id(gen_koszty, 1) from rdb$database");
+            sql("insert into koszty (id, id_sprawy, opis, rodzaj, data, osoba_wpr, kwota) values (@id, @s, 'dojazd', 'Dojazd', '2024-03-01', 'MDM', 50)", ("@id", idKosztu), ("@s", idSprawy));
+            int idCzynnosci = sql("select gen_id(gen_czynnosci, 1) from rdb$database");
+            sql("insert into czynnosci (id, id_sprawy, data_wykonania, kategoria, os_wykonujaca, opis_wykonania) values (@id, @s, '2024-03-02 10:00', 'Telefon', 'MDM', 'rozmowa')",
+                ("@id", idCzynnosci), ("@s", idSprawy));
+
+            var ds = ws.DokumentyDms_GetDaneSzczegoloweResetKosztu(idFirmy, idKosztu);
+            Assert.Equal(stan.User.Nazwa, ds.Tables["DokumentyDms.GetReset"].Rows[0]["OS_WPROWADZAJACA"]);
+            Assert.Equal(idSprawy, (int)ds.Tables["DokumentyDms.GetSprawy"].Select("DOMYSLNA = true")[0]["ID"]);
+            Assert.Contains("Pismo", ds.Tables["DokumentyDms.GetKategorie"].AsEnumerable().Select(r => r.Field<string>("ID")));
+            Assert.Equal(("dojazd", "2024-03-01"), ((string)ds.Tables["Dokumenty.GetKoszty"].Rows[0]["OPIS"], (string)ds.Tables["Dokumenty.GetKoszty"].Rows[0]["DATA"]));
+            var czynnosc = ws.DokumentyDms_GetDaneSzczegoloweResetCzynnosci(idFirmy, idCzynnosci).Tables["Czynnosci.GetCzynnosciDokumentu"].Rows[0];
+            Assert.Equal((idCzynnosci, "rozmowa"), ((int)czynnosc["ID"], (string)czynnosc["OPIS_WYKONANIA"]));
+
+            var odczyt = Logowanie.Usluga(zaloguj("MDN", ("PR_DOKUMENTY", 1)));
+            Assert.Equal("50068", Assert.Throws<BOException>(() => odczyt.DokumentyDms_GetDaneSzczegoloweReset(idFirmy)).Kod);
+        }
+
+        [Fact]
+        public void GetSzukaj_GetSprawy_Szablony_SlownikiIListyWyboru()
+        {
+            var ws = Logowanie.Usluga(zaloguj("MDO"));
+            int idSprawy = sprawa("Sprawa MDO", "MDO");
+            int idFirmy = sql("select id_firmy from sprawy where id = @id", ("@id", idSprawy));
+            sql("update or insert into szablony_dok (nazwa, opis, lokalizacja) values ('Pełnomocnictwo', 'wzór', '/szablony/')");
+
+            var szukaj = ws.DokumentyDms_GetSzukaj();
+            Assert.Contains("MDO", szukaj.Tables["Common.GetPracownicy"].AsEnumerable().Select(r => r.Field<string>("ID").Trim()));
+            Assert.Contains("Umowa", szukaj.Tables["Dokumenty.GetRodzaje"].AsEnumerable().Select(r => r.Field<string>("ID")));
+
+            var sprawy = ws.DokumentyDms_GetSprawy(idFirmy, idSprawy);
+            Assert.Equal((idSprawy, "Sprawa MDO", true), ((int)sprawy.Rows[0]["ID"], (string)sprawy.Rows[0]["NAZWA"], (bool)sprawy.Rows[0]["DOMYSLNA"]));
+            var biblioteka = ws.DokumentyDms_GetSprawy(sql("select id from firmy where nazwa = '!@nieprzypisany@!'"), 0);
+            Assert.Equal("Biblioteka", biblioteka.Rows[0]["NAZWA"]);
+
+            var szablon = ws.DokumentyDms_ListaSzablonowDokumentow().Select("ID = 'Pełnomocnictwo'");
+            Assert.Equal("wzór", Assert.Single(szablon)["OPIS"]);
         }
     }
 }
