@@ -54,9 +54,9 @@ namespace KPWeb
             catch (BOException ex)
             {
                 odpowiedz.Clear();
-                odpowiedz.StatusCode = ex.Kod == "80001" ? 401 : 403;
+                odpowiedz.StatusCode = 403;
                 odpowiedz.ContentType = "text/plain";
-                odpowiedz.Write(ex.Kod + " " + ex.Message);
+                odpowiedz.Write(ex.Kod + " " + ex.Klient);
             }
         }
 

@@ -246,6 +246,11 @@ namespace KPWeb.Tests
             ws.DokumentyDms_ClearFullTextSearch();
             Assert.Equal(3, lista(ws, idSprawy, "NAZWA", true).Rows.Count);
             Assert.Equal(0, sql("select count(*) from dms_wyszukiwanie where symbol = 'MDG'"));
+
+            // wylogowanie z DMS (Common_Wyloguj) kończy token sesji
+            new WSObjectFactory(stan).CreateWSDokumentyDms().Wyloguj();
+            Assert.Equal(-1, stan.User.DmsSessionId);
+            Assert.Throws<WSModule.Adapters.DmsSynchronizerExceptions.DmsSynchronizerInvalidTokenException>(() => ws.DokumentyDms_FullTextSearch("raport"));
         }
 
         [Fact]
@@ -351,6 +356,9 @@ namespace KPWeb.Tests
             Assert.Equal((idSprawy, "Sprawa MDO", true), ((int)sprawy.Rows[0]["ID"], (string)sprawy.Rows[0]["NAZWA"], (bool)sprawy.Rows[0]["DOMYSLNA"]));
             var biblioteka = ws.DokumentyDms_GetSprawy(sql("select id from firmy where nazwa = '!@nieprzypisany@!'"), 0);
             Assert.Equal("Biblioteka", biblioteka.Rows[0]["NAZWA"]);
+
+            var konfiguracja = ws.Common_GetKonfiguracjeModulow().Tables["DokumentyDms.GetKonfiguracja"];
+            Assert.Equal(1, konfiguracja.Select("NAZWA = 'OPIS_WERSJI' and WYSYLAJ = true").Length);
 
             var szablon = ws.DokumentyDms_ListaSzablonowDokumentow().Select("ID = 'Pełnomocnictwo'");
             Assert.Equal("wzór", Assert.Single(szablon)["OPIS"]);
