@@ -38,6 +38,11 @@ namespace KPWeb.Tests
         /// <summary>Pierwsza kolumna zapytania o rekord @id jako tekst.</summary>
         private string Pole(string zapytanie, int id) => Sql(zapytanie, ("@id", id))?.ToString().Trim();
 
+        private int Szablon(string szablon)
+        {
+            return (int)Sql("insert into kategorie_spraw_pola (id, szablon) values ((select coalesce(max(id), 0) + 1 from kategorie_spraw_pola), @s) returning id", ("@s", szablon));
+        }
+
         private int Firma(string nazwa, string kategoria = "Klient")
         {
             return (int)Sql("insert into firmy (id, nazwa, nazwa_pelna, kategoria, firma_obs, ulica, kod, miasto) values (gen_id(gen_firmy, 1), @n, @n, @k, 1, 'Prosta 1', '00-001', 'Warszawa') returning id",
@@ -275,8 +280,7 @@ namespace KPWeb.Tests
             }
 
             // pola dodatkowe kategorii z szablonem: odnośnik do nieistniejącej czynności wyczyszczony
-            Sql("insert into kategorie_spraw_pola (id, szablon) values (902, '<CaseFieldsTemplate/>')");
-            Sql("insert into kategorie_spraw (nazwa, id_pola) values ('S-KatPola', 902)");
+            Sql("insert into kategorie_spraw (nazwa, id_pola) values ('S-KatPola', @p)", ("@p", Szablon("<CaseFieldsTemplate/>")));
             var zPolami = (int)Zapisz(ws, 0, f, "Z polami", new string[0][][], new string[0], "S-KatPola", null, 0, "",
                 ("POLA_DANE", "<CaseFieldsValues><Val id=\"1\" type=\"date_activity\" idmodule=\"999999\">45000</Val></CaseFieldsValues>")).Tables["Sprawy.Insert"].Rows[0]["ID"];
             var pola = ws.Sprawy_GetDaneSzczegolowe(zPolami).Tables["Sprawy.GetDaneSzczegolowe"].Rows[0];
@@ -348,8 +352,7 @@ namespace KPWeb.Tests
         {
             var ws = Admin();
             int f = Firma("S-Slowniki");
-            Sql("insert into kategorie_spraw_pola (id, szablon) values (901, '<CaseFieldsTemplate/>')");
-            Sql("insert into kategorie_spraw (nazwa, typ, id_pola, kolor) values ('S-Kat', 0, 901, 0)");
+            Sql("insert into kategorie_spraw (nazwa, id_pola) values ('S-Kat', @p)", ("@p", Szablon("<CaseFieldsTemplate/>")));
             Sql("insert into etapy_spraw (kategoria, nazwa) values ('S-Kat', 'Etap 1')");
             Sql("insert into etapy_spraw (kategoria, nazwa) values ('S-Kat', 'Etap 2')");
             int otwarta = (int)Zapisz(ws, 0, f, "Otwarta", new[] { Uczestnik("S-Strona słownik", 0), Uczestnik("S-Sąd słownik", 1, "S 1/24") }, new string[0],
