@@ -1444,7 +1444,7 @@ namespace WSModule
                                     else
                                         daneKalendarza["DATA_PRZYPOMNIENIA"] = null;
 
-                                    daneKalendarza["ZAKRES_PRZYPOMNIENIA"] = roznicaPrzyp.Minutes.ToString();
+                                    daneKalendarza["ZAKRES_PRZYPOMNIENIA"] = val.ToString();
 
                                     if (!nowy && id_old == int.Parse(daneKalendarza["ID"]) && dmsAdapter != null && checkIfShouldCreateUpdateAlert(cp, daneTerminu))
                                     {

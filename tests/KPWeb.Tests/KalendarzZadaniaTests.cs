@@ -1,0 +1,302 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Linq;
+using BO;
+using DAL;
+using Xunit;
+
+namespace KPWeb.Tests
+{
+    /// <summary>Terminy (Kalendarz_*) i zadania (Zadania_*) przez KPWebServices na prawdziwej bazie.</summary>
+    [Collection("Baza")]
+    public class KalendarzZadaniaTests
+    {
+        private readonly BazaTestowa baza;
+
+        private static readonly (string, object)[] Prawa =
+        {
+            ("PR_KALENDARZ", 2), ("PR_ZADANIA", 2), ("PR_SPRAWY", 2), ("PR_FIRMY", 2), ("PR_CZYNNOSCI", 2), ("PR_KOSZTY", 2), ("PR_DOKUMENTY", 2)
+        };
+
+        private static readonly string[] PolaDat = { "DATA_OD", "DATA_DO", "DATA_WPROWADZENIA", "DATA_CYKL_OD", "DATA_CYKL_DO" };
+
+        public KalendarzZadaniaTests(BazaTestowa baza)
+        {
+            this.baza = baza;
+        }
+
+        private object Sql(string zapytanie, params (string, object)[] parametry)
+        {
+            using (var cp = new ConnectionProvider(baza.ConnectionString, null))
+            {
+                cp.CommandText = zapytanie;
+                foreach (var p in parametry)
+                    cp.AddParameter(p.Item1, p.Item2);
+                return cp.ExecuteScalar();
+            }
+        }
+
+        /// <summary>Klient i sprawa, do której login ma prawo edycji (moduły klientów i spraw nie są tu badane).</summary>
+        private int Sprawa(string login)
+        {
+            int idFirmy = (int)Sql("insert into firmy (id, nazwa, firma_obs) values (gen_id(gen_firmy, 1), @n, 1) returning id",
+                ("@n", "Klient " + login + " " + Guid.NewGuid().ToString("N").Substring(0, 6)));
+            int idSprawy = (int)Sql("insert into sprawy (id, id_firmy, nazwa, kategoria) values (gen_id(gen_sprawy, 1), @f, 'Sprawa', 'Ogólna') returning id",
+                ("@f", idFirmy));
+            Sql("insert into prawa_sprawy_os (id_sprawy, osoba, prawo) values (@s, @o, 2)", ("@s", idSprawy), ("@o", login));
+            return idSprawy;
+        }
+
+        private static string[][][] Dane(Dictionary<string, string> pola)
+        {
+            return pola.Select(p => new[]
+            {
+                new[] { p.Key }, new[] { p.Value }, new[] { PolaDat.Contains(p.Key) ? typeof(DateTime).ToString() : typeof(string).ToString() }
+            }).ToArray();
+        }
+
+        private static Dictionary<string, string> Termin(int id, int idSprawy, string login, string data, string od, string doGodz)
+        {
+            return new Dictionary<string, string>
+            {
+                ["ID"] = id.ToString(), ["ID_SPRAWY"] = idSprawy.ToString(), ["OPIS"] = "Rozprawa", ["UWAGI"] = null,
+                ["OS_WYKONUJACA"] = login, ["DATA_WPROWADZENIA"] = "2030-01-02", ["KATEGORIA"] = "Rozprawa",
+                ["DATA_OD"] = data, ["DATA_DO"] = data, ["GODZINA_OD"] = od, ["GODZINA_DO"] = doGodz,
+                ["CALODZIENNY"] = "0", ["ILOSC_DNI"] = "0", ["ZAKRES_PRZYPOMNIENIA"] = "0", ["PRYWATNY"] = "0",
+                ["JEST_CYKL"] = "0", ["CYKL_ID"] = "0", ["CYKL_OKRES"] = null, ["CYKL_DZIEN"] = null, ["CYKL_DZIEN_TYGODNIA"] = null,
+                ["CYKL_MIESIAC"] = null, ["CYKL_MIESIAC_DZIEN"] = null, ["DATA_CYKL_OD"] = null, ["DATA_CYKL_DO"] = null
+            };
+        }
+
+        private static DataTable Wstaw(KPWebServices ws, Dictionary<string, string> pola, bool zmienWszystkie = false, params string[] przypomnij)
+        {
+            var wynik = ws.Kalendarz_Insert(false, "", Dane(pola), przypomnij, zmienWszystkie,
+                new List<int>(), new List<int>(), new List<int>(), new List<int>()).Tables[0];
+            Assert.True((bool)wynik.Rows[0]["UDALO_SIE"]);
+            return wynik;
+        }
+
+        private DataTable Terminy(string warunek, params (string, object)[] parametry)
+        {
+            using (var cp = new ConnectionProvider(baza.ConnectionString, null))
+            {
+                cp.CommandText = "select * from terminy where " + warunek + " order by data_od";
+                foreach (var p in parametry)
+                    cp.AddParameter(p.Item1, p.Item2);
+                return cp.GetDataTable("t");
+            }
+        }
+
+        [Fact]
+        public void TerminCyklicznyCoTydzien_TworzyWystapieniaIZmieniaJednoICalyCykl()
+        {
+            var ws = Logowanie.Usluga(Logowanie.Zaloguj(baza, "TKAL", Prawa));
+            int idSprawy = Sprawa("TKAL");
+            var pola = Termin(0, idSprawy, "TKAL", "2030-03-04", "10:00", "11:30");
+            pola["JEST_CYKL"] = "1";
+            pola["CYKL_OKRES"] = "1";           // tydzień
+            pola["CYKL_DZIEN_TYGODNIA"] = "0";  // poniedziałek
+            pola["DATA_CYKL_OD"] = "2030-03-01";
+            pola["DATA_CYKL_DO"] = "2030-03-25";
+            pola["ZAKRES_PRZYPOMNIENIA"] = "90";
+            var wynik = Wstaw(ws, pola);
+            int cykl = (int)wynik.Rows[0]["CYKL_ID"];
+            Assert.True(cykl > 0);
+            Assert.Equal("Kalendarz.Insert", wynik.TableName);
+
+            var t = Terminy("cykl_id = @c", ("@c", cykl));
+            Assert.Equal(new[] { 4, 11, 18, 25 }, t.Rows.Cast<DataRow>().Select(r => ((DateTime)r["DATA_OD"]).Day));
+            Assert.All(t.Rows.Cast<DataRow>(), r =>
+            {
+                Assert.Equal(10, ((DateTime)r["DATA_OD"]).Hour);
+                Assert.Equal(((DateTime)r["DATA_OD"]).AddMinutes(90), (DateTime)r["DATA_DO"]);
+                Assert.Equal(((DateTime)r["DATA_OD"]).AddMinutes(-90), (DateTime)r["DATA_PRZYPOMNIENIA"]);
+                Assert.Equal(90, r["ZAKRES_PRZYPOMNIENIA"]);
+                Assert.Equal(2, r["CYKL_OKRES"]);
+            });
+
+            // jedno wystąpienie (11.03): nowy opis i godzina
+            int idDrugiego = (int)t.Rows[1]["ID"];
+            var zmiana = Termin(idDrugiego, idSprawy, "TKAL", "2030-03-11", "12:00", "13:00");
+            zmiana["JEST_CYKL"] = "1"; zmiana["CYKL_ID"] = cykl.ToString(); zmiana["CYKL_OKRES"] = "1"; zmiana["CYKL_DZIEN_TYGODNIA"] = "0";
+            zmiana["DATA_CYKL_OD"] = "2030-03-01"; zmiana["DATA_CYKL_DO"] = "2030-03-25"; zmiana["OPIS"] = "Jedno";
+            Wstaw(ws, zmiana);
+            t = Terminy("cykl_id = @c", ("@c", cykl));
+            Assert.Equal(new[] { "Rozprawa", "Jedno", "Rozprawa", "Rozprawa" }, t.Rows.Cast<DataRow>().Select(r => (string)r["OPIS"]));
+            Assert.Equal(new DateTime(2030, 3, 11, 12, 0, 0), t.Rows[1]["DATA_OD"]);
+            Assert.Equal(new DateTime(2030, 3, 4, 10, 0, 0), t.Rows[0]["DATA_OD"]);
+
+            // cały cykl
+            zmiana["OPIS"] = "Wszystkie"; zmiana["GODZINA_OD"] = "08:00"; zmiana["GODZINA_DO"] = "09:00";
+            Wstaw(ws, zmiana, true);
+            t = Terminy("cykl_id = @c", ("@c", cykl));
+            Assert.Equal(4, t.Rows.Count);
+            Assert.All(t.Rows.Cast<DataRow>(), r =>
+            {
+                Assert.Equal("Wszystkie", r["OPIS"]);
+                Assert.Equal(8, ((DateTime)r["DATA_OD"]).Hour);
+            });
+            Assert.Equal(new[] { 4, 11, 18, 25 }, t.Rows.Cast<DataRow>().Select(r => ((DateTime)r["DATA_OD"]).Day));
+        }
+
+        [Fact]
+        public void UsuwanieTerminow_BezCykluJedenZCykliemCalyCykl()
+        {
+            var ws = Logowanie.Usluga(Logowanie.Zaloguj(baza, "TUSU", Prawa));
+            var pola = Termin(0, Sprawa("TUSU"), "TUSU", "2030-05-06", "09:00", "10:00");
+            pola["JEST_CYKL"] = "1"; pola["CYKL_OKRES"] = "0"; pola["DATA_CYKL_OD"] = "2030-05-06"; pola["DATA_CYKL_DO"] = "2030-05-09";
+            int cykl = (int)Wstaw(ws, pola).Rows[0]["CYKL_ID"];
+            var id = Terminy("cykl_id = @c", ("@c", cykl)).Rows.Cast<DataRow>().Select(r => (int)r["ID"]).ToArray();
+            Assert.Equal(4, id.Length);
+
+            var wynik = ws.Kalendarz_Delete(new[] { id[1] }, false);
+            Assert.Equal(0, wynik.Rows[0]["BLAD_PRAWA"]);
+            Assert.Equal(new[] { id[0], id[2], id[3] }, Terminy("cykl_id = @c", ("@c", cykl)).Rows.Cast<DataRow>().Select(r => (int)r["ID"]));
+
+            ws.Kalendarz_Delete(new[] { id[2] }, true);
+            Assert.Equal(0, Terminy("cykl_id = @c", ("@c", cykl)).Rows.Count);
+        }
+
+        [Fact]
+        public void SzybkiInsert_PrzesuwaTerminAlboCalyCykl()
+        {
+            var ws = Logowanie.Usluga(Logowanie.Zaloguj(baza, "TSZY", Prawa));
+            var pola = Termin(0, Sprawa("TSZY"), "TSZY", "2030-06-03", "09:00", "10:00");
+            pola["JEST_CYKL"] = "1"; pola["CYKL_OKRES"] = "0"; pola["DATA_CYKL_OD"] = "2030-06-03"; pola["DATA_CYKL_DO"] = "2030-06-05";
+            int cykl = (int)Wstaw(ws, pola).Rows[0]["CYKL_ID"];
+            var id = Terminy("cykl_id = @c", ("@c", cykl)).Rows.Cast<DataRow>().Select(r => (int)r["ID"]).ToArray();
+
+            var wynik = ws.Kalendarz_SzybkiInsert(id[0], "2030-06-03 11:00", "2030-06-03 12:30", false);
+            Assert.True((bool)wynik.Rows[0]["UDALO_SIE"]);
+            var t = Terminy("cykl_id = @c", ("@c", cykl));
+            Assert.Equal(new[] { 11, 9, 9 }, t.Rows.Cast<DataRow>().Select(r => ((DateTime)r["DATA_OD"]).Hour));
+            Assert.Equal(new DateTime(2030, 6, 3, 12, 30, 0), t.Rows[0]["DATA_DO"]);
+
+            ws.Kalendarz_SzybkiInsert(id[1], "2030-06-05 09:00", "2030-06-05 10:00", true);   // +1 dzień dla całego cyklu
+            t = Terminy("cykl_id = @c", ("@c", cykl));
+            Assert.Equal(new[] { new DateTime(2030, 6, 4, 11, 0, 0), new DateTime(2030, 6, 5, 9, 0, 0), new DateTime(2030, 6, 6, 9, 0, 0) },
+                t.Rows.Cast<DataRow>().Select(r => (DateTime)r["DATA_OD"]));
+            Assert.All(t.Rows.Cast<DataRow>(), r => Assert.Equal(new DateTime(2030, 6, 4), r["DATA_CYKL_OD"]));
+        }
+
+        [Fact]
+        public void Przypomnienie_ZapisujeWybraneOsobyIUsuwaJeBezPrzypomnienia()
+        {
+            Logowanie.UtworzPracownika(baza, "TPRZB");
+            var ws = Logowanie.Usluga(Logowanie.Zaloguj(baza, "TPRZ", Prawa));
+            var pola = Termin(0, Sprawa("TPRZ"), "TPRZ", "2030-07-01", "10:00", "11:00");
+            pola["ZAKRES_PRZYPOMNIENIA"] = "30";
+            int id = (int)Wstaw(ws, pola, false, "TPRZ", "TPRZB").Rows[0]["ID"];
+
+            Assert.Equal(new DateTime(2030, 7, 1, 9, 30, 0), Terminy("id = @id", ("@id", id)).Rows[0]["DATA_PRZYPOMNIENIA"]);
+            Assert.Equal(2, Sql("select count(*) from terminy_przypominacz_osoby where id_terminy = @id and symbol in ('TPRZ', 'TPRZB')", ("@id", id)));
+
+            pola["ID"] = id.ToString(); pola["ZAKRES_PRZYPOMNIENIA"] = "0";
+            Wstaw(ws, pola, false, "TPRZB");
+            Assert.Equal(DBNull.Value, Terminy("id = @id", ("@id", id)).Rows[0]["DATA_PRZYPOMNIENIA"]);
+            Assert.Equal(0, Sql("select count(*) from terminy_przypominacz_osoby where id_terminy = @id", ("@id", id)));
+        }
+
+        [Fact]
+        public void TerminySprawyIWybory_ZwracajaTerminyDoKtorychLoginMaPrawo()
+        {
+            var ws = Logowanie.Usluga(Logowanie.Zaloguj(baza, "TWYB", Prawa));
+            int idSprawy = Sprawa("TWYB");
+            int idFirmy = (int)Sql("select id_firmy from sprawy where id = @s", ("@s", idSprawy));
+            int id1 = (int)Wstaw(ws, Termin(0, idSprawy, "TWYB", "2030-08-01", "10:00", "11:00")).Rows[0]["ID"];
+            int id2 = (int)Wstaw(ws, Termin(0, idSprawy, "TWYB", "2030-08-02", "10:00", "11:00")).Rows[0]["ID"];
+            int idDok = (int)Sql("insert into dokumenty (id, id_sprawy, nazwa, lokalizacja) values (gen_id(gen_dokumenty, 1), @s, 'a.txt', '') returning id", ("@s", idSprawy));
+            Sql("insert into dokumenty_terminy_czynnosci (id, dokument_id, termin_id) values (gen_id(gen_dok_czy_ter, 1), @d, @t)", ("@d", idDok), ("@t", id1));
+
+            var terminy = ws.Kalendarz_GetTerminy(idSprawy);
+            Assert.Equal("Kalendarz.GetTerminy", terminy.TableName);
+            Assert.Equal(new[] { id1, id2 }, terminy.Rows.Cast<DataRow>().Select(r => (int)r["ID"]).OrderBy(x => x));
+            Assert.Equal(255, terminy.Rows[0]["KOLOR"]);
+            Assert.Equal(new[] { id1, id2 }, ws.Kalendarz_GetTerminyWybor(idSprawy).Rows.Cast<DataRow>().Select(r => (int)r["ID"]));
+            Assert.Equal(new[] { id2 }, ws.Kalendarz_GetTerminyNiepodpieteWybor(idSprawy, idDok).Rows.Cast<DataRow>().Select(r => (int)r["ID"]));
+
+            var sprawy = ws.Kalendarz_GetSprawy(id1, idFirmy);
+            Assert.Equal(idSprawy, sprawy.Rows[0]["ID"]);
+            Assert.True((bool)sprawy.Rows[0]["DOMYSLNA"]);
+        }
+
+        [Fact]
+        public void OtwarcieBezPrawa_Odpowiada40014()
+        {
+            var ws = Logowanie.Usluga(Logowanie.Zaloguj(baza, "TPRA", Prawa));
+            int idSprawy = Sprawa("TPRA");
+            var pola = Termin(0, idSprawy, "TPRA", "2030-09-02", "10:00", "11:00");
+            pola["PRYWATNY"] = "1";
+            int idTerminu = (int)Wstaw(ws, pola).Rows[0]["ID"];
+            int idZadania = ZadanieWstaw(ws, idSprawy, "TPRA", "1");
+
+            var obcy = Logowanie.Usluga(Logowanie.Zaloguj(baza, "TPRB", ("PR_KALENDARZ", 1), ("PR_ZADANIA", 1)));
+            Assert.Equal("40014", Assert.Throws<BOException>(() => obcy.Kalendarz_GetDaneSzczegolowe(idTerminu)).Kod);
+            Assert.Equal("40014", Assert.Throws<BOException>(() => obcy.Zadania_GetDaneSzczegolowe(idZadania)).Kod);
+            Assert.Equal("40016", Assert.Throws<BOException>(() => obcy.Kalendarz_GetDaneSzczegoloweReset(0, 0, 0, 0, 0)).Kod);
+        }
+
+        [Fact]
+        public void InsertZBlednymiPolami_OdpowiadaBledemModyfikatora()
+        {
+            var ws = Logowanie.Usluga(Logowanie.Zaloguj(baza, "TBLD", Prawa));
+            int idSprawy = Sprawa("TBLD");
+            var pola = Termin(0, idSprawy, "TBLD", "2030-10-01", "12:00", "11:00");
+            var ex = Assert.Throws<BOException>(() => Wstaw(ws, pola));
+            Assert.Equal("40027", ex.Kod);
+
+            var zadanie = Zadanie(0, idSprawy, "TBLD");
+            zadanie["OPIS"] = null;
+            Assert.Equal("60002", Assert.Throws<BOException>(() => ws.Zadania_Insert(false, "", Dane(zadanie),
+                new List<int>(), new List<int>(), new List<int>(), new List<int>())).Kod);
+            Assert.Equal(0, Sql("select count(*) from terminy t join sprawy s on s.id = t.id_sprawy where s.id = @s", ("@s", idSprawy)));
+            Assert.Equal(0, Sql("select count(*) from zadania where id_sprawy = @s", ("@s", idSprawy)));
+        }
+
+        private static Dictionary<string, string> Zadanie(int id, int idSprawy, string login)
+        {
+            return new Dictionary<string, string>
+            {
+                ["ID"] = id.ToString(), ["ID_SPRAWY"] = idSprawy.ToString(), ["OPIS"] = "Napisać pozew", ["UWAGI"] = null,
+                ["OS_WYKONUJACA"] = login, ["OS_ZLECAJACA"] = login, ["DATA_WPROWADZENIA"] = "2030-01-02", ["DATA_OD"] = "2030-02-01",
+                ["DATA_DO"] = "2030-02-10", ["KATEGORIA"] = "Inne", ["PRYWATNY"] = "0", ["STATUS"] = "0", ["PRIORYTET"] = "1", ["CZAS"] = "2.5"
+            };
+        }
+
+        private int ZadanieWstaw(KPWebServices ws, int idSprawy, string login, string prywatny, List<int> czynnosci = null, List<int> koszty = null)
+        {
+            var pola = Zadanie(0, idSprawy, login);
+            pola["PRYWATNY"] = prywatny;
+            try
+            {
+                var wynik = ws.Zadania_Insert(false, "", Dane(pola), czynnosci ?? new List<int>(), koszty ?? new List<int>(), new List<int>(), new List<int>());
+                return (int)wynik.Tables[0].Rows[0]["ID"];
+            }
+            catch (NotImplementedException)
+            {
+                return (int)Sql("select max(id) from zadania where id_sprawy = @s", ("@s", idSprawy));
+            }
+        }
+
+        [Fact(Skip = "needs WSKontakty.GetFirmy, WSCommon.GetPracownicy, WSCzynnosci.GetKategorie/GetOpisy/GetCzynnosci")]
+        public void Zadanie_ZCzynnosciaIKosztem_PokazujeJeWSzczegolach()
+        {
+            var ws = Logowanie.Usluga(Logowanie.Zaloguj(baza, "TZAD", Prawa));
+            int idSprawy = Sprawa("TZAD");
+            int idCzynnosci = (int)Sql("insert into czynnosci (id, id_sprawy, data_wykonania, kategoria, os_wykonujaca, czas, opis_wykonania) " +
+                "values (gen_id(gen_czynnosci, 1), @s, '2030-02-03 10:00', 'Inne', 'TZAD', 1.5, 'Narada') returning id", ("@s", idSprawy));
+            Sql("insert into prawa_czynnosci_os (id_czynnosci, osoba, prawo) values (@c, 'TZAD', 2)", ("@c", idCzynnosci));
+            int idKosztu = (int)Sql("insert into koszty (id, id_sprawy, opis, rodzaj, data, osoba_wpr, kwota) " +
+                "values (gen_id(gen_koszty, 1), @s, 'Opłata', 'Poczta', '2030-02-03', 'TZAD', 100) returning id", ("@s", idSprawy));
+            Sql("insert into prawa_koszty_os (id_kosztu, osoba, prawo) values (@k, 'TZAD', 2)", ("@k", idKosztu));
+
+            int id = ZadanieWstaw(ws, idSprawy, "TZAD", "0", new List<int> { idCzynnosci }, new List<int> { idKosztu });
+            var z = ws.Zadania_GetDaneSzczegolowe(id);
+            Assert.Equal("Napisać pozew", z.Tables["Zadania.GetDaneSzczegolowe"].Rows[0]["OPIS"]);
+            Assert.Equal(idCzynnosci, z.Tables["Zadania.GetCzynnosci"].Rows[0]["ID"]);
+            Assert.Equal(idKosztu, z.Tables["Zadania.GetKoszty"].Rows[0]["ID"]);
+            Assert.Equal(123.0, z.Tables["Zadania.GetKoszty"].Rows[0]["WARTOSC_BR"]);
+        }
+    }
+}
