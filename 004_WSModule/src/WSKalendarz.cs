@@ -434,6 +434,8 @@ namespace WSModule
 
             if (tabela.Rows[0]["CYKL_MIESIAC"].Equals(DBNull.Value))
                 tabela.Rows[0]["CYKL_MIESIAC"] = -1;
+            else
+                tabela.Rows[0]["CYKL_MIESIAC"] = (int)tabela.Rows[0]["CYKL_MIESIAC"] - 1;
 
             if (!(tabela.Rows[0]["CYKL_ID"].Equals(DBNull.Value) || (int)tabela.Rows[0]["CYKL_ID"] == 0))
                 tabela.Rows[0]["JEST_CYKL"] = 1;
@@ -1672,7 +1674,7 @@ namespace WSModule
                 if (typOkresu == 1)
                 {
                     naglowek.Append("     Dzień tygodnia: ");
-                    switch (miesiac)
+                    switch ((miesiac + 6) % 7)
                     {
                         case 0:
                             naglowek.Append("Poniedziałek");
@@ -1701,7 +1703,7 @@ namespace WSModule
                 if (typOkresu == 3)
                 {
                     naglowek.Append("     Miesiąc: ");
-                    switch (miesiacRoku)
+                    switch (miesiacRoku - 1)
                     {
                         case 0:
                             naglowek.Append("Styczeń");

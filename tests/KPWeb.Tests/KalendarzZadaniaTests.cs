@@ -104,6 +104,7 @@ namespace KPWeb.Tests
             int cykl = (int)wynik.Rows[0]["CYKL_ID"];
             Assert.True(cykl > 0);
             Assert.Equal("Kalendarz.Insert", wynik.TableName);
+            Assert.EndsWith("Okres: Tydzień     Dzień tygodnia: Poniedziałek", (string)wynik.Rows[0]["NAGLOWEK"]);
 
             var t = Terminy("cykl_id = @c", ("@c", cykl));
             Assert.Equal(new[] { 4, 11, 18, 25 }, t.Rows.Cast<DataRow>().Select(r => ((DateTime)r["DATA_OD"]).Day));
@@ -221,7 +222,7 @@ namespace KPWeb.Tests
             Assert.True((bool)sprawy.Rows[0]["DOMYSLNA"]);
         }
 
-        [Fact]
+        [Fact(Skip = "needs WSCzynnosci.GetCzynnosci (Zadania_Insert, issue of WSCzynnosci)")]
         public void OtwarcieBezPrawa_Odpowiada40014()
         {
             var ws = Logowanie.Usluga(Logowanie.Zaloguj(baza, "TPRA", Prawa));
@@ -268,18 +269,12 @@ namespace KPWeb.Tests
         {
             var pola = Zadanie(0, idSprawy, login);
             pola["PRYWATNY"] = prywatny;
-            try
-            {
-                var wynik = ws.Zadania_Insert(false, "", Dane(pola), czynnosci ?? new List<int>(), koszty ?? new List<int>(), new List<int>(), new List<int>());
-                return (int)wynik.Tables[0].Rows[0]["ID"];
-            }
-            catch (NotImplementedException)
-            {
-                return (int)Sql("select max(id) from zadania where id_sprawy = @s", ("@s", idSprawy));
-            }
+            var wynik = ws.Zadania_Insert(false, "", Dane(pola), czynnosci ?? new List<int>(), koszty ?? new List<int>(), new List<int>(), new List<int>());
+            Assert.Equal("Zadania.Insert", wynik.Tables[0].TableName);
+            return (int)wynik.Tables[0].Rows[0]["ID"];
         }
 
-        [Fact(Skip = "needs WSKontakty.GetFirmy, WSCommon.GetPracownicy, WSCzynnosci.GetKategorie/GetOpisy/GetCzynnosci")]
+        [Fact(Skip = "needs WSCzynnosci.GetCzynnosci/GetKategorie/GetOpisy, WSKontakty.GetFirmy, WSCommon.GetPracownicy")]
         public void Zadanie_ZCzynnosciaIKosztem_PokazujeJeWSzczegolach()
         {
             var ws = Logowanie.Usluga(Logowanie.Zaloguj(baza, "TZAD", Prawa));
@@ -297,6 +292,133 @@ namespace KPWeb.Tests
             Assert.Equal(idCzynnosci, z.Tables["Zadania.GetCzynnosci"].Rows[0]["ID"]);
             Assert.Equal(idKosztu, z.Tables["Zadania.GetKoszty"].Rows[0]["ID"]);
             Assert.Equal(123.0, z.Tables["Zadania.GetKoszty"].Rows[0]["WARTOSC_BR"]);
+        }
+
+        [Fact(Skip = "needs WSCommon.obliczStrone")]
+        public void ListaTerminow_FiltrujeZakresemDatIWykonawcaSortujeIStronicuje()
+        {
+            Logowanie.UtworzPracownika(baza, "TLISB");
+            var ws = Logowanie.Usluga(Logowanie.Zaloguj(baza, "TLIS", Prawa));
+            int idSprawy = Sprawa("TLIS");
+            var id = new List<int>();
+            foreach (var (data, kto) in new[] { ("2031-01-05", "TLIS"), ("2031-01-07", "TLIS"), ("2031-01-06", "TLIS"), ("2031-01-06", "TLISB"), ("2031-01-20", "TLIS") })
+                id.Add((int)Wstaw(ws, Termin(0, idSprawy, kto, data, "10:00", "11:00")).Rows[0]["ID"]);
+
+            DataSet Strona(int nr) => ws.Kalendarz_GetLista(0, new int[0], new int[0], nr, 2, "DATA_OD", false, 2, "TLIS", null, null,
+                "2031-01-01", "2031-01-10", null, null, null, null, false, 0);
+            var lista = Strona(1);
+            Assert.Equal(new[] { id[1], id[2] }, lista.Tables["GetLista"].Rows.Cast<DataRow>().Select(r => (int)r["ID"]));
+            Assert.Equal(3, lista.Tables["ListaInfo"].Rows[0]["ILOSC"]);
+            Assert.Equal("2031-01-07 10:00", lista.Tables["GetLista"].Rows[0]["DATA_OD"]);
+            Assert.Equal(new[] { id[0] }, Strona(2).Tables["GetLista"].Rows.Cast<DataRow>().Select(r => (int)r["ID"]));
+        }
+
+        [Fact(Skip = "needs WSCommon.obliczStrone, WSCzynnosci.GetCzynnosci")]
+        public void ListaZadan_FiltrujeStatusemIWykonawcaSortujePriorytetem()
+        {
+            var ws = Logowanie.Usluga(Logowanie.Zaloguj(baza, "TLZA", Prawa));
+            int idSprawy = Sprawa("TLZA");
+            int id1 = ZadanieWstaw(ws, idSprawy, "TLZA", "0");
+            int id2 = ZadanieWstaw(ws, idSprawy, "TLZA", "0");
+            int id3 = ZadanieWstaw(ws, idSprawy, "TLZA", "0");
+            Sql("update zadania set priorytet = 3 where id = @id", ("@id", id2));
+            Sql("update zadania set status = 2 where id = @id", ("@id", id3));
+
+            var lista = ws.Zadania_GetLista(0, new int[0], new int[0], 1, 10, "PRIORYTET", false, 2, "TLZA", null, null, null,
+                null, null, null, null, null, null, null, null, 0, -1, false);
+            Assert.Equal(new[] { id2, id1 }, lista.Tables["GetLista"].Rows.Cast<DataRow>().Select(r => (int)r["ID"]));
+            Assert.Equal("Napisać pozew", lista.Tables["GetLista"].Rows[0]["OPIS"]);
+            Assert.Contains(lista.Tables["GetDrzewkoSprawy"].Rows.Cast<DataRow>(), r => (int)r["ID_SPRAWY"] == idSprawy);
+        }
+
+        /// <summary>Czynność i koszt sprawy z prawem edycji loginu (moduły czynności i kosztów nie są tu badane).</summary>
+        private (int czynnosc, int koszt) CzynnoscIKoszt(int idSprawy, string login)
+        {
+            int idCzynnosci = (int)Sql("insert into czynnosci (id, id_sprawy, data_wykonania, kategoria, os_wykonujaca, czas, opis_wykonania) " +
+                "values (gen_id(gen_czynnosci, 1), @s, '2030-02-03 10:00', 'Inne', @o, 1.5, 'Narada') returning id", ("@s", idSprawy), ("@o", login));
+            Sql("insert into prawa_czynnosci_os (id_czynnosci, osoba, prawo) values (@c, @o, 2)", ("@c", idCzynnosci), ("@o", login));
+            int idKosztu = (int)Sql("insert into koszty (id, id_sprawy, opis, rodzaj, data, osoba_wpr, kwota) " +
+                "values (gen_id(gen_koszty, 1), @s, 'Opłata', 'Poczta', '2030-02-03', @o, 100) returning id", ("@s", idSprawy), ("@o", login));
+            Sql("insert into prawa_koszty_os (id_kosztu, osoba, prawo) values (@k, @o, 2)", ("@k", idKosztu), ("@o", login));
+            return (idCzynnosci, idKosztu);
+        }
+
+        [Fact(Skip = "needs WSCzynnosci.GetCzynnosci/GetKategorie/GetOpisy, WSKontakty.GetFirmy, WSCommon.GetPracownicy")]
+        public void OtwarcieTerminu_PokazujeCyklDolaczoneRekordyIOsobyDoPrzypomnienia()
+        {
+            Logowanie.UtworzPracownika(baza, "TOTWB");
+            var ws = Logowanie.Usluga(Logowanie.Zaloguj(baza, "TOTW", Prawa));
+            int idSprawy = Sprawa("TOTW");
+            var (idCzynnosci, idKosztu) = CzynnoscIKoszt(idSprawy, "TOTW");
+            int idZadania = ZadanieWstaw(ws, idSprawy, "TOTW", "0");
+            var pola = Termin(0, idSprawy, "TOTW", "2031-01-15", "10:00", "11:00");
+            pola["ZAKRES_PRZYPOMNIENIA"] = "15";
+            pola["JEST_CYKL"] = "1"; pola["CYKL_OKRES"] = "3"; pola["CYKL_MIESIAC"] = "0"; pola["CYKL_MIESIAC_DZIEN"] = "15";
+            pola["DATA_CYKL_OD"] = "2030-12-01"; pola["DATA_CYKL_DO"] = "2032-02-01";
+            var wynik = ws.Kalendarz_Insert(false, "", Dane(pola), new[] { "TOTWB" }, false, new List<int> { idZadania },
+                new List<int> { idCzynnosci }, new List<int> { idKosztu }, new List<int>()).Tables[0];
+            Assert.EndsWith("Miesiąc: Styczeń", (string)wynik.Rows[0]["NAGLOWEK"]);
+            int id = (int)wynik.Rows[0]["ID"];
+            Assert.Equal(new[] { new DateTime(2031, 1, 15, 10, 0, 0), new DateTime(2032, 1, 15, 10, 0, 0) },
+                Terminy("cykl_id = @c", ("@c", wynik.Rows[0]["CYKL_ID"])).Rows.Cast<DataRow>().Select(r => (DateTime)r["DATA_OD"]));
+
+            var t = ws.Kalendarz_GetDaneSzczegolowe(id);
+            var termin = t.Tables["Kalendarz.GetDaneSzczegolowe"].Rows[0];
+            Assert.Equal("2031-01-15", termin["DATA_OD"]);
+            Assert.Equal("11:00", termin["GODZINA_DO"]);
+            Assert.Equal(true, termin["CZY_EDYTOWALNY"]);
+            Assert.Equal(1, termin["JEST_CYKL"]);
+            Assert.Equal(3, termin["CYKL_OKRES"]);
+            Assert.Equal(0, termin["CYKL_MIESIAC"]);
+            Assert.Equal("15", termin["CYKL_DZIEN"]);
+            Assert.EndsWith("Okres: Rok     Dzień: 15     Miesiąc: Styczeń", (string)termin["NAGLOWEK"]);
+            var osoby = t.Tables["Kalendarz.PrzypominaczOsoby"].Rows.Cast<DataRow>().ToDictionary(r => (string)r["SYMBOL"], r => r["SELECTED"]);
+            Assert.Equal(1, osoby["TOTWB"]);
+            Assert.Equal(0, osoby["TOTW"]);
+            Assert.Equal(idZadania, t.Tables["Kalendarz.GetZadania"].Rows[0]["ID"]);
+            Assert.Equal(idCzynnosci, t.Tables["Kalendarz.GetCzynnosci"].Rows[0]["ID"]);
+            Assert.Equal(idKosztu, t.Tables["Kalendarz.GetKoszty"].Rows[0]["ID"]);
+            Assert.Equal(idSprawy, t.Tables["Kalendarz.GetSprawy"].Rows.Cast<DataRow>().Single(r => (bool)r["DOMYSLNA"])["ID"]);
+        }
+
+        [Fact(Skip = "needs WSCzynnosci.GetCzynnosci/GetKategorie/GetOpisy, WSKontakty.GetFirmy, WSCommon.GetPracownicy")]
+        public void NowyTerminINoweZadanie_FormularzeZDolaczonymiRekordami()
+        {
+            var stan = Logowanie.Zaloguj(baza, "TNOW", Prawa);
+            var ws = Logowanie.Usluga(stan);
+            int idSprawy = Sprawa("TNOW");
+            int idFirmy = (int)Sql("select id_firmy from sprawy where id = @s", ("@s", idSprawy));
+            var (_, idKosztu) = CzynnoscIKoszt(idSprawy, "TNOW");
+            int idZadania = ZadanieWstaw(ws, idSprawy, "TNOW", "0");
+            int idTerminu = (int)Wstaw(ws, Termin(0, idSprawy, "TNOW", "2030-12-02", "10:00", "11:00")).Rows[0]["ID"];
+
+            var k = ws.Kalendarz_GetDaneSzczegoloweReset(idFirmy, idZadania, 0, 0, idKosztu);
+            Assert.Equal(stan.User.Nazwa, k.Tables["Kalendarz.GetReset"].Rows[0]["OS_WPROWADZAJACA"]);
+            Assert.Equal(idSprawy, k.Tables["Kalendarz.GetSprawy"].Rows[0]["ID"]);
+            Assert.Equal(2.5, k.Tables["Kalendarz.GetZadania"].Rows[0]["CZAS"]);
+            Assert.Equal(idKosztu, k.Tables["Kalendarz.GetKoszty"].Rows[0]["ID"]);
+
+            var z = ws.Zadania_GetDaneSzczegoloweReset(idFirmy, 0, idTerminu, 0, 0);
+            Assert.Equal(idTerminu, z.Tables["Zadania.GetTerminy"].Rows[0]["ID"]);
+            Assert.Equal("2030-12-02", z.Tables["Zadania.GetTerminy"].Rows[0]["DATA_OD"]);
+        }
+
+        [Fact(Skip = "needs WSCzynnosci.GetCzynnosci/GetKategorie/GetOpisy, WSCommon.GetPracownicy/GetGrupy")]
+        public void SlownikiIListyWyboru_KalendarzaIZadan()
+        {
+            var ws = Logowanie.Usluga(Logowanie.Zaloguj(baza, "TSLO", Prawa));
+            int idSprawy = Sprawa("TSLO");
+            int idFirmy = (int)Sql("select id_firmy from sprawy where id = @s", ("@s", idSprawy));
+            int idZadania = ZadanieWstaw(ws, idSprawy, "TSLO", "0");
+
+            Assert.Equal(3, ws.Kalendarz_GetSzukaj().Tables.Count);
+            Assert.Equal(3, ws.Zadania_GetSzukaj().Tables.Count);
+            Assert.NotNull(ws.Kalendarz_GetOpisyCzynnosci("Rozprawa"));
+            var sprawy = ws.Zadania_GetSprawy(idZadania, idFirmy);
+            Assert.True((bool)sprawy.Rows.Cast<DataRow>().Single(r => (int)r["ID"] == idSprawy)["DOMYSLNA"]);
+            var wybor = ws.Zadania_GetZadaniaWybor(idSprawy);
+            Assert.Equal(idZadania, wybor.Rows[0]["ID"]);
+            Assert.Equal("2030-02-10", wybor.Rows[0]["DATA_DO"]);
         }
     }
 }
