@@ -222,7 +222,7 @@ namespace KPWeb.Tests
             Assert.True((bool)sprawy.Rows[0]["DOMYSLNA"]);
         }
 
-        [Fact(Skip = "needs WSCzynnosci.GetCzynnosci (Zadania_Insert, issue of WSCzynnosci)")]
+        [Fact]
         public void OtwarcieBezPrawa_Odpowiada40014()
         {
             var ws = Logowanie.Usluga(Logowanie.Zaloguj(baza, "TPRA", Prawa));
@@ -274,7 +274,7 @@ namespace KPWeb.Tests
             return (int)wynik.Tables[0].Rows[0]["ID"];
         }
 
-        [Fact(Skip = "needs WSCzynnosci.GetCzynnosci/GetKategorie/GetOpisy, WSKontakty.GetFirmy, WSCommon.GetPracownicy")]
+        [Fact]
         public void Zadanie_ZCzynnosciaIKosztem_PokazujeJeWSzczegolach()
         {
             var ws = Logowanie.Usluga(Logowanie.Zaloguj(baza, "TZAD", Prawa));
@@ -294,7 +294,7 @@ namespace KPWeb.Tests
             Assert.Equal(123.0, z.Tables["Zadania.GetKoszty"].Rows[0]["WARTOSC_BR"]);
         }
 
-        [Fact(Skip = "needs WSCommon.obliczStrone")]
+        [Fact]
         public void ListaTerminow_FiltrujeZakresemDatIWykonawcaSortujeIStronicuje()
         {
             Logowanie.UtworzPracownika(baza, "TLISB");
@@ -313,7 +313,7 @@ namespace KPWeb.Tests
             Assert.Equal(new[] { id[0] }, Strona(2).Tables["GetLista"].Rows.Cast<DataRow>().Select(r => (int)r["ID"]));
         }
 
-        [Fact(Skip = "needs WSCommon.obliczStrone, WSCzynnosci.GetCzynnosci")]
+        [Fact]
         public void ListaZadan_FiltrujeStatusemIWykonawcaSortujePriorytetem()
         {
             var ws = Logowanie.Usluga(Logowanie.Zaloguj(baza, "TLZA", Prawa));
@@ -343,7 +343,7 @@ namespace KPWeb.Tests
             return (idCzynnosci, idKosztu);
         }
 
-        [Fact(Skip = "needs WSCzynnosci.GetCzynnosci/GetKategorie/GetOpisy, WSKontakty.GetFirmy, WSCommon.GetPracownicy")]
+        [Fact]
         public void OtwarcieTerminu_PokazujeCyklDolaczoneRekordyIOsobyDoPrzypomnienia()
         {
             Logowanie.UtworzPracownika(baza, "TOTWB");
@@ -381,7 +381,7 @@ namespace KPWeb.Tests
             Assert.Equal(idSprawy, t.Tables["Kalendarz.GetSprawy"].Rows.Cast<DataRow>().Single(r => (bool)r["DOMYSLNA"])["ID"]);
         }
 
-        [Fact(Skip = "needs WSCzynnosci.GetCzynnosci/GetKategorie/GetOpisy, WSKontakty.GetFirmy, WSCommon.GetPracownicy")]
+        [Fact]
         public void NowyTerminINoweZadanie_FormularzeZDolaczonymiRekordami()
         {
             var stan = Logowanie.Zaloguj(baza, "TNOW", Prawa);
@@ -403,7 +403,7 @@ namespace KPWeb.Tests
             Assert.Equal("2030-12-02", z.Tables["Zadania.GetTerminy"].Rows[0]["DATA_OD"]);
         }
 
-        [Fact(Skip = "needs WSCzynnosci.GetCzynnosci/GetKategorie/GetOpisy, WSCommon.GetPracownicy/GetGrupy")]
+        [Fact]
         public void SlownikiIListyWyboru_KalendarzaIZadan()
         {
             var ws = Logowanie.Usluga(Logowanie.Zaloguj(baza, "TSLO", Prawa));
