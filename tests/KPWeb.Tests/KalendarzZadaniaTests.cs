@@ -88,6 +88,37 @@ namespace KPWeb.Tests
             }
         }
 
+        private static Dictionary<string, string> Zadanie(int id, int idSprawy, string login)
+        {
+            return new Dictionary<string, string>
+            {
+                ["ID"] = id.ToString(), ["ID_SPRAWY"] = idSprawy.ToString(), ["OPIS"] = "Napisać pozew", ["UWAGI"] = null,
+                ["OS_WYKONUJACA"] = login, ["OS_ZLECAJACA"] = login, ["DATA_WPROWADZENIA"] = "2030-01-02", ["DATA_OD"] = "2030-02-01",
+                ["DATA_DO"] = "2030-02-10", ["KATEGORIA"] = "Inne", ["PRYWATNY"] = "0", ["STATUS"] = "0", ["PRIORYTET"] = "1", ["CZAS"] = "2.5"
+            };
+        }
+
+        private int ZadanieWstaw(KPWebServices ws, int idSprawy, string login, string prywatny, List<int> czynnosci = null, List<int> koszty = null)
+        {
+            var pola = Zadanie(0, idSprawy, login);
+            pola["PRYWATNY"] = prywatny;
+            var wynik = ws.Zadania_Insert(false, "", Dane(pola), czynnosci ?? new List<int>(), koszty ?? new List<int>(), new List<int>(), new List<int>());
+            Assert.Equal("Zadania.Insert", wynik.Tables[0].TableName);
+            return (int)wynik.Tables[0].Rows[0]["ID"];
+        }
+
+        /// <summary>Czynność i koszt sprawy z prawem edycji loginu (moduły czynności i kosztów nie są tu badane).</summary>
+        private (int czynnosc, int koszt) CzynnoscIKoszt(int idSprawy, string login)
+        {
+            int idCzynnosci = (int)Sql("insert into czynnosci (id, id_sprawy, data_wykonania, kategoria, os_wykonujaca, czas, opis_wykonania) " +
+                "values (gen_id(gen_czynnosci, 1), @s, '2030-02-03 10:00', 'Inne', @o, 1.5, 'Narada') returning id", ("@s", idSprawy), ("@o", login));
+            Sql("insert into prawa_czynnosci_os (id_czynnosci, osoba, prawo) values (@c, @o, 2)", ("@c", idCzynnosci), ("@o", login));
+            int idKosztu = (int)Sql("insert into koszty (id, id_sprawy, opis, rodzaj, data, osoba_wpr, kwota) " +
+                "values (gen_id(gen_koszty, 1), @s, 'Opłata', 'Poczta', '2030-02-03', @o, 100) returning id", ("@s", idSprawy), ("@o", login));
+            Sql("insert into prawa_koszty_os (id_kosztu, osoba, prawo) values (@k, @o, 2)", ("@k", idKosztu), ("@o", login));
+            return (idCzynnosci, idKosztu);
+        }
+
         [Fact]
         public void TerminCyklicznyCoTydzien_TworzyWystapieniaIZmieniaJednoICalyCykl()
         {
@@ -142,10 +173,11 @@ namespace KPWeb.Tests
         }
 
         [Fact]
-        public void UsuwanieTerminow_BezCykluJedenZCykliemCalyCykl()
+        public void UsuwanieTerminowIZadan_JedenTerminCalyCyklIZadanieTylkoZPrawem()
         {
             var ws = Logowanie.Usluga(Logowanie.Zaloguj(baza, "TUSU", Prawa));
-            var pola = Termin(0, Sprawa("TUSU"), "TUSU", "2030-05-06", "09:00", "10:00");
+            int idSprawy = Sprawa("TUSU");
+            var pola = Termin(0, idSprawy, "TUSU", "2030-05-06", "09:00", "10:00");
             pola["JEST_CYKL"] = "1"; pola["CYKL_OKRES"] = "0"; pola["DATA_CYKL_OD"] = "2030-05-06"; pola["DATA_CYKL_DO"] = "2030-05-09";
             int cykl = (int)Wstaw(ws, pola).Rows[0]["CYKL_ID"];
             var id = Terminy("cykl_id = @c", ("@c", cykl)).Rows.Cast<DataRow>().Select(r => (int)r["ID"]).ToArray();
@@ -157,6 +189,14 @@ namespace KPWeb.Tests
 
             ws.Kalendarz_Delete(new[] { id[2] }, true);
             Assert.Equal(0, Terminy("cykl_id = @c", ("@c", cykl)).Rows.Count);
+
+            // zadanie: login bez prawa do rekordu dostaje BLAD_PRAWA, właściciel usuwa
+            int idZadania = ZadanieWstaw(ws, idSprawy, "TUSU", "0");
+            var obcy = Logowanie.Usluga(Logowanie.Zaloguj(baza, "TUSUB", ("PR_ZADANIA", 2)));
+            Assert.Equal(1, obcy.Zadania_Delete(new[] { idZadania }).Rows[0]["BLAD_PRAWA"]);
+            Assert.Equal(1, Sql("select count(*) from zadania where id = @id", ("@id", idZadania)));
+            Assert.Equal(0, ws.Zadania_Delete(new[] { idZadania }).Rows[0]["BLAD_PRAWA"]);
+            Assert.Equal(0, Sql("select count(*) from zadania where id = @id", ("@id", idZadania)));
         }
 
         [Fact]
@@ -255,37 +295,12 @@ namespace KPWeb.Tests
             Assert.Equal(0, Sql("select count(*) from zadania where id_sprawy = @s", ("@s", idSprawy)));
         }
 
-        private static Dictionary<string, string> Zadanie(int id, int idSprawy, string login)
-        {
-            return new Dictionary<string, string>
-            {
-                ["ID"] = id.ToString(), ["ID_SPRAWY"] = idSprawy.ToString(), ["OPIS"] = "Napisać pozew", ["UWAGI"] = null,
-                ["OS_WYKONUJACA"] = login, ["OS_ZLECAJACA"] = login, ["DATA_WPROWADZENIA"] = "2030-01-02", ["DATA_OD"] = "2030-02-01",
-                ["DATA_DO"] = "2030-02-10", ["KATEGORIA"] = "Inne", ["PRYWATNY"] = "0", ["STATUS"] = "0", ["PRIORYTET"] = "1", ["CZAS"] = "2.5"
-            };
-        }
-
-        private int ZadanieWstaw(KPWebServices ws, int idSprawy, string login, string prywatny, List<int> czynnosci = null, List<int> koszty = null)
-        {
-            var pola = Zadanie(0, idSprawy, login);
-            pola["PRYWATNY"] = prywatny;
-            var wynik = ws.Zadania_Insert(false, "", Dane(pola), czynnosci ?? new List<int>(), koszty ?? new List<int>(), new List<int>(), new List<int>());
-            Assert.Equal("Zadania.Insert", wynik.Tables[0].TableName);
-            return (int)wynik.Tables[0].Rows[0]["ID"];
-        }
-
         [Fact]
         public void Zadanie_ZCzynnosciaIKosztem_PokazujeJeWSzczegolach()
         {
             var ws = Logowanie.Usluga(Logowanie.Zaloguj(baza, "TZAD", Prawa));
             int idSprawy = Sprawa("TZAD");
-            int idCzynnosci = (int)Sql("insert into czynnosci (id, id_sprawy, data_wykonania, kategoria, os_wykonujaca, czas, opis_wykonania) " +
-                "values (gen_id(gen_czynnosci, 1), @s, '2030-02-03 10:00', 'Inne', 'TZAD', 1.5, 'Narada') returning id", ("@s", idSprawy));
-            Sql("insert into prawa_czynnosci_os (id_czynnosci, osoba, prawo) values (@c, 'TZAD', 2)", ("@c", idCzynnosci));
-            int idKosztu = (int)Sql("insert into koszty (id, id_sprawy, opis, rodzaj, data, osoba_wpr, kwota) " +
-                "values (gen_id(gen_koszty, 1), @s, 'Opłata', 'Poczta', '2030-02-03', 'TZAD', 100) returning id", ("@s", idSprawy));
-            Sql("insert into prawa_koszty_os (id_kosztu, osoba, prawo) values (@k, 'TZAD', 2)", ("@k", idKosztu));
-
+            var (idCzynnosci, idKosztu) = CzynnoscIKoszt(idSprawy, "TZAD");
             int id = ZadanieWstaw(ws, idSprawy, "TZAD", "0", new List<int> { idCzynnosci }, new List<int> { idKosztu });
             var z = ws.Zadania_GetDaneSzczegolowe(id);
             Assert.Equal("Napisać pozew", z.Tables["Zadania.GetDaneSzczegolowe"].Rows[0]["OPIS"]);
@@ -329,18 +344,6 @@ namespace KPWeb.Tests
             Assert.Equal(new[] { id2, id1 }, lista.Tables["GetLista"].Rows.Cast<DataRow>().Select(r => (int)r["ID"]));
             Assert.Equal("Napisać pozew", lista.Tables["GetLista"].Rows[0]["OPIS"]);
             Assert.Contains(lista.Tables["GetDrzewkoSprawy"].Rows.Cast<DataRow>(), r => (int)r["ID_SPRAWY"] == idSprawy);
-        }
-
-        /// <summary>Czynność i koszt sprawy z prawem edycji loginu (moduły czynności i kosztów nie są tu badane).</summary>
-        private (int czynnosc, int koszt) CzynnoscIKoszt(int idSprawy, string login)
-        {
-            int idCzynnosci = (int)Sql("insert into czynnosci (id, id_sprawy, data_wykonania, kategoria, os_wykonujaca, czas, opis_wykonania) " +
-                "values (gen_id(gen_czynnosci, 1), @s, '2030-02-03 10:00', 'Inne', @o, 1.5, 'Narada') returning id", ("@s", idSprawy), ("@o", login));
-            Sql("insert into prawa_czynnosci_os (id_czynnosci, osoba, prawo) values (@c, @o, 2)", ("@c", idCzynnosci), ("@o", login));
-            int idKosztu = (int)Sql("insert into koszty (id, id_sprawy, opis, rodzaj, data, osoba_wpr, kwota) " +
-                "values (gen_id(gen_koszty, 1), @s, 'Opłata', 'Poczta', '2030-02-03', @o, 100) returning id", ("@s", idSprawy), ("@o", login));
-            Sql("insert into prawa_koszty_os (id_kosztu, osoba, prawo) values (@k, @o, 2)", ("@k", idKosztu), ("@o", login));
-            return (idCzynnosci, idKosztu);
         }
 
         [Fact]
@@ -411,9 +414,10 @@ namespace KPWeb.Tests
             int idFirmy = (int)Sql("select id_firmy from sprawy where id = @s", ("@s", idSprawy));
             int idZadania = ZadanieWstaw(ws, idSprawy, "TSLO", "0");
 
-            Assert.Equal(3, ws.Kalendarz_GetSzukaj().Tables.Count);
-            Assert.Equal(3, ws.Zadania_GetSzukaj().Tables.Count);
-            Assert.NotNull(ws.Kalendarz_GetOpisyCzynnosci("Rozprawa"));
+            var nazwy = new[] { "Common.GetPracownicy", "Czynnosci.GetKategorie", "Common.GetGrupy" };
+            Assert.Equal(nazwy, ws.Kalendarz_GetSzukaj().Tables.Cast<DataTable>().Select(t => t.TableName));
+            Assert.Equal(nazwy, ws.Zadania_GetSzukaj().Tables.Cast<DataTable>().Select(t => t.TableName));
+            Assert.Equal("Czynnosci.GetOpisy", ws.Kalendarz_GetOpisyCzynnosci("Rozprawa").TableName);
             var sprawy = ws.Zadania_GetSprawy(idZadania, idFirmy);
             Assert.True((bool)sprawy.Rows.Cast<DataRow>().Single(r => (int)r["ID"] == idSprawy)["DOMYSLNA"]);
             var wybor = ws.Zadania_GetZadaniaWybor(idSprawy);
