@@ -111,10 +111,10 @@ namespace KPWeb.Tests
         private (int czynnosc, int koszt) CzynnoscIKoszt(int idSprawy, string login)
         {
             int idCzynnosci = (int)Sql("insert into czynnosci (id, id_sprawy, data_wykonania, kategoria, os_wykonujaca, czas, opis_wykonania) " +
-                "values (gen_id(gen_czynnosci, 1), @s, '2030-02-03 10:00', 'Inne', @o, 1.5, 'Narada') returning id", ("@s", idSprawy), ("@o", login));
+                "values (gen_id(gen_czynnosci, 1), @s, '2020-02-03 10:00', 'Inne', @o, 1.5, 'Narada') returning id", ("@s", idSprawy), ("@o", login));
             Sql("update or insert into prawa_czynnosci_os (id_czynnosci, osoba, prawo) values (@c, @o, 2)", ("@c", idCzynnosci), ("@o", login));
             int idKosztu = (int)Sql("insert into koszty (id, id_sprawy, opis, rodzaj, data, osoba_wpr, kwota) " +
-                "values (gen_id(gen_koszty, 1), @s, 'Opłata', 'Poczta', '2030-02-03', @o, 100) returning id", ("@s", idSprawy), ("@o", login));
+                "values (gen_id(gen_koszty, 1), @s, 'Opłata', 'Poczta', '2020-02-03', @o, 100) returning id", ("@s", idSprawy), ("@o", login));
             Sql("update or insert into prawa_koszty_os (id_kosztu, osoba, prawo) values (@k, @o, 2)", ("@k", idKosztu), ("@o", login));
             return (idCzynnosci, idKosztu);
         }
