@@ -111,7 +111,7 @@ namespace KPWeb.Tests
 
             // strona zaznaczonego kosztu bez sortowania, gdy filtr nic nie zostawia
             int id = (int)wstaw(ws, 0, sprawy[1], "k5", "2024-02-16", "5", "23").Rows[0]["ID"];
-            Assert.Empty(ws.Koszty_GetLista(id, new int[0], sprawy, 1, 10, "", true, -1, -1, "", "", "2025-01-01", "", "", false).Tables["GetLista"].Rows);
+            Assert.Empty(ws.Koszty_GetLista(id, new int[0], sprawy, 1, 10, "", true, -1, -1, "", "", "2100-01-01", "", "", false).Tables["GetLista"].Rows);
         }
 
         [Fact]
