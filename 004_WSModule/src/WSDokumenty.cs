@@ -1409,7 +1409,7 @@ namespace WSModule
                     var split = katalogTrybut.Split('=');
                     if (split.Length == 2) {
                         if (sciezka.ToLower().StartsWith(split[1].ToLower())) {
-                            sciezkaATrybute = string.Format("\\{0}\\{1}", split[0], sciezka.Substring(split[1].Length));
+                            sciezkaATrybute = string.Format("{0}{1}{0}{2}", BOKonfiguracja.PathSeparator(), split[0], sciezka.Substring(split[1].Length));
                             return sciezkaATrybute;
                         }
                     }
@@ -1537,6 +1537,8 @@ namespace WSModule
                 logger.Trace("Ścieżka zawiera ~1");
                 return false;
             }
+            if (Path.DirectorySeparatorChar != '\\') //dalsze sprawdzenia opierają się na układzie katalogów Windows i literze dysku
+                return true;
 
             niebezpieczneKatalogi.Add(Directory.GetParent(Environment.GetFolderPath(Environment.SpecialFolder.System)).ToString());
             niebezpieczneKatalogi.Add(Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles));

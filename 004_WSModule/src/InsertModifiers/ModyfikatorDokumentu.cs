@@ -143,8 +143,6 @@ namespace WSModule.InsertModifiers
           {
             sprawdzLokalizacjeINazwePliku(pola);
             String inputFilePath = "";
-            Type comMainType = Type.GetTypeFromProgID("KPCom.KPDms", false);
-            object comMain = Activator.CreateInstance(comMainType);
 
             Object[] pars = new Object[5];
             pars[0] = _user.Login;
@@ -161,6 +159,8 @@ namespace WSModule.InsertModifiers
             ParameterModifier[] modifiers = { byRefModifier };
             try
             {
+              Type comMainType = Type.GetTypeFromProgID("KPCom.KPDms", false);
+              object comMain = Activator.CreateInstance(comMainType);
               inputFilePath = (String)comMainType.InvokeMember("SzablonKP",
                     BindingFlags.GetProperty, null, comMain, pars, modifiers, null, null);
               FileInfo fi = new FileInfo(inputFilePath);
