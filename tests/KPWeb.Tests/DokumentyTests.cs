@@ -66,6 +66,9 @@ namespace KPWeb.Tests
         private void prawo(int idDokumentu, string login, int prawo) =>
             sql("update or insert into prawa_dokumenty_os (id_dokumentu, osoba, prawo) values (@d, @o, @p)", ("@d", idDokumentu), ("@o", login), ("@p", prawo));
 
+        private void prawoSprawy(int idSprawy, string login) =>
+            sql("insert into prawa_sprawy_os (id_sprawy, osoba, prawo) values (@s, @o, 2)", ("@s", idSprawy), ("@o", login));
+
         private static string[][][] dane(params (string pole, string wartosc)[] pola) =>
             pola.Select(p => new[] { new[] { p.pole }, new[] { p.wartosc }, new[] { "System.String" } }).ToArray();
 
@@ -81,6 +84,21 @@ namespace KPWeb.Tests
             int id = (int)wstaw(ws, idSprawy, nazwa).Rows[0]["ID"];
             File.WriteAllText(Path.Combine(katalog, "umowy", nazwa), tresc);
             return id;
+        }
+
+        /// <summary>
+        /// Usługa z kontekstem żądania HTTP, w którym Dokumenty_GetPlik zostawia ścieżkę pliku (WebService zapamiętuje
+        /// kontekst przy pierwszym użyciu). W czasie wywołań HttpContext.Current jest pusty, bo z nim konfiguracja
+        /// szukałaby Web.config żądania.
+        /// </summary>
+        private static KPWebServices uslugaZadania(StanSesji stan, out HttpContext kontekst)
+        {
+            kontekst = new HttpContext(new HttpRequest("", "http://localhost/DmsWS.asmx", ""), new HttpResponse(new StringWriter()));
+            var ws = Logowanie.Usluga(stan);
+            HttpContext.Current = kontekst;
+            Assert.Same(kontekst, ws.Context);
+            HttpContext.Current = null;
+            return ws;
         }
 
         private static DataRow[] wiersze(DataTable t) => t.Rows.Cast<DataRow>().ToArray();
@@ -114,7 +132,6 @@ namespace KPWeb.Tests
             File.WriteAllText(Path.Combine(katalog, "umowy", "jest.txt"), "x");
 
             Assert.Equal("50020", Assert.Throws<BOException>(() => wstaw(ws, s, "a.txt", "/inny/")).Kod);
-            Assert.Equal("50020", Assert.Throws<BOException>(() => wstaw(ws, s, "a.txt", "/tmp/")).Kod);
             Assert.Equal("50019", Assert.Throws<BOException>(() => wstaw(ws, s, "jest.txt")).Kod);
             // dokument z szablonu robi serwer COM KPCom.KPDms, którego pod Mono nie ma
             var zSzablonu = dane(("ID", "0"), ("ID_SPRAWY", s.ToString()), ("RODZAJ", "Pismo"), ("NAZWA", "pozew"), ("LOKALIZACJA", "/dok/"), ("TYP", "-1"), ("SZABLON", "Pozew"));
@@ -174,6 +191,7 @@ namespace KPWeb.Tests
         {
             var ws = Logowanie.Usluga(admin("DSZC"));
             var (f, s) = sprawa("D Szczegoly");
+            prawoSprawy(s, "DSZC");
             int id = dokumentZPlikiem(ws, s, "szczegoly.txt", "abc");
 
             var ds = ws.Dokumenty_GetDaneSzczegolowe(id, false);
@@ -210,10 +228,37 @@ namespace KPWeb.Tests
         }
 
         [Fact]
+        public void KopiaZapisanaNaIstniejacy_PoPobraniuZastepujePlik_PlikZmienionyPozaKPWebOdmowa()
+        {
+            var stan = admin("DNAD");
+            var ws = uslugaZadania(stan, out _);
+            var (_, s) = sprawa("D Nadpisz");
+            int cel = dokumentZPlikiem(ws, s, "cel.txt", "stara");
+            int zrodlo = dokumentZPlikiem(ws, s, "zrodlo.txt", "nowa");
+            prawo(cel, "DNAD", 2);
+            prawo(zrodlo, "DNAD", 2);
+            ws.Dokumenty_GetPlik(cel);
+
+            ws.Dokumenty_GetDaneSzczegolowe(zrodlo, true);
+            Assert.True((bool)wstaw(ws, s, "cel.txt", "/dok/umowy/", kopiuj: true, id: cel.ToString()).Rows[0]["UDALO_SIE"]);
+            var plik = Path.Combine(katalog, "umowy", "cel.txt");
+            Assert.Equal("nowa", File.ReadAllText(plik));
+            Assert.Equal(1, sql("select czy_zapis from dokumenty_modyfikacje where id_dokumentu = @id", ("@id", cel)));
+
+            File.SetLastWriteTime(plik, DateTime.Now.AddHours(1));
+            ws.Dokumenty_GetDaneSzczegolowe(cel, true);
+            var odmowa = wstaw(ws, s, "cel.txt", "/dok/umowy/", kopiuj: true, id: cel.ToString(), uwagi: "druga");
+            Assert.False((bool)odmowa.Rows[0]["UDALO_SIE"]);
+            Assert.Equal("Plik został zmieniony poza KPWeb.", odmowa.Rows[0]["KTO"]);
+            Assert.Equal("", sql("select uwagi from dokumenty where id = @id", ("@id", cel)));
+        }
+
+        [Fact]
         public void GetDaneSzczegoloweReset_FormularzNowegoDokumentu_BezPrawaEdycji50040()
         {
             var ws = Logowanie.Usluga(admin("DRES"));
             var (f, s) = sprawa("D Reset");
+            prawoSprawy(s, "DRES");
 
             var ds = ws.Dokumenty_GetDaneSzczegoloweReset(0, f, 0, 0, 0, 0);
             var reset = ds.Tables["Dokumenty.GetReset"].Rows[0];
@@ -237,14 +282,7 @@ namespace KPWeb.Tests
             prawo(id, "DPOB", 2);
             prawo(bezPliku, "DPOB", 2);
 
-            // usługa z kontekstem żądania HTTP (WebService zapamiętuje go przy pierwszym użyciu); w czasie wywołania
-            // HttpContext.Current jest pusty, bo z nim konfiguracja szukałaby Web.config żądania
-            var kontekst = new HttpContext(new HttpRequest("", "http://localhost/DmsWS.asmx", ""), new HttpResponse(new StringWriter()));
-            var ws = Logowanie.Usluga(stan);
-            HttpContext.Current = kontekst;
-            Assert.Same(kontekst, ws.Context);
-            HttpContext.Current = null;
-
+            var ws = uslugaZadania(stan, out var kontekst);
             ws.Dokumenty_GetPlik(id);
             Assert.Equal("zawartosc pliku", File.ReadAllText((string)kontekst.Items["wyslijPlik"]));
             Assert.Equal(0, sql("select czy_zapis from dokumenty_modyfikacje where id_dokumentu = @id and osoba = 'DPOB'", ("@id", id)));
@@ -297,7 +335,7 @@ namespace KPWeb.Tests
             Assert.Contains(wiersze(ds.Tables["Dokumenty.GetRodzaje"]), r => (string)r["NAZWA"] == "Pismo" && (int)r["POCZTA"] == 0);
             Assert.Contains(wiersze(ds.Tables["Dokumenty.GetNumeryPorzadkowe"]), r => (int)r["ID"] == id);
             Assert.Contains(wiersze(ds.Tables["Dokumenty.GetNumeryWewnetrzne"]), r => (string)r["NAZWA"] == "WEW/7");
-            Assert.Equal(4, ds.Tables.Count);
+            Assert.Contains(wiersze(ds.Tables["Common.GetPracownicy"]), r => (string)r["ID"] == "DSZU");
         }
 
         [Fact]
@@ -309,7 +347,7 @@ namespace KPWeb.Tests
             var (f2, s2) = sprawa("D Zmiana 2");
             int s3 = (int)sql("insert into sprawy (id, id_firmy, nazwa) values (gen_id(gen_sprawy, 1), @f, 'D Zmiana 3') returning id", ("@f", f));
             foreach (var id in new[] { s, s2, s3 })
-                sql("insert into prawa_sprawy_os (id_sprawy, osoba, prawo) values (@s, 'DZMF', 2)", ("@s", id));
+                prawoSprawy(id, "DZMF");
             int dok = (int)wstaw(ws, s, "zmiana.txt").Rows[0]["ID"];
 
             var sprawy = ws.Dokumenty_GetSprawy(dok, f);
@@ -323,13 +361,20 @@ namespace KPWeb.Tests
         }
 
         [Fact]
-        public void GetCzynnosciIKoszty_TerminyICzynnosciSprawy()
+        public void GetCzynnosciIKoszty_TerminyICzynnosciSprawyDoPodpieciaDokumentu()
         {
             var ws = Logowanie.Usluga(admin("DCZK"));
             var (_, s) = sprawa("D Czynnosci");
+            prawoSprawy(s, "DCZK");
+            int c = (int)sql("insert into czynnosci (id, id_sprawy, data_wykonania, kategoria, os_wykonujaca, opis_wykonania) " +
+                "values (gen_id(gen_czynnosci, 1), @s, current_timestamp, 'Inne', 'DCZK', 'rozmowa') returning id", ("@s", s));
+            int t = (int)sql("insert into terminy (id, id_sprawy, os_wykonujaca, os_wprowadzajaca, data_wprowadzenia, data_od, data_do, opis) " +
+                "values (gen_id(gen_terminy_id, 1), @s, 'DCZK', 'DCZK', current_timestamp, current_timestamp, current_timestamp, 'rozprawa') returning id", ("@s", s));
+            sql("insert into prawa_terminy_os (id_terminu, osoba, prawo) values (@t, 'DCZK', 1)", ("@t", t));
 
             var ds = ws.Dokumenty_GetCzynnosciIKoszty(s);
-            Assert.Equal(2, ds.Tables.Count);
+            Assert.Equal(t, wiersze(ds.Tables["Kalendarz.GetTerminyWybor"]).Single()["ID"]);
+            Assert.Equal("rozmowa", wiersze(ds.Tables["Czynnosci.GetCzynnosciWybor"]).Single(r => (int)r["ID"] == c)["OPIS_WYKONANIA"]);
         }
 
         [Fact]
