@@ -1188,30 +1188,16 @@ namespace WSModule
 
         public void NieObciazaj(int[] id, BOUser user)
         {
-            if (user.PrCzynnosci > 0)
-            {
-                foreach (int idCzynnosci in id)
-                {
-                    bool czyEdytowalnaPozycja = false;
-                    using (ConnectionProvider cp = CreateConnectionProvider())
-                    {
-                        czyEdytowalnaPozycja = getPrawo(user, user.PrCzynnosciAdmin, user.PrCzynnosci, "czynnosci", idCzynnosci, cp) > 1;
-                    }
-
-                    if (czyEdytowalnaPozycja)
-                    {
-                        using (ConnectionProvider cp = CreateConnectionProvider())
-                        {
-                            cp.CommandText = "update czynnosci set OBCIAZYC = 0 where id_kpir is null and id = @id";
-                            cp.AddParameter("@id", idCzynnosci);
-                            cp.ExecuteNonQuery();
-                        }
-                    }
-                }
-            }
+            ustawFlage(id, user, "OBCIAZYC = 0");
         }
 
         public void Zatwierdz(int[] id, BOUser user)
+        {
+            ustawFlage(id, user, "ZATWIERDZONA = 1");
+        }
+
+        //Zmienia flage niezafakturowanych czynnosci, do ktorych uzytkownik ma prawo edycji
+        private void ustawFlage(int[] id, BOUser user, string ustawienie)
         {
             if (user.PrCzynnosci > 0)
             {
@@ -1227,7 +1213,7 @@ namespace WSModule
                     {
                         using (ConnectionProvider cp = CreateConnectionProvider())
                         {
-                            cp.CommandText = "update czynnosci set ZATWIERDZONA = 1 where id_kpir is null and id = @id";
+                            cp.CommandText = "update czynnosci set " + ustawienie + " where id_kpir is null and id = @id";
                             cp.AddParameter("@id", idCzynnosci);
                             cp.ExecuteNonQuery();
                         }

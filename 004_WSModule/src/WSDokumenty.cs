@@ -1537,8 +1537,8 @@ namespace WSModule
                 logger.Trace("Ścieżka zawiera ~1");
                 return false;
             }
-            if (Path.DirectorySeparatorChar != '\\') //dalsze sprawdzenia opierają się na układzie katalogów Windows i literze dysku
-                return true;
+            if (Path.DirectorySeparatorChar != '\\') //dalsze sprawdzenia opierają się na układzie katalogów Windows i literze dysku; tu niebezpieczny jest katalog główny
+                return sciezka.TrimEnd('/').Length > 0;
 
             niebezpieczneKatalogi.Add(Directory.GetParent(Environment.GetFolderPath(Environment.SpecialFolder.System)).ToString());
             niebezpieczneKatalogi.Add(Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles));

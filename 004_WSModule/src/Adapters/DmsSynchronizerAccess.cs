@@ -414,9 +414,11 @@ namespace WSModule.Adapters
                     var file = new FileInfo(path);
 
                     //for .doc files needed for word extensions
-                    if (Environment.OSVersion.Platform == PlatformID.Win32NT) {
+                    if (Environment.OSVersion.Platform == PlatformID.Win32NT) //pod Mono brak GetAccessControl
+                    {
                     file.GetAccessControl().SetAccessRuleProtection(false, true);
-                    file.GetAccessControl().SetAuditRuleProtection(false, true); }
+                    file.GetAccessControl().SetAuditRuleProtection(false, true);
+                    }
 
                     handleDmsSynchronizerResult(dmsWrite(token, id, path, path.Length));
                     File.Delete(path);
