@@ -448,6 +448,20 @@ static int wczytajWersje(Praca *p, int idWersji, Wersja *w)
     return jest;
 }
 
+/* Wersja id w osobnej transakcji tylko do odczytu (wołane pod blokadą); kod DmsReturnType */
+static int odczytajWersje(int token, int id, Sesja **s, Wersja *w)
+{
+    Praca p;
+    *s = sesja(token);
+    if (!*s)
+        return DMS_INVALID_TOKEN;
+    if (!zacznij(&p, *s))
+        return DMS_GENERIC_ERROR;
+    int jest = wczytajWersje(&p, id, w);
+    int kod = zakoncz(&p);
+    return kod == DMS_OK && !jest ? DMS_INVALID_ID : kod;
+}
+
 static int czyEdytujeKtosInny(const Wersja *w, const char *uzytkownik)
 {
     return (w->stan == ST_EDYTOWANA || w->stan == ST_EDYTOWANA_POZA) && w->tworca[0] && strcasecmp(w->tworca, uzytkownik) != 0;
@@ -682,21 +696,9 @@ int dmsGetDocumentOperations(int token, int id, const char *user, int usrlen, in
     *operationsCount = 0;
     *operations = operacje;
     pthread_mutex_lock(&blokada);
-    Sesja *s = sesja(token);
-    if (!s) {
-        pthread_mutex_unlock(&blokada);
-        return DMS_INVALID_TOKEN;
-    }
-    Praca p;
+    Sesja *s;
     Wersja w;
-    if (!zacznij(&p, s)) {
-        pthread_mutex_unlock(&blokada);
-        return DMS_GENERIC_ERROR;
-    }
-    int jest = wczytajWersje(&p, id, &w);
-    int kod = zakoncz(&p);
-    if (kod == DMS_OK && !jest)
-        kod = DMS_INVALID_ID;
+    int kod = odczytajWersje(token, id, &s, &w);
     if (kod == DMS_OK) {
         int wszystkie[16];
         int n = dozwolone(&w, wszystkie);
@@ -858,21 +860,9 @@ int dmsRead(int token, int id, const char *filePath, int filePathLen)
 {
     (void)filePathLen;
     pthread_mutex_lock(&blokada);
-    Sesja *s = sesja(token);
-    if (!s) {
-        pthread_mutex_unlock(&blokada);
-        return DMS_INVALID_TOKEN;
-    }
-    Praca p;
+    Sesja *s;
     Wersja w;
-    if (!zacznij(&p, s)) {
-        pthread_mutex_unlock(&blokada);
-        return DMS_GENERIC_ERROR;
-    }
-    int jest = wczytajWersje(&p, id, &w);
-    int kod = zakoncz(&p);
-    if (kod == DMS_OK && !jest)
-        kod = DMS_INVALID_ID;
+    int kod = odczytajWersje(token, id, &s, &w);
     if (kod == DMS_OK) {
         char sc[4200];
         sciezkaPliku(s, id, sc, sizeof sc);
