@@ -194,7 +194,7 @@ namespace KPWeb.Tests
             int idSprawy = sprawa("Sprawa MDE", "MDE", "MDF");
             int v1 = nowyDokument(wsA, idSprawy, "kosz.txt");
             int idDok = sql("select id_dokumentu from dokumenty_wersje where id = @id", ("@id", v1));
-            sql("insert into prawa_dokumenty_os (id_dokumentu, osoba, prawo) values (@id, 'MDF', 2)", ("@id", idDok));
+            sql("update or insert into prawa_dokumenty_os (id_dokumentu, osoba, prawo) values (@id, 'MDF', 2)", ("@id", idDok));
 
             // B usuwa do kosza (przez id dokumentu głównego); A nie może przywrócić cudzego usunięcia
             Assert.Empty(wsB.DokumentyDms_UsunDokument(new[] { idDok }, false, false));

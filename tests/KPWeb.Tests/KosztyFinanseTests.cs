@@ -132,15 +132,15 @@ namespace KPWeb.Tests
         [Fact]
         public void GetKoszty_KosztySprawyDoKtorychLoginMaPrawo()
         {
-            var ws = Logowanie.Usluga(admin("FSPR"));
+            var wsAdmin = Logowanie.Usluga(admin("FSPR"));
             var (_, sprawy) = klientZeSprawami("F-Sprawa", 2);
-            int id1 = (int)wstaw(ws, 0, sprawy[0], "widoczny", "2024-01-10", "50", "8").Rows[0]["ID"];
-            wstaw(ws, 0, sprawy[0], "bez prawa", "2024-01-11", "10", "23");
-            int id3 = (int)wstaw(ws, 0, sprawy[1], "inna sprawa", "2024-01-12", "10", "23").Rows[0]["ID"];
+            int id1 = (int)wstaw(wsAdmin, 0, sprawy[0], "widoczny", "2024-01-10", "50", "8").Rows[0]["ID"];
+            wstaw(wsAdmin, 0, sprawy[0], "bez prawa", "2024-01-11", "10", "23");
+            int id3 = (int)wstaw(wsAdmin, 0, sprawy[1], "inna sprawa", "2024-01-12", "10", "23").Rows[0]["ID"];
             foreach (int id in new[] { id1, id3 })
-                sql("insert into prawa_koszty_os (id_kosztu, osoba, prawo) values (@id, 'FSPR', 1)", ("@id", id));
+                sql("insert into prawa_koszty_os (id_kosztu, osoba, prawo) values (@id, 'FSPRO', 1)", ("@id", id));
 
-            var koszty = ws.Koszty_GetKoszty(sprawy[0]);
+            var koszty = Logowanie.Usluga(Logowanie.Zaloguj(baza, "FSPRO", ("PR_KOSZTY", 1))).Koszty_GetKoszty(sprawy[0]);
             Assert.Equal("Koszty.GetKosztySprawy", koszty.TableName);
             var wiersz = koszty.Rows.Cast<DataRow>().Single();
             Assert.Equal(id1, (int)wiersz["ID"]);
@@ -158,7 +158,6 @@ namespace KPWeb.Tests
             foreach (int s in sprawy)
                 sql("insert into prawa_sprawy_os (id_sprawy, osoba, prawo) values (@id, 'FWYB', 2)", ("@id", s));
             int id = (int)wstaw(ws, 0, sprawy[1], "k", "2024-01-10", "10", "23").Rows[0]["ID"];
-            sql("insert into prawa_koszty_os (id_kosztu, osoba, prawo) values (@id, 'FWYB', 1)", ("@id", id));
 
             var doWyboru = ws.Koszty_GetSprawy(id, firma).Rows.Cast<DataRow>().OrderBy(r => (int)r["ID"]).ToList();
             Assert.Equal(new[] { sprawy[0], sprawy[1] }, doWyboru.Select(r => (int)r["ID"]));

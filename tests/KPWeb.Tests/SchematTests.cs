@@ -44,14 +44,14 @@ namespace KPWeb.Tests
         };
 
         [Theory]
-        [InlineData("FIRMY", "ID_FIRMY")]
-        [InlineData("SPRAWY", "ID_SPRAWY")]
-        [InlineData("CZYNNOSCI", "ID_CZYNNOSCI")]
-        [InlineData("TERMINY", "ID_TERMINU")]
-        [InlineData("ZADANIA", "ID_ZADANIA")]
-        [InlineData("DOKUMENTY", "ID_DOKUMENTU")]
-        [InlineData("KOSZTY", "ID_KOSZTU")]
-        public void Prawa_ZwracajaIdNadaneOsobieIGrupie(string modul, string kolumna)
+        [InlineData("FIRMY", "ID_FIRMY", "PR_FIRMY_ADMIN")]
+        [InlineData("SPRAWY", "ID_SPRAWY", "PR_SPRAWY_ADMIN")]
+        [InlineData("CZYNNOSCI", "ID_CZYNNOSCI", "PR_CZYNNOSCI_ADMIN")]
+        [InlineData("TERMINY", "ID_TERMINU", "PR_KALENDARZ_ADMIN")]
+        [InlineData("ZADANIA", "ID_ZADANIA", "PR_ZADANIA_ADMIN")]
+        [InlineData("DOKUMENTY", "ID_DOKUMENTU", "PR_DOKUMENTY_ADMIN")]
+        [InlineData("KOSZTY", "ID_KOSZTU", "PR_KOSZTY_ADMIN")]
+        public void Prawa_ZwracajaIdNadaneOsobieIGrupie_AdministratorowiWszystkie(string modul, string kolumna, string kolumnaAdmina)
         {
             using (var cp = new ConnectionProvider(baza.ConnectionString, null))
             {
@@ -84,6 +84,15 @@ namespace KPWeb.Tests
                 Assert.Equal(new List<int> { 9002, 9003 }, lista(cp, $"select {kolumna} from prawa_{modul}(1, 'ada')"));
                 Assert.Equal(new List<int> { 9003 }, lista(cp, $"select {kolumna} from prawa_{modul}(2, 'ADA')"));
                 Assert.Empty(lista(cp, $"select {kolumna} from prawa_{modul}(1, 'NIKT')"));
+
+                // administrator: PR_ADMIN albo PR_*_ADMIN tego modułu
+                cp.CommandText = $"update or insert into pracownicy (symbol, {kolumnaAdmina}) values ('SZEF_{modul}', 1)";
+                cp.ExecuteNonQuery();
+                cp.CommandText = "update or insert into pracownicy (symbol, pr_admin) values ('SZEF', 1)";
+                cp.ExecuteNonQuery();
+                var wszystkie = lista(cp, $"select id from {modul}");
+                Assert.Equal(wszystkie, lista(cp, $"select {kolumna} from prawa_{modul}(2, 'szef_{modul}')"));
+                Assert.Equal(wszystkie, lista(cp, $"select {kolumna} from prawa_{modul}(2, 'SZEF')"));
             }
         }
 

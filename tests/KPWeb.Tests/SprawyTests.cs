@@ -358,7 +358,6 @@ namespace KPWeb.Tests
             int otwarta = (int)Zapisz(ws, 0, f, "Otwarta", new[] { Uczestnik("S-Strona słownik", 0), Uczestnik("S-Sąd słownik", 1, "S 1/24") }, new string[0],
                 "S-Kat", "2024-01-10", 0, "", ("ETAP", "Etap 2")).Tables["Sprawy.Insert"].Rows[0]["ID"];
             int zamknieta = NowaSprawa(ws, f, "Zamknięta", zakonczona: 1);
-            Prawo(otwarta, Adm, 2);
 
             var kat = ws.Sprawy_GetDaneKategorii(otwarta, "S-Kat");
             Assert.Equal("<CaseFieldsTemplate/>", kat.Tables["Sprawy.GetSzablon"].Rows[0]["SZABLON"]);
@@ -373,8 +372,9 @@ namespace KPWeb.Tests
             Assert.Contains("Zamknięta", Kolumna(ws.Sprawy_GetWszystkieSprawy(), "NAZWA"));
             Assert.Equal(new[] { "W-Otwarta" }, Kolumna(ws.Sprawy_GetNumeryWewnetrzne(), "NAZWA").Where(n => n.Contains("Otwarta")));
             Assert.Contains(Pole("select numer_porzadkowy from sprawy where id = @id", otwarta), Kolumna(ws.Sprawy_GetNumeryPorzadkowe(), "NAZWA"));
-            // numery tylko spraw, do których login ma prawo (PRAWA_SPRAWY)
-            Assert.DoesNotContain(Pole("select numer_porzadkowy from sprawy where id = @id", zamknieta), Kolumna(ws.Sprawy_GetNumeryPorzadkowe(), "NAZWA"));
+            // numery tylko spraw, do których login ma prawo (PRAWA_SPRAWY); administrator - wszystkich
+            var bezPrawa = Logowanie.Usluga(Logowanie.Zaloguj(baza, "SNUM", ("PR_SPRAWY", 1)));
+            Assert.DoesNotContain(Pole("select numer_porzadkowy from sprawy where id = @id", zamknieta), Kolumna(bezPrawa.Sprawy_GetNumeryPorzadkowe(), "NAZWA"));
         }
 
         [Fact]
