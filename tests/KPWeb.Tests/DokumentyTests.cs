@@ -47,12 +47,7 @@ namespace KPWeb.Tests
         }
 
         /// <summary>Stan po Common_Loguj, z wpisem sesji (Sesje[login]) jak go zostawia logowanie.</summary>
-        private StanSesji zaloguj(string login, params (string kolumna, object wartosc)[] kolumny)
-        {
-            var stan = Logowanie.Zaloguj(baza, login, kolumny);
-            stan.Sesje[login] = new SessionState(null) { ConnectionString = stan.ConnectionString, User = stan.User };
-            return stan;
-        }
+        private StanSesji zaloguj(string login, params (string kolumna, object wartosc)[] kolumny) => Logowanie.ZalogujZWpisemSesji(baza, login, kolumny);
 
         private StanSesji admin(string login) => zaloguj(login, ("PR_ADMIN", 1), ("PR_FIRMY", 2), ("PR_SPRAWY", 2), ("PR_DOKUMENTY", 2));
 

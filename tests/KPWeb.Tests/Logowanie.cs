@@ -57,6 +57,14 @@ namespace KPWeb.Tests
             };
         }
 
+        /// <summary>Jak Zaloguj, z wpisem sesji (Sesje[login]) jak go zostawia logowanie.</summary>
+        public static StanSesji ZalogujZWpisemSesji(BazaTestowa baza, string login, params (string kolumna, object wartosc)[] kolumny)
+        {
+            var stan = Zaloguj(baza, login, kolumny);
+            stan.Sesje[login] = new SessionState(null) { ConnectionString = stan.ConnectionString, User = stan.User };
+            return stan;
+        }
+
         /// <summary>Usługa dla danego stanu sesji, jak ją buduje host.</summary>
         public static KPWebServices Usluga(IStanSesji stan)
         {

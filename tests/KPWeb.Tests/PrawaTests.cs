@@ -46,9 +46,7 @@ namespace KPWeb.Tests
         [Fact]
         public void NowyRekord_WidziGoWpisujacy_AdministratorBezPrawWidziZakladkiSprawy()
         {
-            var stan = Logowanie.Zaloguj(baza, "PNIE", ("PR_FIRMY", 2), ("PR_SPRAWY", 2), ("PR_DOKUMENTY", 2), ("PR_KOSZTY", 2));
-            stan.Sesje["PNIE"] = new SessionState(null) { ConnectionString = stan.ConnectionString, User = stan.User };
-            var ws = Logowanie.Usluga(stan);
+            var ws = Logowanie.Usluga(Logowanie.ZalogujZWpisemSesji(baza, "PNIE", ("PR_FIRMY", 2), ("PR_SPRAWY", 2), ("PR_DOKUMENTY", 2), ("PR_KOSZTY", 2)));
 
             int firma = id(ws.Kontakty_Insert(false, "", dane(("ID", "0", null), ("NAZWA", "P-Prawa firma", null), ("NAZWA_PELNA", "P-Prawa firma", null), ("KATEGORIA", "Klient", null),
                 ("FIRMA_OBS", "1", null), ("AKTYWNY", "1", null)), new string[0][][][], new string[0][][][]).Tables[0]);
@@ -65,11 +63,12 @@ namespace KPWeb.Tests
 
             var dokument = dane(("ID", "0", null), ("ID_SPRAWY", sprawa.ToString(), null), ("RODZAJ", "Umowa", null), ("NAZWA", "prawa.txt", null),
                 ("LOKALIZACJA", "/dok/", null), ("TYP", "0", null), ("UWAGI", "", null));
-            int idDokumentu = id(ws.Dokumenty_Insert(false, "", dokument, false, new List<int>(), new List<int>(), new List<int>(), new List<int>(), null, null, null));
+            DataTable zapiszDokument() => ws.Dokumenty_Insert(false, "", dokument, false, new List<int>(), new List<int>(), new List<int>(), new List<int>(), null, null, null);
+            int idDokumentu = id(zapiszDokument());
             Assert.Contains(idDokumentu, kolumna(ws.Dokumenty_GetLista(0, new[] { firma }, new int[0], 1, 10, "NAZWA", true, null, null, 0, 0, null, null, null, null, null, null, -1, true).Tables["GetLista"], "ID"));
             Assert.Equal("prawa.txt", ws.Dokumenty_GetDaneSzczegolowe(idDokumentu, false).Tables["Dokumenty.GetDaneSzczegolowe"].Rows[0]["NAZWA"]);
             dokument[0][1][0] = idDokumentu.ToString();
-            id(ws.Dokumenty_Insert(false, "", dokument, false, new List<int>(), new List<int>(), new List<int>(), new List<int>(), null, null, null));
+            id(zapiszDokument());
 
             int koszt = id(ws.Koszty_Insert(false, "", dane(("ID", "0", "System.Int32"), ("ID_SPRAWY", sprawa.ToString(), "System.Int32"), ("OPIS", "P-Prawa koszt", null),
                 ("RODZAJ", "Poczta", null), ("DATA", "2024-01-10", "System.DateTime"), ("OSOBA_WPR", "PNIE", null), ("KWOTA", "10", "System.Double"),
