@@ -1179,6 +1179,10 @@ namespace KPWeb
                 {
                     dane[i][1][0] = DateTime.ParseExact(dane[i][1][0], BOKonfiguracja.MaskaDaty(), null).ToString("yyyy-MM-dd");
                 }
+                else if (dane[i][2] != null && dane[i][2][0].Equals(typeof(double).ToString()))
+                {
+                    dane[i][1][0] = dane[i][1][0].Replace(",", ".");
+                }
                 dict.Add(dane[i][0][0], dane[i][1][0]);
             }
             return dict;

@@ -91,6 +91,35 @@ namespace KPWeb.Tests
         }
 
         [Fact]
+        public void LiczbyZPrzecinkiemDziesietnym_CzasKwotaIFiltrKwotyFinansow()
+        {
+            var ws = Logowanie.Usluga(Logowanie.Zaloguj(baza, "FPRZ", ("PR_KOSZTY", 2), ("PR_KOSZTY_ADMIN", 1), ("PR_CZYNNOSCI", 2), ("PR_CZYNNOSCI_ADMIN", 1)));
+            var (firma, sprawy) = klientZeSprawami("F-Przecinek", 1);
+
+            int koszt = (int)wstaw(ws, 0, sprawy[0], "Opłata", "2024-06-01", "2,25", "23", kurs: "1,5").Rows[0]["ID"];
+            Assert.Equal(2.25, (double)sql("select kwota from koszty where id = @id", ("@id", koszt)));
+            Assert.Equal(1.5, (double)sql("select kurs from koszty where id = @id", ("@id", koszt)));
+
+            var czynnosc = new[]
+            {
+                pole("ID", "0", "System.Int32"), pole("ID_SPRAWY", sprawy[0].ToString(), "System.Int32"), pole("DATA_WYKONANIA", "2024-06-01", "System.DateTime"),
+                pole("DATA_WYKONANIA_CZAS", "10:00"), pole("KATEGORIA", "Spotkanie"), pole("OS_WYKONUJACA", "FPRZ"), pole("CZAS", "2,25", "System.Double"),
+                pole("OPIS_WYKONANIA", "narada"), pole("PODMIOT", "0"), pole("P_ID_ODBIORCY", null), pole("POLA_DANE", null),
+                pole("DANE_ODBIORCY", null), pole("CZY_PRZENIESC_DOKUMENTY", "0")
+            };
+            int idCzynnosci = (int)ws.Czynnosci_Insert(false, "", czynnosc, null, null, new List<int>(), new List<int>(), new List<int>(), new List<int>())
+                .Tables["Czynnosci.Insert"].Rows[0]["ID"];
+            Assert.Equal(2.25, (double)sql("select czas from czynnosci where id = @id", ("@id", idCzynnosci)));
+
+            sql("insert into kpir (id, id_klienta, sprzedawca, nr_doksuffix, wyznacznik, data, data_platnosci, data_sprzedazy, kwota_netto, kwota_podatek, kwota, wystawiono) " +
+                "values ((select coalesce(max(id), 0) + 1 from kpir), @f, 1, 'FV 7/2024', 'faktura', '2024-06-01', '2024-06-01', '2024-06-01', 100, 23, 123, 1)", ("@f", firma));
+            sql("insert into pracownicy_firmy (symbol, id_firmy) values ('FPRZK', @f)", ("@f", firma));
+            var finanse = Logowanie.Usluga(Logowanie.Zaloguj(baza, "FPRZK"));
+            var faktury = finanse.Finanse_GetLista(0, new int[0], new int[0], 1, 10, "DATA", true, true, "", "", "", "", -1, "122,5", "", -1).Tables["GetLista"];
+            Assert.Contains(faktury.Rows.Cast<DataRow>(), r => (string)r["NR_DOKUMENTU"] == "FV 7/2024");
+        }
+
+        [Fact]
         public void GetLista_FiltrSprawyIDat_SortowanieIStrony()
         {
             var ws = Logowanie.Usluga(admin("FLIS"));

@@ -102,12 +102,12 @@ namespace WSModule.ListGenerators
             if (!String.IsNullOrEmpty(_kwotaOd))
             {
                 sbWhere.Append(" and c.kwota >= @kwotaOd ");
-                cp.AddParameter("@kwotaOd", _kwotaOd);
+                cp.AddParameter("@kwotaOd", _kwotaOd.Replace(",", "."));
             }
             if (!String.IsNullOrEmpty(_kwotaDo))
             {
                 sbWhere.Append(" and c.kwota <= @kwotaDo ");
-                cp.AddParameter("@kwotaDo", _kwotaDo);
+                cp.AddParameter("@kwotaDo", _kwotaDo.Replace(",", "."));
             }
             if (_sprzedawca > 0)
             {
