@@ -2667,18 +2667,18 @@ namespace KPWeb
                 var wsDokumenty = this.wsObjFactory.CreateIWSDokumenty();
                 var wsKoszty = this.wsObjFactory.CreateWSKoszty();
                 var wsSprawy = this.wsObjFactory.CreateWSSprawy();
+                int idSprawy = Int32.Parse(dictionary["ID_SPRAWY"]);
 
-                results.Tables.Add(wsCzynnosci.GetCzynnosci((int)inserts.Rows[0]["ID"]));
-                results.Tables.Add(wsKalendarz.GetTerminy((int)inserts.Rows[0]["ID"]));
+                results.Tables.Add(wsCzynnosci.GetCzynnosci(idSprawy));
+                results.Tables.Add(wsKalendarz.GetTerminy(idSprawy));
 
                 if (wsDokumenty != null)
                 {
-                    var doki = wsDokumenty.GetDokumentySprawy((int)inserts.Rows[0]["ID"]);
+                    var doki = wsDokumenty.GetDokumentySprawy(idSprawy);
                     if (doki.Rows.Count > 0)
                         results.Tables.Add(doki);
                 }
-                results.Tables.Add(wsKoszty.GetKosztySprawy((int)inserts.Rows[0]["ID"]));
-                int idSprawy = (int)inserts.Rows[0]["ID"];
+                results.Tables.Add(wsKoszty.GetKosztySprawy(idSprawy));
                 results.Tables.Add(wsSprawy.GetTabelkiRepertorium(idSprawy, 2));//partnerzy
                 results.Tables.Add(wsSprawy.GetTabelkiRepertorium(idSprawy, 0));//poz.strona
                 results.Tables.Add(wsSprawy.GetTabelkiRepertorium(idSprawy, 1));//przeciwn.

@@ -457,7 +457,7 @@ namespace WSModule
 
 
             tabela.Rows[0]["ILOSC_DNI"] = dataDo.Subtract(dataOd).Days;
-            tabela.Rows[0]["CALODZIENNY"] = Math.Abs(dataDo.Subtract(dataOd).Days) >= 1 && dataDo.Subtract(dataOd).Minutes % (60 * 24) == 0 && dataOd.Hour == 0 && dataOd.Minute == 0;
+            tabela.Rows[0]["CALODZIENNY"] = Math.Abs(dataDo.Subtract(dataOd).Days) >= 1 && dataDo.Subtract(dataOd).TotalMinutes % (60 * 24) == 0 && dataOd.Hour == 0 && dataOd.Minute == 0;
 
 
 

@@ -123,7 +123,7 @@ namespace WSModule
            string wykonanie_od, string wykonanie_do, string kategoria, string opis, int status, int priorytet,
            WSBase.PoprzedniaGetLista poprzedniaGetLista, bool pierwszeWejscie)
         {
-            var generatorListyZadan = new GeneratorListyZadan( connectionString, user, pozycje, wykonawca, grupa, zlecajacy, wprowadzajacy,
+            var generatorListyZadan = new GeneratorListyZadan( connectionString, user, pozycje, wykonawca, grupa, wprowadzajacy, zlecajacy,
                                                   termin_od, termin_do, rozpoczecie_od, rozpoczecie_do, wykonanie_od, wykonanie_do,
                                                   kategoria, opis, status, priorytet );
 

@@ -301,7 +301,11 @@ namespace KPWeb.Tests
             var ws = Logowanie.Usluga(Logowanie.Zaloguj(baza, "TZAD", Prawa));
             int idSprawy = Sprawa("TZAD");
             var (idCzynnosci, idKosztu) = CzynnoscIKoszt(idSprawy, "TZAD");
-            int id = ZadanieWstaw(ws, idSprawy, "TZAD", "0", new List<int> { idCzynnosci }, new List<int> { idKosztu });
+            var wynik = ws.Zadania_Insert(false, "", Dane(Zadanie(0, idSprawy, "TZAD")), new List<int> { idCzynnosci }, new List<int> { idKosztu },
+                new List<int>(), new List<int>());
+            int id = (int)wynik.Tables["Zadania.Insert"].Rows[0]["ID"];
+            Assert.Equal(idCzynnosci, wynik.Tables["Czynnosci.GetCzynnosci"].Rows[0]["ID"]);
+            Assert.Equal(idKosztu, wynik.Tables["Koszty.GetKosztySprawy"].Rows[0]["ID"]);
             var z = ws.Zadania_GetDaneSzczegolowe(id);
             Assert.Equal("Napisać pozew", z.Tables["Zadania.GetDaneSzczegolowe"].Rows[0]["OPIS"]);
             Assert.Equal(idCzynnosci, z.Tables["Zadania.GetCzynnosci"].Rows[0]["ID"]);
@@ -329,21 +333,42 @@ namespace KPWeb.Tests
         }
 
         [Fact]
-        public void ListaZadan_FiltrujeStatusemIWykonawcaSortujePriorytetem()
+        public void ListaZadan_FiltrujeStatusemOsobamiIDatamiSortujePriorytetem()
         {
+            Logowanie.UtworzPracownika(baza, "TLZB");
             var ws = Logowanie.Usluga(Logowanie.Zaloguj(baza, "TLZA", Prawa));
             int idSprawy = Sprawa("TLZA");
             int id1 = ZadanieWstaw(ws, idSprawy, "TLZA", "0");
             int id2 = ZadanieWstaw(ws, idSprawy, "TLZA", "0");
             int id3 = ZadanieWstaw(ws, idSprawy, "TLZA", "0");
-            Sql("update zadania set priorytet = 3 where id = @id", ("@id", id2));
+            Sql("update zadania set priorytet = 3, os_zlecajaca = 'TLZB', data_do = '2030-02-20' where id = @id", ("@id", id2));
             Sql("update zadania set status = 2 where id = @id", ("@id", id3));
 
-            var lista = ws.Zadania_GetLista(0, new int[0], new int[0], 1, 10, "PRIORYTET", false, 2, "TLZA", null, null, null,
-                null, null, null, null, null, null, null, null, 0, -1, false);
-            Assert.Equal(new[] { id2, id1 }, lista.Tables["GetLista"].Rows.Cast<DataRow>().Select(r => (int)r["ID"]));
+            DataSet Lista(KPWebServices usluga, string zlecajacy, string wprowadzajacy, string terminOd, string terminDo, string rozpoczecieOd, int status, bool pierwsze) =>
+                usluga.Zadania_GetLista(0, new int[0], new[] { idSprawy }, 1, 10, "PRIORYTET", false, 2, "TLZA", null, zlecajacy, wprowadzajacy,
+                    terminOd, terminDo, rozpoczecieOd, rozpoczecieOd, null, null, null, null, status, -1, pierwsze);
+            int[] Id(DataSet ds) => ds.Tables["GetLista"].Rows.Cast<DataRow>().Select(r => (int)r["ID"]).ToArray();
+
+            var lista = Lista(ws, null, null, null, null, null, 0, false);
+            Assert.Equal(new[] { id2, id1 }, Id(lista));
             Assert.Equal("Napisać pozew", lista.Tables["GetLista"].Rows[0]["OPIS"]);
             Assert.Contains(lista.Tables["GetDrzewkoSprawy"].Rows.Cast<DataRow>(), r => (int)r["ID_SPRAWY"] == idSprawy);
+            // drugie wejście, zmieniony tylko status: nowa liczba i drzewko
+            var wykonane = Lista(ws, null, null, null, null, null, 2, false);
+            Assert.Equal(new[] { id3 }, Id(wykonane));
+            Assert.Equal(1, wykonane.Tables["ListaInfo"].Rows[0]["ILOSC"]);
+            Assert.Contains(wykonane.Tables["GetDrzewkoSprawy"].Rows.Cast<DataRow>(), r => (int)r["ID_SPRAWY"] == idSprawy);
+
+            Assert.Equal(new[] { id2 }, Id(Lista(ws, "TLZB", null, null, null, null, 0, true)));
+            Assert.Equal(new[] { id2, id1 }, Id(Lista(ws, null, "TLZA", null, null, null, 0, true)));
+            Assert.Equal(new[] { id2 }, Id(Lista(ws, null, null, "2030-02-15", "2030-02-28", null, 0, true)));
+            Assert.Equal(new[] { id2, id1 }, Id(Lista(ws, null, null, null, null, "2030-02-01", 0, true)));
+
+            // administrator zadań widzi wszystkie, administrator kalendarza tylko zadania ze swoim prawem
+            var adminZadan = Logowanie.Usluga(Logowanie.Zaloguj(baza, "TLZC", ("PR_ZADANIA", 1), ("PR_ZADANIA_ADMIN", 1)));
+            Assert.Equal(new[] { id2, id1 }, Id(Lista(adminZadan, null, null, null, null, null, 0, true)));
+            var adminKalendarza = Logowanie.Usluga(Logowanie.Zaloguj(baza, "TLZD", ("PR_ZADANIA", 1), ("PR_KALENDARZ_ADMIN", 1)));
+            Assert.Empty(Id(Lista(adminKalendarza, null, null, null, null, null, 0, true)));
         }
 
         [Fact]
@@ -382,6 +407,11 @@ namespace KPWeb.Tests
             Assert.Equal(idCzynnosci, t.Tables["Kalendarz.GetCzynnosci"].Rows[0]["ID"]);
             Assert.Equal(idKosztu, t.Tables["Kalendarz.GetKoszty"].Rows[0]["ID"]);
             Assert.Equal(idSprawy, t.Tables["Kalendarz.GetSprawy"].Rows.Cast<DataRow>().Single(r => (bool)r["DOMYSLNA"])["ID"]);
+
+            // termin przez północ (00:00 do 05:00 następnego dnia) nie jest całodzienny
+            int nocny = (int)Wstaw(ws, Termin(0, idSprawy, "TOTW", "2031-03-01", "00:00", "05:00")).Rows[0]["ID"];
+            Sql("update terminy set data_do = '2031-03-02 05:00' where id = @id", ("@id", nocny));
+            Assert.Equal(false, ws.Kalendarz_GetDaneSzczegolowe(nocny).Tables["Kalendarz.GetDaneSzczegolowe"].Rows[0]["CALODZIENNY"]);
         }
 
         [Fact]

@@ -84,7 +84,7 @@ namespace WSModule.ListGenerators
             }
             else
             {
-              if (isAdmin || user.PrKalendarzAdmin > 0)
+              if (isAdmin || user.PrZadaniaAdmin > 0)
               {
                 from.Append(@" from ((zadania c ");
                 from.Append(" join SPRAWY s on s.id=c.id_sprawy) join FIRMY f on f.id=s.id_firmy and (c.PRYWATNY=0 or (c.PRYWATNY=1 and c.OS_WPROWADZAJACA = CURRENT_USER))) ");
@@ -151,23 +151,23 @@ namespace WSModule.ListGenerators
 
             if (!string.IsNullOrEmpty(_termin_od))
             {
-                where.Append(" and c.data_od >= @termin_od ");
+                where.Append(" and c.data_do >= @termin_od ");
                 cp.AddParameter("@termin_od", DateTime.Parse(_termin_od));
             }
             if (!string.IsNullOrEmpty(_termin_do))
             {
-                where.Append(" and c.data_od < @termin_do ");
+                where.Append(" and c.data_do < @termin_do ");
                 cp.AddParameter("@termin_do", DateTime.Parse(_termin_do).AddDays(1));
             }
 
             if (!string.IsNullOrEmpty(_rozpoczecie_od))
             {
-                where.Append(" and c.data_do >= @rozpoczecie_od "); 
+                where.Append(" and c.data_od >= @rozpoczecie_od "); 
                 cp.AddParameter("@rozpoczecie_od", DateTime.Parse(_rozpoczecie_od));
             }
             if (!string.IsNullOrEmpty(_rozpoczecie_do))
             {
-                where.Append(" and c.data_do < @rozpoczecie_do ");
+                where.Append(" and c.data_od < @rozpoczecie_do ");
                 cp.AddParameter("@rozpoczecie_do", DateTime.Parse(_rozpoczecie_do).AddDays(1));
             }
 
@@ -227,7 +227,9 @@ namespace WSModule.ListGenerators
             " wykonanieOd: " + _wykonanie_od +
             " wykonanieDo: " + _wykonanie_do +
             " kategoria: " + _kategoria +
-            " opis: " + _opis;          
+            " opis: " + _opis +
+            " status: " + _status +
+            " priorytet: " + _priorytet;          
 
         }
        
