@@ -433,7 +433,7 @@ namespace KPWeb
             }
         }
 
-        [WebMethod]
+        [WebMethod(EnableSession = true)]
         public string Common_GetData()
         {
             stanSesji.CzyZalogowany();

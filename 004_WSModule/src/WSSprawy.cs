@@ -1520,9 +1520,6 @@ namespace WSModule
                     daneSprawy.Add("WWW_UDOST", "1"/*1=TRUE*/);
                 }
 
-                var clientIdStr = daneSprawy["ID_FIRMY"];
-                int clientId = int.Parse(clientIdStr);
-
                 bool anyInterestingFieldChanged = false; // Should create case changed alert
                 if (!creatingNewCase && dmsAdapter != null && user.AreAlertsEnabled && checkIfShouldCreateUpdateAlert(cp, daneSprawy))
                 {

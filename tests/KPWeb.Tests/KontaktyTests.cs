@@ -1,3 +1,4 @@
+using System;
 using System.Data;
 using System.Linq;
 using BO;
@@ -97,6 +98,15 @@ namespace KPWeb.Tests
             Assert.Equal("Sopot", Wartosc("select miasto from firmy where id = @id", id));
             Assert.Equal(idOsoby, Wartosc("select id from kontakty_firmy where id_firmy = @id and nazwisko = 'Nowicka'", id));
             Assert.Equal(0, Wartosc("select count(*) from firmy_odbiorcy_giodo where id_firmy = @id", id));
+
+            // ktoś inny zmienia firmę po tym, jak ją pobraliśmy: zapis odrzucony z informacją kto
+            string pobrano = DateTime.Now.AddMinutes(-1).ToString("yyyy-MM-dd HH:mm:ss");
+            Logowanie.Usluga(Logowanie.Zaloguj(baza, "KADN", ("PR_ADMIN", 1), ("PR_FIRMY", 2))).Kontakty_Insert(false, "",
+                Firma(id.ToString(), "K-Insert Sp. z o.o.", ("MIASTO", "Gdynia")), new string[0][][][], new string[0][][][]);
+            wynik = ws.Kontakty_Insert(false, pobrano, Firma(id.ToString(), "K-Insert Sp. z o.o.", ("MIASTO", "Rumia")), new string[0][][][], new string[0][][][]);
+            Assert.False((bool)wynik.Tables["Kontakty.Insert"].Rows[0]["UDALO_SIE"]);
+            Assert.Equal("KADN", wynik.Tables["Kontakty.Insert"].Rows[0]["KTO"]);
+            Assert.Equal("Gdynia", Wartosc("select miasto from firmy where id = @id", id));
         }
 
         [Theory]

@@ -138,6 +138,11 @@ namespace KPWeb.Tests
             Assert.Equal(1, Sql("select count(*) from rep_firmy where id_repertorium = @id", ("@id", id)));
             Assert.Equal("I C 8/24", Pole("select sygnatura from rep_firmy where id = @id", idSadu));
             Assert.Equal(Adm, Pole("select symbol from sprawy_inni_prowadzacy where id_sprawy = @id", id));
+
+            // bez prowadzącego i daty przyjęcia (oba nieobowiązkowe) sprawa się zapisuje, bez daty przyjęcia
+            var bez = Zapisz(ws, 0, f, "Bez prowadzącego", new string[0][][], new string[0], inne: new[] { ("OS_PROWADZACA", (string)null) });
+            Assert.True((bool)bez.Tables["Sprawy.Insert"].Rows[0]["UDALO_SIE"]);
+            Assert.Equal(DBNull.Value, Sql("select data_przyjecia from sprawy where id = @id", ("@id", bez.Tables["Sprawy.Insert"].Rows[0]["ID"])));
         }
 
         [Fact]
@@ -148,6 +153,8 @@ namespace KPWeb.Tests
             int id = NowaSprawa(ws, f, "Jedna");
             var ex = Assert.Throws<BOException>(() => NowaSprawa(ws, f, "Jedna"));
             Assert.Equal("10019", ex.Kod);
+            ex = Assert.Throws<BOException>(() => Zapisz(ws, 0, f, "Bez klienta", new string[0][][], new string[0], inne: new[] { ("ID_FIRMY", (string)null) }));
+            Assert.Equal("10009", ex.Kod);
 
             // ktoś inny zmienia sprawę po tym, jak ją pobraliśmy: zapis odrzucony z informacją kto
             string pobrano = DateTime.Now.AddMinutes(-1).ToString("yyyy-MM-dd HH:mm:ss");

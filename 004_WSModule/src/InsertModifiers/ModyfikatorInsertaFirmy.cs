@@ -565,7 +565,7 @@ namespace WSModule.InsertModifiers
                 }
 
                 //Przypisanie aktualnej daty przyjęcia do pola przy dodawaniu nowej sprawy jeżeli pole przyjęcia nie jest uzupełnione i osoba prowadząca to osoba przyjmująca
-                if (pola.ContainsKey("DATA_PRZYJECIA") && pola["DATA_PRZYJECIA"] == null && pola["OS_PROWADZACA"].Equals(pola["OS_WPISUJACA"]))
+                if (pola.ContainsKey("DATA_PRZYJECIA") && pola["DATA_PRZYJECIA"] == null && pola["OS_WPISUJACA"].Equals(pola["OS_PROWADZACA"]))
                 {
                     pola["DATA_PRZYJECIA"] = DateTime.Now.ToString(BOKonfiguracja.MaskaDaty());
                 }
