@@ -156,6 +156,11 @@ namespace KPWeb.Tests
 
             ds = ws.Dokumenty_GetLista(0, new[] { f }, new int[0], 1, 10, "NAZWA", true, null, null, 0, 0, null, null, "LISTA2", null, null, null, -1, false);
             Assert.Equal(new[] { "lista2.txt" }, wiersze(ds.Tables["GetLista"]).Select(r => (string)r["NAZWA"]));
+
+            // zakres numerów porządkowych (nr z nr/MM/rrrr) liczbowo
+            int nr(string nazwa) => (int)sql("select sort_nr from dokumenty where id_sprawy = @s and nazwa = @n", ("@s", s), ("@n", nazwa));
+            ds = ws.Dokumenty_GetLista(0, new[] { f }, new int[0], 1, 10, "NAZWA", true, null, null, nr("lista1.txt"), nr("lista2.txt"), null, null, null, null, null, null, -1, true);
+            Assert.Equal(new[] { "lista1.txt", "lista2.txt" }, wiersze(ds.Tables["GetLista"]).Select(r => (string)r["NAZWA"]));
         }
 
         [Fact]

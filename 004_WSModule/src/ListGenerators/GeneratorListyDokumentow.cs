@@ -147,13 +147,13 @@ namespace WSModule.ListGenerators
 
             if (_numerPorzadkowyOd > 0)
             {
-                whereClause.Append(" and (c.numer_porzadkowy >= @id_od) ");
+                whereClause.Append(" and (c.sort_nr >= @id_od) ");
                 cp.AddParameter("@id_od", _numerPorzadkowyOd);
             }
 
             if (_numerPorzadkowyDo > 0)
             {
-                whereClause.Append(" and (c.numer_porzadkowy <= @id_do) ");
+                whereClause.Append(" and (c.sort_nr <= @id_do) ");
                 cp.AddParameter("@id_do", _numerPorzadkowyDo);
             }
 
