@@ -1250,6 +1250,14 @@ BEGIN
     NEW.NIP = coalesce(NEW.NIP, '');
 END^
 
+/* ZADANIA: CZAS czytany w formularzach bez sprawdzania NULL (klient wysyła puste pole czasu jako NULL) */
+CREATE TRIGGER ZADANIA_BIU FOR ZADANIA
+ACTIVE BEFORE INSERT OR UPDATE POSITION 0
+AS
+BEGIN
+    NEW.CZAS = coalesce(NEW.CZAS, 0);
+END^
+
 /* SPRAWY: numer porządkowy nr/MM/rrrr nadawany przez serwer */
 CREATE TRIGGER SPRAWY_BI FOR SPRAWY
 ACTIVE BEFORE INSERT POSITION 0

@@ -268,6 +268,12 @@ namespace KPWeb.Tests
             Assert.Equal(s, ds.Tables["Dokumenty.GetSprawy"].Rows[0]["ID"]);
             Assert.Contains(wiersze(ds.Tables["Dokumenty.GetRodzaje"]), r => (string)r["NAZWA"] == "Umowa");
 
+            // z zadania zapisanego bez czasu
+            int z = (int)ws.Zadania_Insert(false, "", dane(("ID", "0"), ("ID_SPRAWY", s.ToString()), ("OPIS", "pozew"), ("KATEGORIA", "Inne"), ("OS_WYKONUJACA", "DRES"),
+                ("OS_ZLECAJACA", "DRES"), ("DATA_WPROWADZENIA", "2024-04-01"), ("DATA_DO", "2024-04-10"), ("PRYWATNY", "0"), ("CZAS", "")),
+                new List<int>(), new List<int>(), new List<int>(), new List<int>()).Tables[0].Rows[0]["ID"];
+            Assert.Equal(0.0, ws.Dokumenty_GetDaneSzczegoloweReset(0, f, 0, 0, 0, z).Tables["Dokumenty.GetZadania"].Rows[0]["CZAS"]);
+
             var bezEdycji = Logowanie.Usluga(zaloguj("DRES1", ("PR_DOKUMENTY", 1)));
             Assert.Equal("50040", Assert.Throws<BOException>(() => bezEdycji.Dokumenty_GetDaneSzczegoloweReset(0, f, 0, 0, 0, 0)).Kod);
         }
