@@ -62,7 +62,7 @@ namespace WSModule
                         addFilter = " and (d.OS_WPROWADZAJACA in( select DISTINCT symbol from grupy_osoby where grupa in (select grupa from grupy_osoby where symbol=@login))) ";
 
                     }
-                    if (user.PrCzynGrupy == 2) {// tylko ja
+                    if (user.PrDokGrupy == 2) {// tylko ja
                         addFilter = " and (d.OS_WPROWADZAJACA = @login) ";
                     }
                     cp.CommandText =
@@ -109,7 +109,7 @@ namespace WSModule
                     if (user.PrDokGrupy == 1) { //wszyscy z mojej grupy
                         addFilter = " and (d.OS_WPROWADZAJACA in( select DISTINCT symbol from grupy_osoby where grupa in (select grupa from grupy_osoby where symbol= @login))) ";
                     }
-                    if (user.PrCzynGrupy == 2) {// tylko ja
+                    if (user.PrDokGrupy == 2) {// tylko ja
                         addFilter = " and (d.OS_WPROWADZAJACA = @login) ";
                     }
                     cp.CommandText =
@@ -159,7 +159,7 @@ namespace WSModule
                     if (user.PrDokGrupy == 1) { //wszyscy z mojej grupy
                         addFilter = " and (d.OS_WPROWADZAJACA in( select DISTINCT symbol from grupy_osoby where grupa in (select grupa from grupy_osoby where symbol=@login))) ";
                     }
-                    if (user.PrCzynGrupy == 2) {// tylko ja
+                    if (user.PrDokGrupy == 2) {// tylko ja
                         addFilter = " and (d.OS_WPROWADZAJACA = @login) ";
                     }
                     cp.CommandText =
@@ -1803,7 +1803,7 @@ namespace WSModule
                         addFilter = " and (d.OS_WPROWADZAJACA in( select DISTINCT symbol from grupy_osoby where grupa in (select grupa from grupy_osoby where symbol= @login))) ";
 
                     }
-                    if (user.PrCzynGrupy == 2) {// tylko ja
+                    if (user.PrDokGrupy == 2) {// tylko ja
                         addFilter = " and (d.OS_WPROWADZAJACA = @login) ";
                     }
                     cp.CommandText = "select d.ID, d.NAZWA, d.LOKALIZACJA, d.NAZWA || ' (' || d.LOKALIZACJA || ')' as SZCZEGOLY, d.RODZAJ, d.NUMER_PORZADKOWY, d.NUMER_WEWNETRZNY, d.TYP, (SELECT TYP_NAZWA FROM GETDOKTYPNAZWA(d.TYP)) AS TYP_NAZWA, d.OS_WPROWADZAJACA, d.DATA_WPROWADZENIA as DATA_WPROWADZENIA_DT, d.UWAGI" +

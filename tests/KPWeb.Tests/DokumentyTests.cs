@@ -164,13 +164,14 @@ namespace KPWeb.Tests
         }
 
         [Fact]
-        public void GetDokumentyIWybor_DokumentySprawyZPrawemOdczytu()
+        public void GetDokumentyIWybor_DokumentySprawyZPrawemOdczytu_PrawoGrupyDokumentow()
         {
             var ws = Logowanie.Usluga(admin("DSPA"));
             var (_, s) = sprawa("D Sprawy");
             int b = dokumentZPlikiem(ws, s, "b.txt", "b");
             int a = (int)wstaw(ws, s, "a.txt").Rows[0]["ID"];
-            var czytelnik = Logowanie.Usluga(zaloguj("DCZYT", ("PR_DOKUMENTY", 1)));
+            // dokumenty wszystkich (PR_DOK_GRUPY 0), czynności tylko własne (PR_CZYN_GRUPY 2): zawęża tylko prawo dokumentów
+            var czytelnik = Logowanie.Usluga(zaloguj("DCZYT", ("PR_DOKUMENTY", 1), ("PR_DOK_GRUPY", 0), ("PR_CZYN_GRUPY", 2)));
             Assert.Null(czytelnik.Dokumenty_GetDokumenty(s));
 
             prawo(b, "DCZYT", 1);
