@@ -238,7 +238,7 @@ namespace WSModule
                     return 1;
                 if (nazwa.Equals("zadania") && user.PrZadania > 0)
                     return 1;
-                if (nazwa.Equals("dokumenty") && user.PrDokumenty > 0)
+                if ((nazwa.Equals("dokumenty") || nazwa.Equals("dokumentyDms")) && user.PrDokumenty > 0)
                     return 1;
                 if (nazwa.Equals("koszty") && user.PrKoszty > 0)
                     return 1;

@@ -285,6 +285,26 @@ namespace KPWeb.Tests
         }
 
         [Fact]
+        public void Klient_UdostepnionyDokumentNaLiscieCzytaIPobiera()
+        {
+            var stan = zaloguj("MDP");
+            var ws = Logowanie.Usluga(stan);
+            int idSprawy = sprawa("Sprawa MDP", "MDP");
+            var wynik = ws.DokumentyDms_Insert("", 0, pola(("ID", "0"), ("ID_SPRAWY", idSprawy.ToString()), ("NAZWA", "wspolny.txt"), ("RODZAJ", "Pismo"), ("WWW_UDOST", "1")),
+                false, 0, "", null, null, null, null, null, null, null, 0, 0, 0);
+            int udostepniony = (int)wynik.Rows[0]["ID"];
+            PlikDms.Przyjmij(stan, new NameValueCollection { { "id", udostepniony.ToString() } }, tekst("dla klienta"));
+
+            sql("insert into pracownicy_firmy (symbol, id_firmy) values ('MDR', (select id_firmy from sprawy where id = @s))", ("@s", idSprawy));
+            var stanKlienta = zaloguj("MDR", ("PR_DOKUMENTY", 1), ("UDOSTEPNIJ_SZCZEGOLY_FIRMOM", 1));
+            var klient = Logowanie.Usluga(stanKlienta);
+            Assert.Equal(new[] { udostepniony.ToString() }, lista(klient, idSprawy, "NAZWA", true).AsEnumerable().Select(r => r.Field<string>("ID")));
+            var dane = klient.DokumentyDms_GetDaneSzczegolowe(udostepniony, false).Tables["DokumentyDms.GetDaneSzczegolowe"].Rows[0];
+            Assert.Equal(("wspolny.txt", false), ((string)dane["NAZWA"], (bool)dane["CZY_EDYTOWALNY"]));
+            Assert.Equal("dla klienta", Encoding.UTF8.GetString(PlikDms.Wyslij(stanKlienta, udostepniony, out _)));
+        }
+
+        [Fact]
         public void Insert_ZmianaIstniejacego_PolaIPowiazania_NieaktualnyLicznikIBrakPrawaOdrzucone()
         {
             var stan = zaloguj("MDJ");
