@@ -650,12 +650,13 @@ int dmsCreateDocument(int token, int matterId,
     }
     int idDok = (int)skalar(&p, "select gen_id(GEN_DOKUMENTY, 1) from rdb$database", 0, NULL, 0);
     int idWer = (int)skalar(&p, "select gen_id(GEN_DOKUMENTY_WERSJE, 1) from rdb$database", 0, NULL, 0);
+    /* webAccess: 0 - udostępniony klientom, 1 - nie (DmsSynchronizerAccess podaje wwwUdost ? 0 : 1) */
     Param dok[] = {
         P_I(idDok), P_I(matterId), P_S(fileName ? fileName : ""), P_S(localization ? localization : ""),
         tekstLubNull(kind), P_I(type), tekstLubNull(internalNumber), tekstLubNull(user), dataParam(incomeDate),
         P_S(comments ? comments : ""), P_S(documentNumber ? documentNumber : ""),
         P_S(vindicationComments ? vindicationComments : ""), dataParam(vindicationDate1), dataParam(vindicationDate2),
-        libraryId > 0 ? P_I(libraryId) : P_N(), P_I(webAccess), P_I(deleted ? 1 : 0), tekstLubNull(deleteOperationUser)};
+        libraryId > 0 ? P_I(libraryId) : P_N(), P_I(webAccess ? 0 : 1), P_I(deleted ? 1 : 0), tekstLubNull(deleteOperationUser)};
     wykonaj(&p,
             "insert into DOKUMENTY (ID, ID_SPRAWY, NAZWA, LOKALIZACJA, RODZAJ, TYP, NUMER_WEWNETRZNY, OS_WPROWADZAJACA, "
             "DATA_WPROWADZENIA, DATA_WPLYWU, UWAGI, NR_DOKUMENTU, UWAGI_WIND, DATA_WIND, DATA_PLAT_WIND, ID_BIBLIOTEKA, "

@@ -285,7 +285,7 @@ namespace KPWeb.Tests
         }
 
         [Fact]
-        public void Klient_UdostepnionyDokumentNaLiscieCzytaIPobiera()
+        public void Klient_UdostepnionyDokumentNaLiscieCzytaIPobiera_PrzeslanyBezUdostepnieniaNiewidoczny()
         {
             var stan = zaloguj("MDP");
             var ws = Logowanie.Usluga(stan);
@@ -294,6 +294,8 @@ namespace KPWeb.Tests
                 false, 0, "", null, null, null, null, null, null, null, 0, 0, 0);
             int udostepniony = (int)wynik.Rows[0]["ID"];
             PlikDms.Przyjmij(stan, new NameValueCollection { { "id", udostepniony.ToString() } }, tekst("dla klienta"));
+            // przesłany jako nowy dokument nie jest udostępniony (www_udost false)
+            PlikDms.Przyjmij(stan, new NameValueCollection { { "idSprawy", idSprawy.ToString() }, { "nazwa", "wewnetrzny.txt" } }, tekst("tylko kancelaria"));
 
             sql("insert into pracownicy_firmy (symbol, id_firmy) values ('MDR', (select id_firmy from sprawy where id = @s))", ("@s", idSprawy));
             var stanKlienta = zaloguj("MDR", ("PR_DOKUMENTY", 1), ("UDOSTEPNIJ_SZCZEGOLY_FIRMOM", 1));
