@@ -682,7 +682,19 @@ namespace WSModule
 
                 byte[] tresc = null;
                 if (!string.IsNullOrEmpty(idSzablonu))
-                    tresc = plikZSzablonu(idSzablonu, dmsAdapter.GetDocumentMainId(idWersji));
+                {
+                    try
+                    {
+                        tresc = plikZSzablonu(idSzablonu, dmsAdapter.GetDocumentMainId(idWersji));
+                    }
+                    catch (BOException)
+                    {
+                        // bez pliku z szablonu dokument nie zostaje: do kosza i z kosza
+                        dmsAdapter.DeleteDocument(idWersji, user.Login, false);
+                        dmsAdapter.DeleteDocument(idWersji, user.Login, true);
+                        throw;
+                    }
+                }
                 else if (idDokumentuZrodlowego > 0)
                 {
                     try

@@ -363,7 +363,7 @@ namespace KPWeb.Tests
         }
 
         [Fact]
-        public void GetSzukaj_GetSprawy_Szablony_SlownikiIListyWyboru()
+        public void GetSzukaj_GetSprawy_Szablony_SlownikiIListyWyboru_NieudanyZSzablonuNieZostaje()
         {
             var ws = Logowanie.Usluga(zaloguj("MDO"));
             int idSprawy = sprawa("Sprawa MDO", "MDO");
@@ -384,6 +384,11 @@ namespace KPWeb.Tests
 
             var szablon = ws.DokumentyDms_ListaSzablonowDokumentow().Select("ID = 'Pełnomocnictwo'");
             Assert.Equal("wzór", Assert.Single(szablon)["OPIS"]);
+
+            // plik z szablonu robi serwer COM KPCom.KPDms, którego pod Mono nie ma: nieudany zapis nie zostawia dokumentu
+            Assert.Equal("50048", Assert.Throws<BOException>(() => ws.DokumentyDms_Insert("", 0, pola(("ID", "0"), ("ID_SPRAWY", idSprawy.ToString()),
+                ("NAZWA", "pelnomocnictwo.txt"), ("RODZAJ", "Pismo")), false, 0, "Pełnomocnictwo", null, null, null, null, null, null, null, 0, 0, 0)).Kod);
+            Assert.Equal(0, sql("select count(*) from dokumenty where id_sprawy = @s", ("@s", idSprawy)));
         }
     }
 }
