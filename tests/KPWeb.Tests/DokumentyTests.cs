@@ -156,16 +156,22 @@ namespace KPWeb.Tests
 
             ds = ws.Dokumenty_GetLista(0, new[] { f }, new int[0], 1, 10, "NAZWA", true, null, null, 0, 0, null, null, "LISTA2", null, null, null, -1, false);
             Assert.Equal(new[] { "lista2.txt" }, wiersze(ds.Tables["GetLista"]).Select(r => (string)r["NAZWA"]));
+
+            // zakres numerów porządkowych (nr z nr/MM/rrrr) liczbowo
+            int nr(string nazwa) => (int)sql("select sort_nr from dokumenty where id_sprawy = @s and nazwa = @n", ("@s", s), ("@n", nazwa));
+            ds = ws.Dokumenty_GetLista(0, new[] { f }, new int[0], 1, 10, "NAZWA", true, null, null, nr("lista1.txt"), nr("lista2.txt"), null, null, null, null, null, null, -1, true);
+            Assert.Equal(new[] { "lista1.txt", "lista2.txt" }, wiersze(ds.Tables["GetLista"]).Select(r => (string)r["NAZWA"]));
         }
 
         [Fact]
-        public void GetDokumentyIWybor_DokumentySprawyZPrawemOdczytu()
+        public void GetDokumentyIWybor_DokumentySprawyZPrawemOdczytu_PrawoGrupyDokumentow()
         {
             var ws = Logowanie.Usluga(admin("DSPA"));
             var (_, s) = sprawa("D Sprawy");
             int b = dokumentZPlikiem(ws, s, "b.txt", "b");
             int a = (int)wstaw(ws, s, "a.txt").Rows[0]["ID"];
-            var czytelnik = Logowanie.Usluga(zaloguj("DCZYT", ("PR_DOKUMENTY", 1)));
+            // dokumenty wszystkich (PR_DOK_GRUPY 0), czynności tylko własne (PR_CZYN_GRUPY 2): zawęża tylko prawo dokumentów
+            var czytelnik = Logowanie.Usluga(zaloguj("DCZYT", ("PR_DOKUMENTY", 1), ("PR_DOK_GRUPY", 0), ("PR_CZYN_GRUPY", 2)));
             Assert.Null(czytelnik.Dokumenty_GetDokumenty(s));
 
             prawo(b, "DCZYT", 1);
@@ -262,6 +268,12 @@ namespace KPWeb.Tests
             Assert.Contains(wiersze(ds.Tables["Kontakty.GetFirmy"]), r => (int)r["ID"] == f);
             Assert.Equal(s, ds.Tables["Dokumenty.GetSprawy"].Rows[0]["ID"]);
             Assert.Contains(wiersze(ds.Tables["Dokumenty.GetRodzaje"]), r => (string)r["NAZWA"] == "Umowa");
+
+            // z zadania zapisanego bez czasu
+            int z = (int)ws.Zadania_Insert(false, "", dane(("ID", "0"), ("ID_SPRAWY", s.ToString()), ("OPIS", "pozew"), ("KATEGORIA", "Inne"), ("OS_WYKONUJACA", "DRES"),
+                ("OS_ZLECAJACA", "DRES"), ("DATA_WPROWADZENIA", "2024-04-01"), ("DATA_DO", "2024-04-10"), ("PRYWATNY", "0"), ("CZAS", "")),
+                new List<int>(), new List<int>(), new List<int>(), new List<int>()).Tables[0].Rows[0]["ID"];
+            Assert.Equal(0.0, ws.Dokumenty_GetDaneSzczegoloweReset(0, f, 0, 0, 0, z).Tables["Dokumenty.GetZadania"].Rows[0]["CZAS"]);
 
             var bezEdycji = Logowanie.Usluga(zaloguj("DRES1", ("PR_DOKUMENTY", 1)));
             Assert.Equal("50040", Assert.Throws<BOException>(() => bezEdycji.Dokumenty_GetDaneSzczegoloweReset(0, f, 0, 0, 0, 0)).Kod);
