@@ -888,7 +888,7 @@ namespace KPWeb
                         czyPrzeniescDokumenty ? idTerminu.ToString() : "0",
                         idFirmy, idSprawy,
                         terminy.Rows[0]["OS_WYKONUJACA"], terminy.Rows[0]["OS_WYKONUJACA"], dataWyk,
-                        czasWykonania, (czas.Hours + ((double)czas.Minutes / 60)).ToString("F2"),
+                        czasWykonania, (czas.Days * 24 + czas.Hours + ((double)czas.Minutes / 60)).ToString("F2"),
                         terminy.Rows[0]["KATEGORIA"], terminy.Rows[0]["OPIS"], idTerminu.ToString(),
                         blokada1,
                         blokada2 == DateTime.MinValue ? null : blokada2.ToString(BOKonfiguracja.MaskaDaty())
@@ -1220,11 +1220,11 @@ namespace KPWeb
             var wsDokumenty = this.wsObjFactory.CreateIWSDokumenty();
 
             DataTable insertTable = wsCzynnosci.Insert(wymusUpdate, date, dictionary, idDolaczonychKosztow, idDolaczonychZadan, idDolaczonychTerminow, idDolaczonychDokumentow);
-            if (czyPrzeniescDokumenty != 0 && idTerminuZKtoregoSiePrzenosi > 0)
+            if (wsDokumenty != null && czyPrzeniescDokumenty != 0 && idTerminuZKtoregoSiePrzenosi > 0)
             {
                 wsDokumenty.DolaczDokumentyTerminuDoCzynnosci(idTerminuZKtoregoSiePrzenosi, (int)insertTable.Rows[0]["ID"]);
             }
-            if (czyPrzeniescDokumenty != 0 && idZadaniaZKtoregoSiePrzenosi > 0)
+            if (wsDokumenty != null && czyPrzeniescDokumenty != 0 && idZadaniaZKtoregoSiePrzenosi > 0)
             {
                 wsDokumenty.PrzeniesDokumentyZadaniaDoCzynnosci(idZadaniaZKtoregoSiePrzenosi, (int)insertTable.Rows[0]["ID"]);
             }
@@ -1721,6 +1721,14 @@ namespace KPWeb
             this.stanSesji.CzyZalogowany();
 
             WSDokumenty wsDoc = this.wsObjFactory.CreateWSDokumenty();
+
+            using (var connection = new ConnectionProvider(stanSesji.ConnectionString, stanSesji.User))
+            {
+                if (wsDoc.getPrawo(stanSesji.User, stanSesji.User.PrDokumentyAdmin, stanSesji.User.PrDokumenty, "dokumenty", idDokumentu, connection).Equals(0))
+                {
+                    throw new BOException("50039" /*Nie masz uprawnien do dostępu tego dokumentu.*/);
+                }
+            }
 
             string filepath = wsDoc.GetSciezka(idDokumentu);
             if (!System.IO.File.Exists(filepath))

@@ -294,6 +294,10 @@ namespace KPWeb.Tests
             Assert.Equal("zawartosc pliku", File.ReadAllText((string)kontekst.Items["wyslijPlik"]));
             Assert.Equal(0, sql("select czy_zapis from dokumenty_modyfikacje where id_dokumentu = @id and osoba = 'DPOB'", ("@id", id)));
             Assert.Equal("50028", Assert.Throws<BOException>(() => ws.Dokumenty_GetPlik(bezPliku)).Kod);
+
+            var obcy = uslugaZadania(zaloguj("DPOB1", ("PR_DOKUMENTY", 2)), out var kontekstObcego);
+            Assert.Equal("50039", Assert.Throws<BOException>(() => obcy.Dokumenty_GetPlik(id)).Kod);
+            Assert.False(kontekstObcego.Items.Contains("wyslijPlik"));
         }
 
         [Fact]
