@@ -121,6 +121,9 @@ namespace ELDETEC.KPWEB.UnhandledExceptionHandler
                             {
                             }
 
+                            // wyjątki i stos tylko w logu, do klienta sam komunikat
+                            childNode12.InnerText = childNode11.InnerText;
+
                             // Ustaw nowe SoapException z XML'em szczegółu niestandardowego
                             message.Exception = new SoapException(childNode11.InnerText, SoapException.ClientFaultCode, null, detailNode);
                         }
