@@ -4,7 +4,7 @@ using System.Xml.Schema;
 
 namespace BO
 {
-	public class BOCompany
+	public class BOCompany : IXmlSerializable
 	{
 		private int id;
 		public int Id

@@ -403,6 +403,7 @@ namespace BO
 			_prKalendarzAdmin = 0;
 			_prKosztyAdmin = 0;
 			_prDokumentyAdmin = 0;
+			_prZadaniaAdmin = 0;
 			_prFirmy = System.Math.Min(_prFirmy, 1);
 			_prCzynnosci = System.Math.Min(_prCzynnosci, 1);
 			_prDokumenty = System.Math.Min(_prDokumenty, 1);

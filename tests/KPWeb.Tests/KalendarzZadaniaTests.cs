@@ -367,6 +367,10 @@ namespace KPWeb.Tests
             // administrator zadań widzi wszystkie, administrator kalendarza tylko zadania ze swoim prawem
             var adminZadan = Logowanie.Usluga(Logowanie.Zaloguj(baza, "TLZC", ("PR_ZADANIA", 1), ("PR_ZADANIA_ADMIN", 1)));
             Assert.Equal(new[] { id2, id1 }, Id(Lista(adminZadan, null, null, null, null, null, 0, true)));
+            // tylko do odczytu (wygasła licencja tymczasowa) traci też prawo administratora zadań
+            var tylkoDoOdczytu = Logowanie.Zaloguj(baza, "TLZE", ("PR_ZADANIA", 1), ("PR_ZADANIA_ADMIN", 1)).User;
+            tylkoDoOdczytu.MakeReadOnly();
+            Assert.Equal(0, tylkoDoOdczytu.PrZadaniaAdmin);
             var adminKalendarza = Logowanie.Usluga(Logowanie.Zaloguj(baza, "TLZD", ("PR_ZADANIA", 1), ("PR_KALENDARZ_ADMIN", 1)));
             Assert.Empty(Id(Lista(adminKalendarza, null, null, null, null, null, 0, true)));
         }
