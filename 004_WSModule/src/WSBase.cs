@@ -1514,7 +1514,7 @@ namespace WSModule
 
             try
             {
-                newRow["DATA_POBRANIA"] = cp.AktulanyCzas(false);
+                newRow["DATA_POBRANIA"] = cp.AktulanyCzas(true);
             }
             catch (Exception ex)
             {

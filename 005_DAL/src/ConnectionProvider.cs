@@ -126,12 +126,12 @@ namespace DAL
             transakcja = null;
         }
 
-        /// <summary>Aktualny czas serwera bazy danych.</summary>
+        /// <summary>Aktualny czas serwera bazy danych (bez zCzasem sama data).</summary>
         public DateTime AktulanyCzas(bool zCzasem)
         {
             using (var polecenie = utworzPolecenie())
             {
-                polecenie.CommandText = "select current_timestamp from rdb$database";
+                polecenie.CommandText = zCzasem ? "select current_timestamp from rdb$database" : "select current_date from rdb$database";
                 polecenie.Parameters.Clear();
                 return (DateTime)polecenie.ExecuteScalar();
             }
@@ -157,7 +157,7 @@ namespace DAL
                 polecenie.CommandText = "select id_firmy from sprawy where id = @idSprawy";
                 polecenie.Parameters.Clear();
                 polecenie.Parameters.AddWithValue("@idSprawy", idSprawy);
-                return (int)polecenie.ExecuteScalar();
+                return polecenie.ExecuteScalar() is int idFirmy ? idFirmy : 0;
             }
         }
 

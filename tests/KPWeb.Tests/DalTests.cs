@@ -34,6 +34,13 @@ namespace KPWeb.Tests
         }
 
         [Fact]
+        public void AktulanyCzas_ZCzasemLubSamaDataSerwera()
+        {
+            using (var cp = new ConnectionProvider(baza.ConnectionString, null))
+                Assert.Equal(cp.AktulanyCzas(true).Date, cp.AktulanyCzas(false));
+        }
+
+        [Fact]
         public void Transakcja_WycofanaZnikaZatwierdzonaZostaje()
         {
             using (var cp = new ConnectionProvider(baza.ConnectionString, null))
