@@ -967,10 +967,10 @@ namespace WSModule
                     cp.CommandText = "select sz_czynnosci_wykonawca, sz_czynnosci_fakt from PRACOWNICY where symbol=@symbol";
                     cp.AddParameter("@symbol", user.Login.Trim().Substring(0, Math.Min(5, user.Login.Trim().Length)));
                     DbDataReader reader = cp.ExecuteReader();
-                    reader.Read();
+                    bool jestPracownik = reader.Read();
 
-                    string wykonawca = reader.IsDBNull(reader.GetOrdinal("sz_czynnosci_wykonawca")) ? "" : (string)reader["sz_czynnosci_wykonawca"];
-                    int fakturowane = reader.IsDBNull(reader.GetOrdinal("sz_czynnosci_fakt")) ? -1 : (int)reader["sz_czynnosci_fakt"];
+                    string wykonawca = !jestPracownik || reader.IsDBNull(reader.GetOrdinal("sz_czynnosci_wykonawca")) ? "" : (string)reader["sz_czynnosci_wykonawca"];
+                    int fakturowane = !jestPracownik || reader.IsDBNull(reader.GetOrdinal("sz_czynnosci_fakt")) ? -1 : (int)reader["sz_czynnosci_fakt"];
 
                     XDocument doc = new XDocument();
 

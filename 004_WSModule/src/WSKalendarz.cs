@@ -2018,10 +2018,10 @@ namespace WSModule
                     cp.CommandText = "select sz_terminy_wykonawca, sz_terminy_wyk from PRACOWNICY where symbol=@symbol";
                     cp.AddParameter("@symbol", user.Login.Trim().Substring(0,Math.Min(5,user.Login.Trim().Length)));
                     DbDataReader reader = cp.ExecuteReader();
-                    reader.Read();
+                    bool jestPracownik = reader.Read();
 
-                    string wykonawca = reader.IsDBNull(reader.GetOrdinal("sz_terminy_wykonawca")) ? "" : (string)reader["sz_terminy_wykonawca"];
-                    int wykonaneTer = reader.IsDBNull(reader.GetOrdinal("sz_terminy_wyk")) ? 0 : (int)reader["sz_terminy_wyk"];
+                    string wykonawca = !jestPracownik || reader.IsDBNull(reader.GetOrdinal("sz_terminy_wykonawca")) ? "" : (string)reader["sz_terminy_wykonawca"];
+                    int wykonaneTer = !jestPracownik || reader.IsDBNull(reader.GetOrdinal("sz_terminy_wyk")) ? 0 : (int)reader["sz_terminy_wyk"];
 
                     XDocument doc = new XDocument();
 

@@ -1007,12 +1007,12 @@ namespace WSModule
                     cp.CommandText = @"select sz_koszty_od, sz_koszty_do, sz_koszty_wprowadzajacy, sz_koszty_zafakt from PRACOWNICY where symbol=@symbol";
                     cp.AddParameter("@symbol", user.Login.Trim().Substring(0, Math.Min(5, user.Login.Trim().Length)));
                     DbDataReader reader = cp.ExecuteReader();
-                    reader.Read();
+                    bool jestPracownik = reader.Read();
 
-                    string zPoleOsobaKoszt = reader.IsDBNull(reader.GetOrdinal("sz_koszty_wprowadzajacy")) ? "" : (string)reader["sz_koszty_wprowadzajacy"];
-                    int zPoleKosztFakt = reader.IsDBNull(reader.GetOrdinal("sz_koszty_zafakt")) ? -1 : (int)reader["sz_koszty_zafakt"];
-                    int okres_od = reader.IsDBNull(reader.GetOrdinal("sz_koszty_od")) ? 0 : (int)reader["sz_koszty_od"];
-                    int okres_do = reader.IsDBNull(reader.GetOrdinal("sz_koszty_do")) ? 0 : (int)reader["sz_koszty_do"];
+                    string zPoleOsobaKoszt = !jestPracownik || reader.IsDBNull(reader.GetOrdinal("sz_koszty_wprowadzajacy")) ? "" : (string)reader["sz_koszty_wprowadzajacy"];
+                    int zPoleKosztFakt = !jestPracownik || reader.IsDBNull(reader.GetOrdinal("sz_koszty_zafakt")) ? -1 : (int)reader["sz_koszty_zafakt"];
+                    int okres_od = !jestPracownik || reader.IsDBNull(reader.GetOrdinal("sz_koszty_od")) ? 0 : (int)reader["sz_koszty_od"];
+                    int okres_do = !jestPracownik || reader.IsDBNull(reader.GetOrdinal("sz_koszty_do")) ? 0 : (int)reader["sz_koszty_do"];
 
                     double zPoleFinDataKoszOdData = 0;
                     switch (okres_od)

@@ -1916,9 +1916,9 @@ namespace WSModule
                     String prowadzacy = "";
 
                     System.Data.Common.DbDataReader reader = cp.ExecuteReader();
-                    reader.Read();
-                    zakonczona = reader.IsDBNull(reader.GetOrdinal("sz_spr_zakonczona")) ? -1 : (int)reader["sz_spr_zakonczona"];
-                    prowadzacy = reader.IsDBNull(reader.GetOrdinal("sz_spr_prowadzacy")) ? "" : ((string)reader["sz_spr_prowadzacy"]).Trim();
+                    bool jestPracownik = reader.Read();
+                    zakonczona = !jestPracownik || reader.IsDBNull(reader.GetOrdinal("sz_spr_zakonczona")) ? -1 : (int)reader["sz_spr_zakonczona"];
+                    prowadzacy = !jestPracownik || reader.IsDBNull(reader.GetOrdinal("sz_spr_prowadzacy")) ? "" : ((string)reader["sz_spr_prowadzacy"]).Trim();
 
                     XDocument doc = new XDocument();
                     doc.Add(new XElement("classes",

@@ -900,9 +900,9 @@ namespace WSModule
                     cp.AddParameter( "@symbol", user.Login.Trim().Substring(0, Math.Min(5, user.Login.Trim().Length)) );
 
                     var dr = cp.ExecuteReader();
-                    dr.Read();
-                    var wykonawcaZad = dr.IsDBNull( dr.GetOrdinal( "sz_zadania_wykonawca" ) ) ? "" : (string)dr["sz_zadania_wykonawca"];
-                    var wykonaneZad = dr.IsDBNull( dr.GetOrdinal( "sz_zadania_wykonane" ) ) ? 0 : (int)dr["sz_zadania_wykonane"];
+                    var jestPracownik = dr.Read();
+                    var wykonawcaZad = !jestPracownik || dr.IsDBNull( dr.GetOrdinal( "sz_zadania_wykonawca" ) ) ? "" : (string)dr["sz_zadania_wykonawca"];
+                    var wykonaneZad = !jestPracownik || dr.IsDBNull( dr.GetOrdinal( "sz_zadania_wykonane" ) ) ? 0 : (int)dr["sz_zadania_wykonane"];
 
                     var docs = new XDocument();
                     docs.Add(new XElement("classes",
