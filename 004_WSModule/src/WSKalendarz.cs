@@ -1206,7 +1206,7 @@ namespace WSModule
                 {
                     if (!cykliczny)
                     {
-                        daneKalendarza.Remove("CYLK_OKRES");
+                        daneKalendarza.Remove("CYKL_OKRES");
                         daneKalendarza.Remove("CYKL_DZIEN_TYGODNIA");
                         daneKalendarza.Remove("CYKL_DZIEN");
                         daneKalendarza.Remove("CYKL_MIESIAC_DZIEN");
@@ -1895,8 +1895,8 @@ namespace WSModule
 
                         if (podstawowyTermin == id)
                         {
-                            staraData = nowaData;
-                            staraData2 = nowaData2;
+                            staraData = (DateTime)reader["data_od"];
+                            staraData2 = (DateTime)reader["data_do"];
                         }
 
                         if (nowaData2.Subtract(new TimeSpan(0, 30, 0)) < nowaData)
@@ -1955,13 +1955,14 @@ namespace WSModule
                 catch (Exception)
                 {
                     poprawnie = false;
+                    throw;
                 }
 
 
                 ret.Columns.Add("KOLOR_CZCIONKI", typeof(string));
                 int reponse = (int)ret.Rows[0]["ID"];
 
-                cp.CommandText = "select t.DATA_WPROWADZENIA, t.DATA_OD, CURRENT_TIMESTAMP as TERAZ from terminy t where t.id = @idTerminu";
+                cp.CommandText = "select t.DATA_WYKONANIA, t.DATA_OD, CURRENT_TIMESTAMP as TERAZ from terminy t where t.id = @idTerminu";
                 cp.ClearParameters();
                 cp.AddParameter("@idTerminu", id);
 
@@ -1969,14 +1970,14 @@ namespace WSModule
                 string s = null;
                 while (reader.Read())
                 {
-                    s = reader.IsDBNull(reader.GetOrdinal("DATA_WPROWADZENIA")) ? BOColor.szary : ((DateTime)reader.GetDateTime(reader.GetOrdinal("DATA_OD"))).CompareTo(reader.GetDateTime(reader.GetOrdinal("TERAZ"))) >= 0 ? BOColor.czarny : BOColor.czerwony;
+                    s = !reader.IsDBNull(reader.GetOrdinal("DATA_WYKONANIA")) ? BOColor.szary : ((DateTime)reader.GetDateTime(reader.GetOrdinal("DATA_OD"))).CompareTo(reader.GetDateTime(reader.GetOrdinal("TERAZ"))) >= 0 ? BOColor.czarny : BOColor.czerwony;
                 }
 
                 ret.Rows[0]["KOLOR_CZCIONKI"] = s;
                 if (poprawnie == true)
                 {
                     cp.EndTransaction();
-                    if(dmsAdapter != null)
+                    if(dmsAdapter != null && user.AreAlertsEnabled)
                     {
                         if (staraData != danaStaraData || staraData2 != danaStaraData2)
                             dmsAdapter.DispatchEventChangedEvent(podstawowyTermin);

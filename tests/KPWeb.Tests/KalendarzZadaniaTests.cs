@@ -219,6 +219,29 @@ namespace KPWeb.Tests
             Assert.Equal(new[] { new DateTime(2030, 6, 4, 11, 0, 0), new DateTime(2030, 6, 5, 9, 0, 0), new DateTime(2030, 6, 6, 9, 0, 0) },
                 t.Rows.Cast<DataRow>().Select(r => (DateTime)r["DATA_OD"]));
             Assert.All(t.Rows.Cast<DataRow>(), r => Assert.Equal(new DateTime(2030, 6, 4), r["DATA_CYKL_OD"]));
+
+            // termin zmieniany w tej chwili przez kogoś innego: nieudany zapis kończy się błędem
+            using (var cudzy = new ConnectionProvider(baza.ConnectionString, null))
+            {
+                cudzy.BeginTransaction();
+                cudzy.CommandText = "update terminy set opis = 'Cudza zmiana' where id = @id";
+                cudzy.AddParameter("@id", id[2]);
+                cudzy.ExecuteNonQuery();
+                var przesun = System.Threading.Tasks.Task.Run(() => ws.Kalendarz_SzybkiInsert(id[2], "2030-06-07 09:00", "2030-06-07 10:00", false));
+                System.Threading.Thread.Sleep(1500);
+                cudzy.EndTransaction();
+                Assert.Throws<BOException>(() => przesun.GetAwaiter().GetResult());
+            }
+
+            // przy alertach DMS przesunięcie terminu wysyła alert zmiany
+            var stan = Logowanie.Zaloguj(baza, "TSZD", Prawa);
+            stan.Licencja = Logowanie.Licencja("TSZD", "DMS");
+            stan.DmsDziala = true;
+            stan.User.AreAlertsEnabled = true;
+            var dms = Logowanie.Usluga(stan);
+            int idTerminu = (int)Wstaw(dms, Termin(0, Sprawa("TSZD"), "TSZD", "2030-07-01", "09:00", "10:00")).Rows[0]["ID"];
+            Assert.True((bool)dms.Kalendarz_SzybkiInsert(idTerminu, "2030-07-02 09:00", "2030-07-02 10:00", false).Rows[0]["UDALO_SIE"]);
+            Assert.Equal(1, Sql("select count(*) from dms_powiadomienia where typ = 'EVENT_CHANGE' and id_obiektu = @id", ("@id", idTerminu)));
         }
 
         [Fact]
