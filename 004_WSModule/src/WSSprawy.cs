@@ -68,7 +68,7 @@ namespace WSModule
             dr[0] = "ID_FIRMY";
             dr[1] = "System.Int32";
             dr[2] = -1;
-            dr[3] = false;
+            dr[3] = true;
             dr[4] = "";
             dr[5] = true;
             dt.Rows.Add(dr);
@@ -1762,7 +1762,7 @@ namespace WSModule
             using (DAL.ConnectionProvider cp = CreateConnectionProvider())
             {
                 cp.CommandText =
-                    @"select f.ID, f.NAZWA, NAZWA_PELNA, f.ULICA, f.KOD, f.MIASTO, PESEL, DOWOD, (select KONTO from KONTA_FIRMY kf where kf.ID_FIRMY = f.ID order by kf.DOMYSLNE desc) as KONTO, (select SWIFT from KONTA_FIRMY kf where kf.ID_FIRMY = f.ID order by kf.DOMYSLNE desc) as SWIFT from FIRMY f join KATEGORIE_KLIENTOW kt on f.kategoria = kt.nazwa and kt.sad = 0  where f.id <> @nieprzypisany order by f.nazwa";
+                    @"select f.ID, f.NAZWA, NAZWA_PELNA, f.ULICA, f.KOD, f.MIASTO, PESEL, DOWOD, (select first 1 KONTO from KONTA_FIRMY kf where kf.ID_FIRMY = f.ID order by kf.DOMYSLNE desc) as KONTO, (select first 1 SWIFT from KONTA_FIRMY kf where kf.ID_FIRMY = f.ID order by kf.DOMYSLNE desc) as SWIFT from FIRMY f join KATEGORIE_KLIENTOW kt on f.kategoria = kt.nazwa and kt.sad = 0  where f.id <> @nieprzypisany order by f.nazwa";
 
                 cp.AddParameter("@biezacaSprawa", biezacaSprawa);
                 cp.AddParameter("@nieprzypisany", GetIdFirmyNieprzypisanej());
