@@ -99,6 +99,12 @@ namespace KPWeb.Tests
             Assert.Equal(idOsoby, Wartosc("select id from kontakty_firmy where id_firmy = @id and nazwisko = 'Nowicka'", id));
             Assert.Equal(0, Wartosc("select count(*) from firmy_odbiorcy_giodo where id_firmy = @id", id));
 
+            // ID osoby z odstępem (jak z pola tekstowego) jest tylko wartością parametru, nie tekstem zapytania
+            wynik = ws.Kontakty_Insert(false, "", Firma(id.ToString(), "K-Insert Sp. z o.o.", ("MIASTO", "Sopot")),
+                new[] { Pola(("ID", " " + idOsoby), ("IMIE", "Anna"), ("NAZWISKO", "Nowak")) }, new string[0][][][]);
+            Assert.True((bool)wynik.Tables["Kontakty.Insert"].Rows[0]["UDALO_SIE"]);
+            Assert.Equal(idOsoby, Wartosc("select id from kontakty_firmy where id_firmy = @id and nazwisko = 'Nowak'", id));
+
             // ktoś inny zmienia firmę po tym, jak ją pobraliśmy: zapis odrzucony z informacją kto
             string pobrano = DateTime.Now.AddMinutes(-1).ToString("yyyy-MM-dd HH:mm:ss");
             Logowanie.Usluga(Logowanie.Zaloguj(baza, "KADN", ("PR_ADMIN", 1), ("PR_FIRMY", 2))).Kontakty_Insert(false, "",
