@@ -581,7 +581,7 @@ namespace WSModule
                     test = new StringBuilder();
                     foreach (int spr in sprawyList)
                         test.Append(spr).Append(",");
-                    logger.Trace("wyswietlane sprawy dla klienta: ", test.ToString());
+                    logger.Trace("wyswietlane sprawy dla klienta: {0}", test.ToString());
                 }
 
                 //sprawdzanie spojnosci danych
@@ -890,7 +890,7 @@ namespace WSModule
                     metadane.Columns.Add("STRONA", typeof(int));
                     metadane.Columns.Add("ODSWIEZ_DRZEWKO", typeof(bool));
                     metadane.Columns.Add("STRONNICUJ", typeof(bool));
-                    metadane.Rows.Add(new object[] { rowsAll, nStrony, odswiezDrzewo, (((nStrony != 0) || (lista.Rows.Count == 1000)) ? true : false) });
+                    metadane.Rows.Add(new object[] { rowsAll, nStrony, odswiezDrzewo, (((nrStrony != 0) || (lista.Rows.Count == 1000)) ? true : false) });
                     dane.Tables.Add(metadane);
                     #endregion metadata
 
@@ -971,7 +971,7 @@ namespace WSModule
             {
                 DataRow nieprzypisanyRow = table.NewRow();
                 nieprzypisanyRow["ID_FIRMY"] = GetIdFirmyNieprzypisanej();
-                nieprzypisanyRow["NAZWA"] = nazwyNieprzypisanejFirmy.First().NAZWA.Equals("Nieprzypisany") ? "Nieprzypisane" : "Biblioteka";
+                nieprzypisanyRow["NAZWA"] = nazwyNieprzypisanejFirmy.First().NAZWA.Trim().Equals("Nieprzypisany") ? "Nieprzypisane" : "Biblioteka";
                 table.Rows.InsertAt(nieprzypisanyRow, 0);
             }
             return table;
@@ -1222,7 +1222,7 @@ namespace WSModule
                                 bladZaleznosci = true;
                             }
                             else
-                                throw new BOException("80028", ex.InnerException);
+                                throw new BOException("80028", ex);
 
                             #endregion ErrorHandling
                         }

@@ -309,11 +309,12 @@ namespace WSModule
             using (ConnectionProvider cp = CreateConnectionProvider())
             {
                 cp.CommandText = "select EDYT_CZAS_TWORCA from FAKTURY_USTAWIENIA";
-                DbDataReader dr = cp.ExecuteReader();
-
-                if (dr.Read())
+                using (DbDataReader dr = cp.ExecuteReader())
                 {
-                    edycjaCzasTworca = dr.GetInt32(dr.GetOrdinal("EDYT_CZAS_TWORCA"));
+                    if (dr.Read())
+                    {
+                        edycjaCzasTworca = dr.GetInt32(dr.GetOrdinal("EDYT_CZAS_TWORCA"));
+                    }
                 }
             }
 

@@ -796,7 +796,10 @@ namespace WSModule
                     if (changeLogEntry.Key == "KATEGORIA")
                     {
                         if (compareNewValueWithDbValue(newValue, databaseColumnValue))
+                        {
+                            reader.Close();
                             return ModificationResult.CategoryModifiedToClosed;
+                        }
                     }
 
                     if(compareNewValueWithDbValue(newValue, databaseColumnValue))
