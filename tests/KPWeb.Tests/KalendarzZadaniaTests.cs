@@ -220,17 +220,14 @@ namespace KPWeb.Tests
                 t.Rows.Cast<DataRow>().Select(r => (DateTime)r["DATA_OD"]));
             Assert.All(t.Rows.Cast<DataRow>(), r => Assert.Equal(new DateTime(2030, 6, 4), r["DATA_CYKL_OD"]));
 
-            // termin zmieniany w tej chwili przez kogoś innego: nieudany zapis kończy się błędem
+            // termin zmieniany w tej chwili przez kogoś innego (blokada wiersza): nieudany zapis kończy się błędem
             using (var cudzy = new ConnectionProvider(baza.ConnectionString, null))
             {
                 cudzy.BeginTransaction();
                 cudzy.CommandText = "update terminy set opis = 'Cudza zmiana' where id = @id";
                 cudzy.AddParameter("@id", id[2]);
                 cudzy.ExecuteNonQuery();
-                var przesun = System.Threading.Tasks.Task.Run(() => ws.Kalendarz_SzybkiInsert(id[2], "2030-06-07 09:00", "2030-06-07 10:00", false));
-                System.Threading.Thread.Sleep(1500);
-                cudzy.EndTransaction();
-                Assert.Throws<BOException>(() => przesun.GetAwaiter().GetResult());
+                Assert.Throws<BOException>(() => ws.Kalendarz_SzybkiInsert(id[2], "2030-06-07 09:00", "2030-06-07 10:00", false));
             }
 
             // przy alertach DMS przesunięcie terminu wysyła alert zmiany
