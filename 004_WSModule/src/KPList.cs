@@ -108,7 +108,7 @@ namespace WSModule
                     }
                     else
                     {
-                        if (_pi.PropertyType == typeof(IComparable))
+                        if (typeof(IComparable).IsAssignableFrom(_pi.PropertyType))
                         {
                             base.Sort(porownaj);
                         }

@@ -390,5 +390,31 @@ namespace KPWeb.Tests
                 ("NAZWA", "pelnomocnictwo.txt"), ("RODZAJ", "Pismo")), false, 0, "Pełnomocnictwo", null, null, null, null, null, null, null, 0, 0, 0)).Kod);
             Assert.Equal(0, sql("select count(*) from dokumenty where id_sprawy = @s", ("@s", idSprawy)));
         }
+
+        [Fact]
+        public void GetLista_SortowanieWedlugPolaLiczbowego()
+        {
+            var stan = zaloguj("MDS");
+            var ws = Logowanie.Usluga(stan);
+            int idSprawy = sprawa("Sprawa MDS", "MDS");
+            int[] wersje = { nowyDokument(ws, idSprawy, "b.txt"), nowyDokument(ws, idSprawy, "c.txt"), nowyDokument(ws, idSprawy, "a.txt") };
+
+            Assert.Equal(wersje.Reverse().Select(v => v.ToString()), lista(ws, idSprawy, "MAIN_DOCUMENT_ID", false).AsEnumerable().Select(r => r.Field<string>("ID")));
+        }
+
+        [Fact]
+        public void ZmianaWersji_DokumentZLinkiem_OgraniczenieEdycjiTylkoPrzyZmianieLinku()
+        {
+            var ws = Logowanie.Usluga(zaloguj("MDL"));
+            int idWersji = nowyDokument(ws, sprawa("Sprawa MDL", "MDL"), "odnosnik.txt");
+            sql("update dokumenty set typ = 2 where id = (select id_dokumentu from dokumenty_wersje where id = @id)", ("@id", idWersji));
+            using (var cp = new ConnectionProvider(baza.ConnectionString, null))
+            {
+                var dms = new WSModule.Adapters.DmsAccess(cp);
+                Assert.False(dms.UpdateDocumentVersion(idWersji, "odnosnik.txt", "opis", null));
+                sql("update dokumenty_wersje set link = 'http://example.org/a' where id = @id", ("@id", idWersji));
+                Assert.True(dms.UpdateDocumentVersion(idWersji, "odnosnik.txt", "opis", null));
+            }
+        }
     }
 }

@@ -99,21 +99,23 @@ namespace WSModule.Adapters
                 "select dw.nazwa, dw.link, d.typ, dw.opis from dokumenty_wersje dw join dokumenty d on dw.id_dokumentu = d.id where dw.id = @id";
             cp.AddParameter("@id", docVersionId);
 
-            DbDataReader dr = cp.ExecuteReader();
-            dr.Read();
-            if ((int) dr["typ"] != 1)
+            using (DbDataReader dr = cp.ExecuteReader())
             {
-                restrictEditing = restrictEditing || !((string) dr["nazwa"]).Trim().Equals(name.Trim());
-                if ((int) dr["typ"] == 2)
+                dr.Read();
+                if ((int) dr["typ"] != 1)
                 {
-                    restrictEditing = restrictEditing ||
-                                      (dr.IsDBNull(dr.GetOrdinal("link")) && url != null ||
-                                       dr.IsDBNull(dr.GetOrdinal("link")) ||
-                                       url != null && !((string) dr["link"]).Trim().Equals(url.Trim()));
+                    restrictEditing = restrictEditing || !((string) dr["nazwa"]).Trim().Equals(name.Trim());
+                    if ((int) dr["typ"] == 2)
+                    {
+                        restrictEditing = restrictEditing ||
+                                          (dr.IsDBNull(dr.GetOrdinal("link")) && url != null ||
+                                           !dr.IsDBNull(dr.GetOrdinal("link")) && url == null ||
+                                           url != null && !((string) dr["link"]).Trim().Equals(url.Trim()));
+                    }
                 }
+                if (!dr.IsClosed)
+                    dr.Close();
             }
-            if (!dr.IsClosed)
-                dr.Close();
 
             cp.ClearParameters();
             cp.CommandText = "update dokumenty_wersje set nazwa = @name, opis = @desc, link = @url where id = @id";
