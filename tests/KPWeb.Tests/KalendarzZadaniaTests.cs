@@ -454,5 +454,40 @@ namespace KPWeb.Tests
             Assert.Equal(idZadania, wybor.Rows[0]["ID"]);
             Assert.Equal("2030-02-10", wybor.Rows[0]["DATA_DO"]);
         }
+
+        [Fact]
+        public void ListaTerminowIZadan_KategoriaPustaAlboSpozaSlownika_WierszZKoloremDomyslnym()
+        {
+            var ws = Logowanie.Usluga(Logowanie.Zaloguj(baza, "TKOL", Prawa));
+            int idSprawy = Sprawa("TKOL");
+            int idTerminu = (int)Wstaw(ws, Termin(0, idSprawy, "TKOL", "2032-03-04", "10:00", "11:00")).Rows[0]["ID"];
+            Sql("update terminy set kategoria = null where id = @id", ("@id", idTerminu));
+            var terminy = ws.Kalendarz_GetLista(0, new int[0], new int[0], 1, 10, "DATA_OD", false, 2, "TKOL", null, null,
+                "2032-03-01", "2032-03-10", null, null, null, null, false, 0).Tables["GetLista"];
+            Assert.Equal(("", "0"), ((string)terminy.Rows[0]["KATEGORIA"], (string)terminy.Rows[0]["KOLOR"]));
+
+            int idZadania = ZadanieWstaw(ws, idSprawy, "TKOL", "0");
+            Sql("update zadania set kategoria = 'Bez koloru' where id = @id", ("@id", idZadania));
+            var zadania = ws.Zadania_GetLista(0, new int[0], new[] { idSprawy }, 1, 10, "PRIORYTET", false, 2, "TKOL", null, null, null,
+                null, null, null, null, null, null, null, null, 0, -1, true).Tables["GetLista"];
+            Assert.Equal(("Bez koloru", "0"), ((string)zadania.Rows[0]["KATEGORIA"], (string)zadania.Rows[0]["KOLOR"]));
+        }
+
+        [Fact]
+        public void ZmianaKategoriiZadania_ZAlertamiDms_PowiadomienieOZamknieciuZadania()
+        {
+            var stan = Logowanie.Zaloguj(baza, "TZAM", Prawa);
+            stan.Licencja = Logowanie.Licencja("TZAM", "DMS");
+            stan.DmsDziala = true;
+            stan.User.AreAlertsEnabled = true;
+            var ws = Logowanie.Usluga(stan);
+            int idSprawy = Sprawa("TZAM");
+            int id = ZadanieWstaw(ws, idSprawy, "TZAM", "0");
+            var pola = Zadanie(id, idSprawy, "TZAM");
+            pola["KATEGORIA"] = "Spotkanie";
+            ws.Zadania_Insert(false, "", Dane(pola), new List<int>(), new List<int>(), new List<int>(), new List<int>());
+            int Powiadomienia(string typ) => Convert.ToInt32(Sql("select count(*) from dms_powiadomienia where typ = @t and id_obiektu = @id and symbol = 'TZAM'", ("@t", typ), ("@id", id)));
+            Assert.Equal((1, 0), (Powiadomienia("TASK_CLOSE"), Powiadomienia("DOCUMENT_CREATE")));
+        }
     }
 }

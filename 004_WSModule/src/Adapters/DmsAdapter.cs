@@ -432,7 +432,7 @@ namespace WSModule.Adapters
 
         public void DispatchTaskCategoryChangedToClosedEvent(int taskId)
         {
-            dmsSynchronizerAccess.DispatchEvent(taskId, DmsAlertType.DocumentCreate);
+            dmsSynchronizerAccess.DispatchEvent(taskId, DmsAlertType.TaskClose);
         }
 
         internal void DispatchTaskCloseEvent(int taskId)

@@ -215,7 +215,7 @@ namespace WSModule.ListGenerators
             if (calodzienny)
                 DATA_DO = DATA_DO.Subtract(new TimeSpan(1, 0, 0, 0));
             
-            String kolor = reader.GetString(reader.GetOrdinal("KOLOR"));
+            String kolor = reader.IsDBNull(reader.GetOrdinal("KOLOR")) ? "0" : reader.GetString(reader.GetOrdinal("KOLOR"));
             var kol = ReplaceRedAndBlueInColor(kolor);
 
             _result.Add(new WierszListyKalendarza

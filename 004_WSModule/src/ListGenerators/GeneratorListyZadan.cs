@@ -235,8 +235,8 @@ namespace WSModule.ListGenerators
        
         public override void AddToResultList(DbDataReader reader)
         {
-            DateTime DATA_DO = reader.GetDateTime(reader.GetOrdinal("DATA_DO"));
-            String kolor = reader.GetString(reader.GetOrdinal("KOLOR"));
+            DateTime? DATA_DO = reader.IsDBNull(reader.GetOrdinal("DATA_DO")) ? (DateTime?)null : reader.GetDateTime(reader.GetOrdinal("DATA_DO"));
+            String kolor = reader.IsDBNull(reader.GetOrdinal("KOLOR")) ? "0" : reader.GetString(reader.GetOrdinal("KOLOR"));
             var kol = ReplaceRedAndBlueInColor(kolor);
             
             _result.Add(new WierszListyZadan
@@ -246,7 +246,7 @@ namespace WSModule.ListGenerators
                 NAZWA_FIRMY = reader.GetString(reader.GetOrdinal("NAZWA_FIRMY")),
                 ID_SPRAWY = reader.GetInt32(reader.GetOrdinal("ID_SPRAWY")),
                 NAZWA_SPRAWY = reader.GetString(reader.GetOrdinal("NAZWA_SPRAWY")),
-                DATA_DO = DATA_DO.ToString(BO.BOKonfiguracja.MaskaDaty()),
+                DATA_DO = DATA_DO.HasValue ? DATA_DO.Value.ToString(BO.BOKonfiguracja.MaskaDaty()) : "",
                 DATA_OD = reader.IsDBNull(reader.GetOrdinal("DATA_OD")) ? "" : reader.GetDateTime(reader.GetOrdinal("DATA_OD")).ToString(BO.BOKonfiguracja.MaskaDaty()),
                 DATA_WYKONANIA = reader.IsDBNull(reader.GetOrdinal("DATA_WYKONANIA")) ? "" : reader.GetDateTime(reader.GetOrdinal("DATA_WYKONANIA")).ToString(BO.BOKonfiguracja.MaskaDaty()),
                 OS_ZLECAJACA = reader.GetString(reader.GetOrdinal("OS_ZLECAJACA")),
