@@ -81,7 +81,7 @@ namespace WSModule.Adapters
                         int id,
                         [MarshalAs(UnmanagedType.LPStr)] string user,
                         int usrlen,
-                        [MarshalAs(UnmanagedType.LPStr)] ref IntPtr operations,
+                        ref IntPtr operations,
                         out int operationsCount);
 
         [DllImport("KPDMSClient.dll", EntryPoint = "#5", CharSet = CharSet.Unicode, CallingConvention = CallingConvention.StdCall)]
