@@ -34,6 +34,7 @@ namespace WSModule.InsertModifiers
 
         //wstawienie osoby wprowadzającej
         pola.Add("OS_WPROWADZAJACA", reader.GetString(2));
+        reader.Close();
 
         //wstawienie pustej lokalizacji, nie może tutaj być nulla ze względu na sql
         pola.Add("LOKALIZACJA", " ");

@@ -243,8 +243,10 @@ namespace WSModule.InsertModifiers
                 if (reader.Read())
                 {
                     pola.Add("SZABLON_FAK", reader.GetString(0));
+                    reader.Close();
                     return;
                 }
+                reader.Close();
                 throw new BOException("00006");
             }
         }
@@ -459,7 +461,7 @@ namespace WSModule.InsertModifiers
             if (string.IsNullOrEmpty(pola["ID"])) { throw new BOException("60000"); }
             if (string.IsNullOrEmpty(pola["ID_SPRAWY"])) { throw new BOException("60001"); }
             if (string.IsNullOrEmpty(pola["OPIS"])) { throw new BOException("60002"); }
-            if (pola.ContainsKey("KATEGORIA") && string.IsNullOrEmpty(pola["RODZAJ"])) { throw new BOException("60003"); }
+            if (pola.ContainsKey("RODZAJ") && string.IsNullOrEmpty(pola["RODZAJ"])) { throw new BOException("60003"); }
             if (string.IsNullOrEmpty(pola["DATA"])) { throw new BOException("60004"); }
             if (string.IsNullOrEmpty(pola["OSOBA_WPR"])) { throw new BOException("60005"); }
             if (string.IsNullOrEmpty(pola["KWOTA"])) { throw new BOException("60006"); }
@@ -520,6 +522,7 @@ namespace WSModule.InsertModifiers
             System.Data.Common.DbDataReader reader = cp.ExecuteReader();
             if (reader.Read() && reader.GetInt32(0) > 0)
             {
+                reader.Close();
                 throw new BOException("10019");
             }
             reader.Close();
