@@ -344,7 +344,7 @@ namespace WSModule.Adapters
             }
             catch (Exception)
             {
-                return -1;
+                throw;
             }
         }
 

@@ -273,7 +273,7 @@ namespace WSModule.Adapters
                 }
                 catch (DmsSynchronizerGenericErrorException)
                 {
-                    throw new DmsUserFriendlyException(path == null ? null : path.Substring(0, length));
+                    throw new DmsUserFriendlyException(string.IsNullOrEmpty(path) ? new BOException("50077").Klient : path.Substring(0, length));
                 }
                 catch (Exception e)
                 {
@@ -385,14 +385,18 @@ namespace WSModule.Adapters
                 try
                 {
                     string fullFilePath = Path.Combine(BOKonfiguracja.TempDirectory(), Guid.NewGuid().ToString());
+                    try
+                    {
+                        handleDmsSynchronizerResult(dmsRead(token, id, fullFilePath, fullFilePath.Length));
 
-                    handleDmsSynchronizerResult(dmsRead(token, id, fullFilePath, fullFilePath.Length));
+                        byte[] bytesFromTempFile = File.ReadAllBytes(fullFilePath);
 
-                    byte[] bytesFromTempFile = File.ReadAllBytes(fullFilePath);
-
-                    File.Delete(fullFilePath);
-
-                    return bytesFromTempFile;
+                        return bytesFromTempFile;
+                    }
+                    finally
+                    {
+                        File.Delete(fullFilePath);
+                    }
                 }
                 catch (Exception e)
                 {
@@ -416,12 +420,20 @@ namespace WSModule.Adapters
                     //for .doc files needed for word extensions
                     if (Environment.OSVersion.Platform == PlatformID.Win32NT) //pod Mono brak GetAccessControl
                     {
-                    file.GetAccessControl().SetAccessRuleProtection(false, true);
+                    var acl = file.GetAccessControl();
+                    acl.SetAccessRuleProtection(false, true);
+                    file.SetAccessControl(acl);
                     file.GetAccessControl().SetAuditRuleProtection(false, true);
                     }
 
-                    handleDmsSynchronizerResult(dmsWrite(token, id, path, path.Length));
-                    File.Delete(path);
+                    try
+                    {
+                        handleDmsSynchronizerResult(dmsWrite(token, id, path, path.Length));
+                    }
+                    finally
+                    {
+                        File.Delete(path);
+                    }
                 }
                 catch (Exception e)
                 {
