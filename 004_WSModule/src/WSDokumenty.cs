@@ -1022,7 +1022,12 @@ namespace WSModule
                         }
                         if (File.Exists(temp + idSesji))
                         {
-                            lokalizacja = ZamienNaSciezkeSieciowa(GetSciezkaSerwera(lokalizacja + daneDokumentow["NAZWA"]));
+                            lokalizacja = GetSciezkaSerwera(lokalizacja + daneDokumentow["NAZWA"]);
+                            if (lokalizacja == "Plik w niezaufanej lokalizacji.")
+                            {
+                                cofnijInsert(cp, "50020");
+                            }
+                            lokalizacja = ZamienNaSciezkeSieciowa(lokalizacja);
                             bool czyZapisaj = true;
                             DbDataReader rdr=null;
                             if (!wymusUpdate && !czyNowy)
@@ -1392,6 +1397,8 @@ namespace WSModule
             foreach (var sciezkaBezpieczna in bezpieczneKatalogi) {
                 if (sciezka.StartsWith(string.Format("{0}{1}{2}", BOKonfiguracja.PathSeparator(), sciezkaBezpieczna.Key, BOKonfiguracja.PathSeparator()))) {
                     resultPath = string.Format("{0}{1}", sciezkaBezpieczna.Value, sciezka.Remove(0, sciezkaBezpieczna.Key.Length + 2));
+                    if (!Path.GetFullPath(resultPath).StartsWith(Path.GetFullPath(sciezkaBezpieczna.Value)))
+                        resultPath = "";
                     break;
                 }
             }
@@ -1591,6 +1598,8 @@ namespace WSModule
                 String katalog = "";
                 foreach (var para in bezpieczneKatalogi.Where(p => sciezka.StartsWith(BOKonfiguracja.PathSeparator() + p.Key + BOKonfiguracja.PathSeparator()))) {
                     katalog = string.Format("{0}{1}", para.Value, sciezka.Remove(0, para.Key.Length + 2 ));
+                    if (!Path.GetFullPath(katalog).StartsWith(Path.GetFullPath(para.Value)))
+                        katalog = "";
                     break;
                 }
 

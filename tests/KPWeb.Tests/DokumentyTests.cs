@@ -401,5 +401,28 @@ namespace KPWeb.Tests
             var szablon = wiersze(ws.Dokumenty_GetSzablony()).Single(r => (string)r["NAZWA"] == "Pozew");
             Assert.Equal("wzor pozwu", szablon["OPIS"]);
         }
+
+        [Fact]
+        public void SciezkaWychodzacaZFolderuAliasuAlboSpozaAliasu_OdrzuconaPrzyZapisieIPrzegladaniuFolderow()
+        {
+            var ws = uslugaZadania(admin("DPOZ"), out _);
+            var (_, s) = sprawa("D Poza");
+            Assert.Equal("50013", Assert.Throws<BOException>(() => ws.Dokumenty_GetPodrzedne("/dok/../")).Kod);
+            Assert.Equal("50020", Assert.Throws<BOException>(() => wstaw(ws, s, "poza.txt", "/dok/../")).Kod);
+            Assert.Equal(0, sql("select count(*) from dokumenty where id_sprawy = @s", ("@s", s)));
+
+            // kopia zapisywana na istniejący dokument w folderze nadrzędnym aliasu albo spoza aliasów: odmowa, plik nigdzie nie zapisany
+            int cel = dokumentZPlikiem(ws, s, "poza_cel.txt", "stara");
+            int zrodlo = dokumentZPlikiem(ws, s, "poza_zrodlo.txt", "nowa");
+            ws.Dokumenty_GetPlik(cel);
+            foreach (var lokalizacja in new[] { "/dok/umowy/../../", "/inny/" })
+            {
+                ws.Dokumenty_GetDaneSzczegolowe(zrodlo, true);
+                Assert.Equal("50020", Assert.Throws<BOException>(() => wstaw(ws, s, "poza_cel.txt", lokalizacja, kopiuj: true, id: cel.ToString())).Kod);
+            }
+            Assert.False(File.Exists("poza_cel.txt"));
+            Assert.False(File.Exists("Plik w niezaufanej lokalizacji."));
+            Assert.Equal("stara", File.ReadAllText(Path.Combine(katalog, "umowy", "poza_cel.txt")));
+        }
     }
 }

@@ -42,6 +42,11 @@ namespace WSModule.InsertModifiers
         if (pola["LOKALIZACJA"].StartsWith(BOKonfiguracja.PathSeparator() + ustawienie[0] + BOKonfiguracja.PathSeparator()))
         {
           pola["LOKALIZACJA"] = pola["LOKALIZACJA"].Substring(ustawienie[0].Length + 2).Insert(0, ustawienie[1]);
+          //plik musi zostać w folderze z konfigu
+          if (!Path.GetFullPath(pola["LOKALIZACJA"] + (string)pola["NAZWA"]).StartsWith(Path.GetFullPath(ustawienie[1])))
+          {
+            throw new BOException("50020");
+          }
                             //Sprawdza czy na docelowej lokalizacji istnieje już plik o takiej nazwie
           if (System.IO.File.Exists(pola["LOKALIZACJA"] + (string)pola["NAZWA"]))
           {
