@@ -1370,8 +1370,11 @@ namespace WSModule
             using (var cp = this.CreateConnectionProvider())
             {
                 if (user.JestKlientem) {
-                    cp.CommandText = "select d.ID, d.LOKALIZACJA, d.NAZWA " +
-                        "from dokumenty d where d.id = @idDokumentu";
+                    var zapytanie = new StringBuilder("select d.ID, d.LOKALIZACJA, d.NAZWA " +
+                        "from dokumenty d join sprawy s on s.id = d.id_sprawy join firmy f on f.id = s.id_firmy and (");
+                    Utils.AppendClientsCompanyFilter(cp, user, zapytanie);
+                    cp.CommandText = zapytanie.Append(") where d.id = @idDokumentu and (d.usuniety is null or d.usuniety = 0)")
+                        .Append(user.UdostepnijSzczegolyFirmom ? " and d.www_udost = 1" : "").ToString();
                 } else {
                     cp.CommandText = "select d.ID, d.LOKALIZACJA, d.NAZWA " +
                         "from dokumenty d join prawa_dokumenty(1, @login) pd on d.id = pd.id_dokumentu and d.id = @idDokumentu";

@@ -424,5 +424,21 @@ namespace KPWeb.Tests
             Assert.False(File.Exists("Plik w niezaufanej lokalizacji."));
             Assert.Equal("stara", File.ReadAllText(Path.Combine(katalog, "umowy", "poza_cel.txt")));
         }
+
+        [Fact]
+        public void GetPlik_KlientPobieraDokumentSwojejFirmy_CudzegoNie50012()
+        {
+            var ws = Logowanie.Usluga(admin("DKLW"));
+            var (f, s) = sprawa("D Klient");
+            var (_, obca) = sprawa("D Klient obcy");
+            int swoj = dokumentZPlikiem(ws, s, "klienta.txt", "dla klienta");
+            int cudzy = dokumentZPlikiem(ws, obca, "obcego.txt", "obcy");
+            sql("insert into pracownicy_firmy (symbol, id_firmy) values ('DKLI', @f)", ("@f", f));
+
+            var klient = uslugaZadania(zaloguj("DKLI", ("PR_DOKUMENTY", 1)), out var kontekst);
+            Assert.Equal("50012", Assert.Throws<BOException>(() => klient.Dokumenty_GetPlik(cudzy)).Kod);
+            klient.Dokumenty_GetPlik(swoj);
+            Assert.Equal("dla klienta", File.ReadAllText((string)kontekst.Items["wyslijPlik"]));
+        }
     }
 }
