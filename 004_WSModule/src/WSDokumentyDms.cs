@@ -382,6 +382,9 @@ namespace WSModule
         {
             using (var cp = CreateConnectionProvider())
             {
+                if (getPrawo(user, user.PrDokumentyAdmin, user.PrDokumenty, "dokumentyDms", id, cp) == 0)
+                    throw new BOException("50079");
+                cp.ClearParameters();
                 cp.CommandText = "select w.ID, w.WERSJA, w.NAZWA, w.OPIS, w.LINK, w.STAN, w.HEAD, w.OS_TWORZACA, w.LICZNIK_ZMIAN, w.DATA_MODYFIKACJI as DATA_MODYFIKACJI_DT " +
                     "from dokumenty_wersje w where w.id_dokumentu = (select id_dokumentu from dokumenty_wersje where id = @id) order by w.wersja desc";
                 cp.AddParameter("@id", id);
@@ -957,6 +960,14 @@ namespace WSModule
             var komunikaty = new List<string>();
             foreach (int idWersji in idDokumentow ?? new int[0])
             {
+                using (var cp = CreateConnectionProvider())
+                {
+                    if (user.JestKlientem || getPrawo(user, user.PrDokumentyAdmin, user.PrDokumenty, "dokumentyDms", idWersji, cp) != 2)
+                    {
+                        komunikaty.Add(string.Format("Nie masz uprawnień do przywrócenia dokumentu '{0}'.", new Adapters.DmsAccess(cp).GetDocumentFileName(idWersji)));
+                        continue;
+                    }
+                }
                 string komunikat;
                 try
                 {

@@ -390,5 +390,29 @@ namespace KPWeb.Tests
                 ("NAZWA", "pelnomocnictwo.txt"), ("RODZAJ", "Pismo")), false, 0, "Pełnomocnictwo", null, null, null, null, null, null, null, 0, 0, 0)).Kod);
             Assert.Equal(0, sql("select count(*) from dokumenty where id_sprawy = @s", ("@s", idSprawy)));
         }
+
+        [Fact]
+        public void GetWersje_BezPrawaDoDokumentu50079()
+        {
+            var stan = zaloguj("MDWE");
+            int v1 = nowyDokument(Logowanie.Usluga(stan), sprawa("Sprawa MDWE", "MDWE"), "wersje.txt");
+            Assert.Single(new WSObjectFactory(stan).CreateWSDokumentyDms().GetWersje(v1).Rows);
+
+            var obcy = new WSObjectFactory(zaloguj("MDWO")).CreateWSDokumentyDms();
+            Assert.Equal("50079", Assert.Throws<BOException>(() => obcy.GetWersje(v1)).Kod);
+        }
+
+        [Fact]
+        public void Przywroc_UsuwajacyBezPrawaEdycji_Odmowa()
+        {
+            var ws = Logowanie.Usluga(zaloguj("MDPR"));
+            int v1 = nowyDokument(ws, sprawa("Sprawa MDPR", "MDPR"), "przywroc.txt");
+            int idDok = sql("select id_dokumentu from dokumenty_wersje where id = @id", ("@id", v1));
+            Assert.Empty(ws.DokumentyDms_UsunDokument(new[] { v1 }, false, true));
+            sql("update prawa_dokumenty_os set prawo = 1 where id_dokumentu = @id and osoba = 'MDPR'", ("@id", idDok));
+
+            Assert.Equal("Nie masz uprawnień do przywrócenia dokumentu 'przywroc.txt'.", Assert.Single(ws.DokumentyDms_PrzywrocDokumenty(new[] { v1 })));
+            Assert.Equal(1, sql("select usuniety from dokumenty where id = @id", ("@id", idDok)));
+        }
     }
 }
