@@ -724,33 +724,46 @@ namespace WSModule
             int idDokumentuGlownego = dmsAdapter.GetDocumentMainId(idWersji);
             pola["ID"] = idDokumentuGlownego.ToString();
             DataTable wynik;
-            using (var cp = CreateConnectionProvider())
+            try
             {
-                cp.BeginTransaction();
-                if (!czyNowy && !wymus && !czyLicznikAktualny(cp, idWersji, licznikZmian))
+                using (var cp = CreateConnectionProvider())
                 {
-                    cp.RollBackTransaction();
-                    wynik = wynikOperacji("DokumentyDms.Insert", idWersji, false, "Dokument został zmieniony przez innego użytkownika.");
-                    wynik.Columns.Add("ID_DOKUMENTU", typeof(int));
-                    wynik.Rows[0]["ID_DOKUMENTU"] = idDokumentuGlownego;
-                    return wynik;
+                    cp.BeginTransaction();
+                    if (!czyNowy && !wymus && !czyLicznikAktualny(cp, idWersji, licznikZmian))
+                    {
+                        cp.RollBackTransaction();
+                        wynik = wynikOperacji("DokumentyDms.Insert", idWersji, false, "Dokument został zmieniony przez innego użytkownika.");
+                        wynik.Columns.Add("ID_DOKUMENTU", typeof(int));
+                        wynik.Rows[0]["ID_DOKUMENTU"] = idDokumentuGlownego;
+                        return wynik;
+                    }
+                    wynik = insert(cp, TableId.DOKUMENTY_TABLE_ID, "dokumenty", new ModyfikatorInsertaDms(), wymus || czyNowy, data, pola);
+                    if ((bool)wynik.Rows[0]["UDALO_SIE"])
+                    {
+                        if (!czyNowy && (dane.ContainsKey("OPIS_WERSJI") || dane.ContainsKey("LINK")))
+                            dmsAdapter.UpdateDocumentVersion(cp, idWersji, new Adapters.DmsAccess(cp).GetDocumentFileName(idWersji), wartosc(dane, "OPIS_WERSJI"), wartosc(dane, "LINK"));
+                        wsDokumenty.UpdateCzynnosciITerminyDokumentow(cp, idDokumentuGlownego, idDolaczonychCzynnosci ?? new List<int>(), idDolaczonychTerminow ?? new List<int>());
+                        zapiszPowiazania(cp, "dokumenty_koszty", "id_koszty", "GEN_DOKUMENTY_KOSZTY", idDokumentuGlownego, idDolaczonychKosztow);
+                        zapiszPowiazania(cp, "dokumenty_zadania", "id_zadania", "GEN_DOKUMENTY_ZADANIA", idDokumentuGlownego, idDolaczonychZadan);
+                        cp.EndTransaction();
+                    }
+                    else
+                    {
+                        cp.RollBackTransaction();
+                        if (!wynik.Columns.Contains("ZLY_NUMER_WEWNETRZNY"))
+                            wynik.Rows[0]["KTO"] = "Dokument został zmodyfikowany wcześniej przez " + (string)wynik.Rows[0]["KTO"] + " o godzinie " + (string)wynik.Rows[0]["KIEDY"];
+                    }
                 }
-                wynik = insert(cp, TableId.DOKUMENTY_TABLE_ID, "dokumenty", new ModyfikatorInsertaDms(), wymus || czyNowy, data, pola);
-                if ((bool)wynik.Rows[0]["UDALO_SIE"])
+            }
+            catch
+            {
+                if (czyNowy)
                 {
-                    if (!czyNowy && (dane.ContainsKey("OPIS_WERSJI") || dane.ContainsKey("LINK")))
-                        dmsAdapter.UpdateDocumentVersion(cp, idWersji, new Adapters.DmsAccess(cp).GetDocumentFileName(idWersji), wartosc(dane, "OPIS_WERSJI"), wartosc(dane, "LINK"));
-                    wsDokumenty.UpdateCzynnosciITerminyDokumentow(cp, idDokumentuGlownego, idDolaczonychCzynnosci ?? new List<int>(), idDolaczonychTerminow ?? new List<int>());
-                    zapiszPowiazania(cp, "dokumenty_koszty", "id_koszty", "GEN_DOKUMENTY_KOSZTY", idDokumentuGlownego, idDolaczonychKosztow);
-                    zapiszPowiazania(cp, "dokumenty_zadania", "id_zadania", "GEN_DOKUMENTY_ZADANIA", idDokumentuGlownego, idDolaczonychZadan);
-                    cp.EndTransaction();
+                    // bez zapisu w bazie dokument nie zostaje na serwerze DMS: do kosza i z kosza
+                    dmsAdapter.DeleteDocument(idWersji, user.Login, false);
+                    dmsAdapter.DeleteDocument(idWersji, user.Login, true);
                 }
-                else
-                {
-                    cp.RollBackTransaction();
-                    if (!wynik.Columns.Contains("ZLY_NUMER_WEWNETRZNY"))
-                        wynik.Rows[0]["KTO"] = "Dokument został zmodyfikowany wcześniej przez " + (string)wynik.Rows[0]["KTO"] + " o godzinie " + (string)wynik.Rows[0]["KIEDY"];
-                }
+                throw;
             }
 
             if ((bool)wynik.Rows[0]["UDALO_SIE"])

@@ -414,5 +414,18 @@ namespace KPWeb.Tests
             Assert.Equal("Nie masz uprawnień do przywrócenia dokumentu 'przywroc.txt'.", Assert.Single(ws.DokumentyDms_PrzywrocDokumenty(new[] { v1 })));
             Assert.Equal(1, sql("select usuniety from dokumenty where id = @id", ("@id", idDok)));
         }
+
+        [Fact]
+        public void Insert_NowyNieudanyZapisWBazie_DokumentNieZostaje()
+        {
+            var ws = Logowanie.Usluga(zaloguj("MDZB"));
+            int idSprawy = sprawa("Sprawa MDZB", "MDZB");
+            // koszt, którego już nie ma (usunięty w międzyczasie)
+            int idKosztu = sql("select gen_id(gen_koszty, 1) from rdb$database");
+
+            Assert.ThrowsAny<Exception>(() => ws.DokumentyDms_Insert("", 0, pola(("ID", "0"), ("ID_SPRAWY", idSprawy.ToString()), ("NAZWA", "bez kosztu.txt"), ("RODZAJ", "Pismo")),
+                false, 0, "", null, null, new List<int> { idKosztu }, null, null, null, null, 0, 0, 0));
+            Assert.Equal(0, sql("select count(*) from dokumenty where id_sprawy = @s", ("@s", idSprawy)));
+        }
     }
 }
