@@ -182,6 +182,10 @@ namespace WSModule.InsertModifiers
                 throw new BOException("50018", ex);
               }
             }
+            catch (BOException)
+            {
+              throw;
+            }
             catch (Exception ex)
             {
               throw new BOException("50048", ex);
