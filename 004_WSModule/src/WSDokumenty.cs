@@ -415,6 +415,7 @@ namespace WSModule
                         row.EndEdit();
                         resultDataTable.Rows.Add(row);
                     }
+                    r.Close();
                 }
 
                 if (resultDataTable.Rows.Count == 0) {
@@ -789,8 +790,8 @@ namespace WSModule
                 if (rd.Read())
                 {
                     result = rd.GetString(0);
-                    rd.Close();
                 }
+                rd.Close();
                 cp.EndTransaction();
             }
             return result;
@@ -1052,6 +1053,7 @@ namespace WSModule
                                 else
                                 {
                                     czyZapisaj = false;
+                                    rdr.Close();
                                     cp.CommandText = "select OSOBA, CZAS_MODYFIKACJI FROM DOKUMENTY_MODYFIKACJE WHERE ID_DOKUMENTU=@ID_DOKUMENTU and CZY_ZAPIS = 1";
                                     cp.ClearParameters();
                                     cp.AddParameter("@ID_DOKUMENTU", daneDokumentow["ID"]);
@@ -1069,7 +1071,7 @@ namespace WSModule
                                         if (File.GetLastWriteTime(lokalizacja) > dataOstatniejZmiany)
                                         {
                                             resultDataTable.Rows[0]["KTO"] = "Plik został zmieniony poza KPWeb.";
-                                            resultDataTable.Rows[0]["KIEDY"] = File.GetLastAccessTime(lokalizacja).ToString(this.maskaDatyICzasu);
+                                            resultDataTable.Rows[0]["KIEDY"] = File.GetLastWriteTime(lokalizacja).ToString(this.maskaDatyICzasu);
                                             resultDataTable.Rows[0]["UDALO_SIE"] = false;
                                         }
                                         else

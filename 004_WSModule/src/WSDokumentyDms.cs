@@ -236,7 +236,7 @@ namespace WSModule
                     }
                     if (!string.IsNullOrEmpty(DataWprowadzeniaOd))
                     {
-                        sql.Append(" and c.DATA_WPROWADZENIA > @data_wprowadzenia_od");
+                        sql.Append(" and c.DATA_WPROWADZENIA >= @data_wprowadzenia_od");
                         cp.AddParameter("@data_wprowadzenia_od", DateTime.Parse(DataWprowadzeniaOd));
                     }
                     if (!string.IsNullOrEmpty(DataWprowadzeniaDo))
@@ -246,7 +246,7 @@ namespace WSModule
                     }
                     if (!string.IsNullOrEmpty(DataModyfikacjiOd))
                     {
-                        sql.Append(" and dw.DATA_MODYFIKACJI > @data_modyfikacji_od");
+                        sql.Append(" and dw.DATA_MODYFIKACJI >= @data_modyfikacji_od");
                         cp.AddParameter("@data_modyfikacji_od", DateTime.Parse(DataModyfikacjiOd));
                     }
                     if (!string.IsNullOrEmpty(DataModyfikacjiDo))

@@ -159,7 +159,7 @@ namespace WSModule.ListGenerators
 
             if (!String.IsNullOrEmpty(_dataWprowadzeniaOd))
             {
-                whereClause.Append(" and c.DATA_WPROWADZENIA > @data_wprowadzenia_od");
+                whereClause.Append(" and c.DATA_WPROWADZENIA >= @data_wprowadzenia_od");
                 cp.AddParameter("@data_wprowadzenia_od", DateTime.Parse(_dataWprowadzeniaOd));
             }
 
