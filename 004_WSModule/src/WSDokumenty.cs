@@ -415,6 +415,7 @@ namespace WSModule
                         row.EndEdit();
                         resultDataTable.Rows.Add(row);
                     }
+                    r.Close();
                 }
 
                 if (resultDataTable.Rows.Count == 0) {
@@ -789,8 +790,8 @@ namespace WSModule
                 if (rd.Read())
                 {
                     result = rd.GetString(0);
-                    rd.Close();
                 }
+                rd.Close();
                 cp.EndTransaction();
             }
             return result;
@@ -1022,7 +1023,12 @@ namespace WSModule
                         }
                         if (File.Exists(temp + idSesji))
                         {
-                            lokalizacja = ZamienNaSciezkeSieciowa(GetSciezkaSerwera(lokalizacja + daneDokumentow["NAZWA"]));
+                            lokalizacja = GetSciezkaSerwera(lokalizacja + daneDokumentow["NAZWA"]);
+                            if (lokalizacja == "Plik w niezaufanej lokalizacji.")
+                            {
+                                cofnijInsert(cp, "50020");
+                            }
+                            lokalizacja = ZamienNaSciezkeSieciowa(lokalizacja);
                             bool czyZapisaj = true;
                             DbDataReader rdr=null;
                             if (!wymusUpdate && !czyNowy)
@@ -1047,6 +1053,7 @@ namespace WSModule
                                 else
                                 {
                                     czyZapisaj = false;
+                                    rdr.Close();
                                     cp.CommandText = "select OSOBA, CZAS_MODYFIKACJI FROM DOKUMENTY_MODYFIKACJE WHERE ID_DOKUMENTU=@ID_DOKUMENTU and CZY_ZAPIS = 1";
                                     cp.ClearParameters();
                                     cp.AddParameter("@ID_DOKUMENTU", daneDokumentow["ID"]);
@@ -1064,7 +1071,7 @@ namespace WSModule
                                         if (File.GetLastWriteTime(lokalizacja) > dataOstatniejZmiany)
                                         {
                                             resultDataTable.Rows[0]["KTO"] = "Plik został zmieniony poza KPWeb.";
-                                            resultDataTable.Rows[0]["KIEDY"] = File.GetLastAccessTime(lokalizacja).ToString(this.maskaDatyICzasu);
+                                            resultDataTable.Rows[0]["KIEDY"] = File.GetLastWriteTime(lokalizacja).ToString(this.maskaDatyICzasu);
                                             resultDataTable.Rows[0]["UDALO_SIE"] = false;
                                         }
                                         else
@@ -1365,8 +1372,11 @@ namespace WSModule
             using (var cp = this.CreateConnectionProvider())
             {
                 if (user.JestKlientem) {
-                    cp.CommandText = "select d.ID, d.LOKALIZACJA, d.NAZWA " +
-                        "from dokumenty d where d.id = @idDokumentu";
+                    var zapytanie = new StringBuilder("select d.ID, d.LOKALIZACJA, d.NAZWA " +
+                        "from dokumenty d join sprawy s on s.id = d.id_sprawy join firmy f on f.id = s.id_firmy and (");
+                    Utils.AppendClientsCompanyFilter(cp, user, zapytanie);
+                    cp.CommandText = zapytanie.Append(") where d.id = @idDokumentu and (d.usuniety is null or d.usuniety = 0)")
+                        .Append(user.UdostepnijSzczegolyFirmom ? " and d.www_udost = 1" : "").ToString();
                 } else {
                     cp.CommandText = "select d.ID, d.LOKALIZACJA, d.NAZWA " +
                         "from dokumenty d join prawa_dokumenty(1, @login) pd on d.id = pd.id_dokumentu and d.id = @idDokumentu";
@@ -1392,6 +1402,8 @@ namespace WSModule
             foreach (var sciezkaBezpieczna in bezpieczneKatalogi) {
                 if (sciezka.StartsWith(string.Format("{0}{1}{2}", BOKonfiguracja.PathSeparator(), sciezkaBezpieczna.Key, BOKonfiguracja.PathSeparator()))) {
                     resultPath = string.Format("{0}{1}", sciezkaBezpieczna.Value, sciezka.Remove(0, sciezkaBezpieczna.Key.Length + 2));
+                    if (!Path.GetFullPath(resultPath).StartsWith(Path.GetFullPath(sciezkaBezpieczna.Value)))
+                        resultPath = "";
                     break;
                 }
             }
@@ -1591,6 +1603,8 @@ namespace WSModule
                 String katalog = "";
                 foreach (var para in bezpieczneKatalogi.Where(p => sciezka.StartsWith(BOKonfiguracja.PathSeparator() + p.Key + BOKonfiguracja.PathSeparator()))) {
                     katalog = string.Format("{0}{1}", para.Value, sciezka.Remove(0, para.Key.Length + 2 ));
+                    if (!Path.GetFullPath(katalog).StartsWith(Path.GetFullPath(para.Value)))
+                        katalog = "";
                     break;
                 }
 

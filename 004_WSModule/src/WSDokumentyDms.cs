@@ -236,7 +236,7 @@ namespace WSModule
                     }
                     if (!string.IsNullOrEmpty(DataWprowadzeniaOd))
                     {
-                        sql.Append(" and c.DATA_WPROWADZENIA > @data_wprowadzenia_od");
+                        sql.Append(" and c.DATA_WPROWADZENIA >= @data_wprowadzenia_od");
                         cp.AddParameter("@data_wprowadzenia_od", DateTime.Parse(DataWprowadzeniaOd));
                     }
                     if (!string.IsNullOrEmpty(DataWprowadzeniaDo))
@@ -246,7 +246,7 @@ namespace WSModule
                     }
                     if (!string.IsNullOrEmpty(DataModyfikacjiOd))
                     {
-                        sql.Append(" and dw.DATA_MODYFIKACJI > @data_modyfikacji_od");
+                        sql.Append(" and dw.DATA_MODYFIKACJI >= @data_modyfikacji_od");
                         cp.AddParameter("@data_modyfikacji_od", DateTime.Parse(DataModyfikacjiOd));
                     }
                     if (!string.IsNullOrEmpty(DataModyfikacjiDo))
@@ -382,6 +382,9 @@ namespace WSModule
         {
             using (var cp = CreateConnectionProvider())
             {
+                if (getPrawo(user, user.PrDokumentyAdmin, user.PrDokumenty, "dokumentyDms", id, cp) == 0)
+                    throw new BOException("50079");
+                cp.ClearParameters();
                 cp.CommandText = "select w.ID, w.WERSJA, w.NAZWA, w.OPIS, w.LINK, w.STAN, w.HEAD, w.OS_TWORZACA, w.LICZNIK_ZMIAN, w.DATA_MODYFIKACJI as DATA_MODYFIKACJI_DT " +
                     "from dokumenty_wersje w where w.id_dokumentu = (select id_dokumentu from dokumenty_wersje where id = @id) order by w.wersja desc";
                 cp.AddParameter("@id", id);
@@ -721,33 +724,46 @@ namespace WSModule
             int idDokumentuGlownego = dmsAdapter.GetDocumentMainId(idWersji);
             pola["ID"] = idDokumentuGlownego.ToString();
             DataTable wynik;
-            using (var cp = CreateConnectionProvider())
+            try
             {
-                cp.BeginTransaction();
-                if (!czyNowy && !wymus && !czyLicznikAktualny(cp, idWersji, licznikZmian))
+                using (var cp = CreateConnectionProvider())
                 {
-                    cp.RollBackTransaction();
-                    wynik = wynikOperacji("DokumentyDms.Insert", idWersji, false, "Dokument został zmieniony przez innego użytkownika.");
-                    wynik.Columns.Add("ID_DOKUMENTU", typeof(int));
-                    wynik.Rows[0]["ID_DOKUMENTU"] = idDokumentuGlownego;
-                    return wynik;
+                    cp.BeginTransaction();
+                    if (!czyNowy && !wymus && !czyLicznikAktualny(cp, idWersji, licznikZmian))
+                    {
+                        cp.RollBackTransaction();
+                        wynik = wynikOperacji("DokumentyDms.Insert", idWersji, false, "Dokument został zmieniony przez innego użytkownika.");
+                        wynik.Columns.Add("ID_DOKUMENTU", typeof(int));
+                        wynik.Rows[0]["ID_DOKUMENTU"] = idDokumentuGlownego;
+                        return wynik;
+                    }
+                    wynik = insert(cp, TableId.DOKUMENTY_TABLE_ID, "dokumenty", new ModyfikatorInsertaDms(), wymus || czyNowy, data, pola);
+                    if ((bool)wynik.Rows[0]["UDALO_SIE"])
+                    {
+                        if (!czyNowy && (dane.ContainsKey("OPIS_WERSJI") || dane.ContainsKey("LINK")))
+                            dmsAdapter.UpdateDocumentVersion(cp, idWersji, new Adapters.DmsAccess(cp).GetDocumentFileName(idWersji), wartosc(dane, "OPIS_WERSJI"), wartosc(dane, "LINK"));
+                        wsDokumenty.UpdateCzynnosciITerminyDokumentow(cp, idDokumentuGlownego, idDolaczonychCzynnosci ?? new List<int>(), idDolaczonychTerminow ?? new List<int>());
+                        zapiszPowiazania(cp, "dokumenty_koszty", "id_koszty", "GEN_DOKUMENTY_KOSZTY", idDokumentuGlownego, idDolaczonychKosztow);
+                        zapiszPowiazania(cp, "dokumenty_zadania", "id_zadania", "GEN_DOKUMENTY_ZADANIA", idDokumentuGlownego, idDolaczonychZadan);
+                        cp.EndTransaction();
+                    }
+                    else
+                    {
+                        cp.RollBackTransaction();
+                        if (!wynik.Columns.Contains("ZLY_NUMER_WEWNETRZNY"))
+                            wynik.Rows[0]["KTO"] = "Dokument został zmodyfikowany wcześniej przez " + (string)wynik.Rows[0]["KTO"] + " o godzinie " + (string)wynik.Rows[0]["KIEDY"];
+                    }
                 }
-                wynik = insert(cp, TableId.DOKUMENTY_TABLE_ID, "dokumenty", new ModyfikatorInsertaDms(), wymus || czyNowy, data, pola);
-                if ((bool)wynik.Rows[0]["UDALO_SIE"])
+            }
+            catch
+            {
+                if (czyNowy)
                 {
-                    if (!czyNowy && (dane.ContainsKey("OPIS_WERSJI") || dane.ContainsKey("LINK")))
-                        dmsAdapter.UpdateDocumentVersion(cp, idWersji, new Adapters.DmsAccess(cp).GetDocumentFileName(idWersji), wartosc(dane, "OPIS_WERSJI"), wartosc(dane, "LINK"));
-                    wsDokumenty.UpdateCzynnosciITerminyDokumentow(cp, idDokumentuGlownego, idDolaczonychCzynnosci ?? new List<int>(), idDolaczonychTerminow ?? new List<int>());
-                    zapiszPowiazania(cp, "dokumenty_koszty", "id_koszty", "GEN_DOKUMENTY_KOSZTY", idDokumentuGlownego, idDolaczonychKosztow);
-                    zapiszPowiazania(cp, "dokumenty_zadania", "id_zadania", "GEN_DOKUMENTY_ZADANIA", idDokumentuGlownego, idDolaczonychZadan);
-                    cp.EndTransaction();
+                    // bez zapisu w bazie dokument nie zostaje na serwerze DMS: do kosza i z kosza
+                    dmsAdapter.DeleteDocument(idWersji, user.Login, false);
+                    dmsAdapter.DeleteDocument(idWersji, user.Login, true);
                 }
-                else
-                {
-                    cp.RollBackTransaction();
-                    if (!wynik.Columns.Contains("ZLY_NUMER_WEWNETRZNY"))
-                        wynik.Rows[0]["KTO"] = "Dokument został zmodyfikowany wcześniej przez " + (string)wynik.Rows[0]["KTO"] + " o godzinie " + (string)wynik.Rows[0]["KIEDY"];
-                }
+                throw;
             }
 
             if ((bool)wynik.Rows[0]["UDALO_SIE"])
@@ -957,6 +973,14 @@ namespace WSModule
             var komunikaty = new List<string>();
             foreach (int idWersji in idDokumentow ?? new int[0])
             {
+                using (var cp = CreateConnectionProvider())
+                {
+                    if (user.JestKlientem || getPrawo(user, user.PrDokumentyAdmin, user.PrDokumenty, "dokumentyDms", idWersji, cp) != 2)
+                    {
+                        komunikaty.Add(string.Format("Nie masz uprawnień do przywrócenia dokumentu '{0}'.", new Adapters.DmsAccess(cp).GetDocumentFileName(idWersji)));
+                        continue;
+                    }
+                }
                 string komunikat;
                 try
                 {

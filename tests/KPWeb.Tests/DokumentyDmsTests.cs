@@ -416,5 +416,42 @@ namespace KPWeb.Tests
                 Assert.True(dms.UpdateDocumentVersion(idWersji, "odnosnik.txt", "opis", null));
             }
         }
+
+        [Fact]
+        public void GetWersje_BezPrawaDoDokumentu50079()
+        {
+            var stan = zaloguj("MDWE");
+            int v1 = nowyDokument(Logowanie.Usluga(stan), sprawa("Sprawa MDWE", "MDWE"), "wersje.txt");
+            Assert.Single(new WSObjectFactory(stan).CreateWSDokumentyDms().GetWersje(v1).Rows);
+
+            var obcy = new WSObjectFactory(zaloguj("MDWO")).CreateWSDokumentyDms();
+            Assert.Equal("50079", Assert.Throws<BOException>(() => obcy.GetWersje(v1)).Kod);
+        }
+
+        [Fact]
+        public void Przywroc_UsuwajacyBezPrawaEdycji_Odmowa()
+        {
+            var ws = Logowanie.Usluga(zaloguj("MDPR"));
+            int v1 = nowyDokument(ws, sprawa("Sprawa MDPR", "MDPR"), "przywroc.txt");
+            int idDok = sql("select id_dokumentu from dokumenty_wersje where id = @id", ("@id", v1));
+            Assert.Empty(ws.DokumentyDms_UsunDokument(new[] { v1 }, false, true));
+            sql("update prawa_dokumenty_os set prawo = 1 where id_dokumentu = @id and osoba = 'MDPR'", ("@id", idDok));
+
+            Assert.Equal("Nie masz uprawnień do przywrócenia dokumentu 'przywroc.txt'.", Assert.Single(ws.DokumentyDms_PrzywrocDokumenty(new[] { v1 })));
+            Assert.Equal(1, sql("select usuniety from dokumenty where id = @id", ("@id", idDok)));
+        }
+
+        [Fact]
+        public void Insert_NowyNieudanyZapisWBazie_DokumentNieZostaje()
+        {
+            var ws = Logowanie.Usluga(zaloguj("MDZB"));
+            int idSprawy = sprawa("Sprawa MDZB", "MDZB");
+            // koszt, którego już nie ma (usunięty w międzyczasie)
+            int idKosztu = sql("select gen_id(gen_koszty, 1) from rdb$database");
+
+            Assert.ThrowsAny<Exception>(() => ws.DokumentyDms_Insert("", 0, pola(("ID", "0"), ("ID_SPRAWY", idSprawy.ToString()), ("NAZWA", "bez kosztu.txt"), ("RODZAJ", "Pismo")),
+                false, 0, "", null, null, new List<int> { idKosztu }, null, null, null, null, 0, 0, 0));
+            Assert.Equal(0, sql("select count(*) from dokumenty where id_sprawy = @s", ("@s", idSprawy)));
+        }
     }
 }
