@@ -940,14 +940,8 @@ namespace WSModule
             foreach (int id in idDokumentow ?? new int[0])
             {
                 int idWersji = isVersionId ? id : dmsAdapter.GetHeadVersionIdByMainDocumentId(id);
-                using (var cp = CreateConnectionProvider())
-                {
-                    if (user.JestKlientem || getPrawo(user, user.PrDokumentyAdmin, user.PrDokumenty, "dokumentyDms", idWersji, cp) != 2)
-                    {
-                        komunikaty.Add(string.Format("Nie masz uprawnień do usunięcia dokumentu '{0}'.", new Adapters.DmsAccess(cp).GetDocumentFileName(idWersji)));
-                        continue;
-                    }
-                }
+                if (!mozeEdytowac(idWersji, "Nie masz uprawnień do usunięcia dokumentu '{0}'.", komunikaty))
+                    continue;
                 string komunikat;
                 try
                 {
@@ -967,20 +961,26 @@ namespace WSModule
             return komunikaty.ToArray();
         }
 
+        /// <summary>Czy użytkownik (nie klient) ma prawo edycji dokumentu (id wersji); bez niego dopisuje komunikat z nazwą pliku.</summary>
+        private bool mozeEdytowac(int idWersji, string komunikat, List<string> komunikaty)
+        {
+            using (var cp = CreateConnectionProvider())
+            {
+                if (!user.JestKlientem && getPrawo(user, user.PrDokumentyAdmin, user.PrDokumenty, "dokumentyDms", idWersji, cp) == 2)
+                    return true;
+                komunikaty.Add(string.Format(komunikat, new Adapters.DmsAccess(cp).GetDocumentFileName(idWersji)));
+                return false;
+            }
+        }
+
         /// <summary>Przywraca dokumenty (id wersji) z kosza; komunikaty o dokumentach, których nie przywrócono.</summary>
         public string[] PrzywrocDokumenty(int[] idDokumentow)
         {
             var komunikaty = new List<string>();
             foreach (int idWersji in idDokumentow ?? new int[0])
             {
-                using (var cp = CreateConnectionProvider())
-                {
-                    if (user.JestKlientem || getPrawo(user, user.PrDokumentyAdmin, user.PrDokumenty, "dokumentyDms", idWersji, cp) != 2)
-                    {
-                        komunikaty.Add(string.Format("Nie masz uprawnień do przywrócenia dokumentu '{0}'.", new Adapters.DmsAccess(cp).GetDocumentFileName(idWersji)));
-                        continue;
-                    }
-                }
+                if (!mozeEdytowac(idWersji, "Nie masz uprawnień do przywrócenia dokumentu '{0}'.", komunikaty))
+                    continue;
                 string komunikat;
                 try
                 {
