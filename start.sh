@@ -1,6 +1,6 @@
 #!/bin/bash
 # Uruchamia usługę KPWeb na tej maszynie: Firebird (jeśli nie działa), bazę (jeśli jej brak),
-# fastcgi-mono-server4 z witryną 001_KPWeb i nginx na 127.0.0.1:$KPWEB_PORT (domyślnie 8080).
+# fastcgi-mono-server4 z witryną KPWeb i nginx na 127.0.0.1:$KPWEB_PORT (domyślnie 8080).
 # Usługa: http://127.0.0.1:$KPWEB_PORT/DmsWS.asmx
 set -euo pipefail
 cd "$(dirname "$0")"
@@ -14,10 +14,10 @@ ALIASY=/etc/firebird/3.0/databases.conf
 grep -q "^kpweb = " "$ALIASY" || echo "kpweb = $KATALOG/run/kpweb.fdb" >> "$ALIASY"
 [ -f run/kpweb.fdb ] || bash db/utworz_baze.sh "$KATALOG/run/kpweb.fdb"
 
-dotnet build 001_KPWeb/KPWeb.csproj -c Release -v q -nologo
+dotnet build KPWeb/KPWeb.csproj -c Release -v q -nologo
 
 pkill -f "fastcgi-mono-server4.*socket=tcp:127.0.0.1:$PORT_FCGI" || true
-nohup fastcgi-mono-server4 /applications=/:"$KATALOG/001_KPWeb" /socket=tcp:127.0.0.1:$PORT_FCGI \
+nohup fastcgi-mono-server4 /applications=/:"$KATALOG/KPWeb" /socket=tcp:127.0.0.1:$PORT_FCGI \
     >run/fastcgi.log 2>&1 </dev/null &
 
 cat > run/nginx/nginx.conf <<KONIEC
@@ -34,7 +34,7 @@ http {
     client_max_body_size 100m;
     server {
         listen 127.0.0.1:$PORT;
-        root $KATALOG/001_KPWeb;
+        root $KATALOG/KPWeb;
         location / {
             fastcgi_pass 127.0.0.1:$PORT_FCGI;
             include /etc/nginx/fastcgi_params;
