@@ -3,7 +3,7 @@
  *
  * WSModule's DmsSynchronizerAccess imports the client by ordinal; Mono maps the DLL name and each
  * ordinal to this library (libKPDMSClient.so) with the dllmap in WSModule.dll.config, which the build of
- * 004_WSModule writes beside WSModule.dll together with this library (gcc, Firebird's C client):
+ * WSModule writes beside WSModule.dll together with this library (gcc, Firebird's C client):
  *   #1 dmsLogin, #2 dmsLogout, #3 dmsCreateDocument, #4 dmsGetDocumentOperations,
  *   #5 dmsInvokeDocumentOperation, #6 dmsWrite, #8 dmsRead, #9 dmsServerSearch,
  *   #14 dmsServerNotificationsSend.
