@@ -42,20 +42,20 @@ namespace ELDETEC.KPWEB.UnhandledExceptionHandler
                             XmlNode detailNode = doc.CreateNode(XmlNodeType.Element,
                                 SoapException.DetailElementName.Name, SoapException.DetailElementName.Namespace);
 
-                            XmlNode childNode1 = doc.CreateNode(XmlNodeType.Element, "komunikat", SoapException.DetailElementName.Namespace);
-                            XmlNode childNode11 = doc.CreateNode(XmlNodeType.Element, "klient", "KPWeb");
-                            XmlNode childNode12 = doc.CreateNode(XmlNodeType.Element, "serwis", "KPWeb");
-                            XmlNode childNode13 = doc.CreateNode(XmlNodeType.Element, "kod", "KPWeb");
+                            XmlNode komunikatNode = doc.CreateNode(XmlNodeType.Element, "komunikat", SoapException.DetailElementName.Namespace);
+                            XmlNode klientNode = doc.CreateNode(XmlNodeType.Element, "klient", "KPWeb");
+                            XmlNode serwisNode = doc.CreateNode(XmlNodeType.Element, "serwis", "KPWeb");
+                            XmlNode kodNode = doc.CreateNode(XmlNodeType.Element, "kod", "KPWeb");
 
                             // zdekoduj wyjatek
-                            BOException tempException = message.Exception.InnerException as BOException;
+                            BOException boException = message.Exception.InnerException as BOException;
                             Exception uncoveredException;
                             StringBuilder serwisBuilder = new StringBuilder();
 
-                            if (tempException == null)
+                            if (boException == null)
                             {
-                                childNode11.InnerText = "Błąd podczas przetwarzania danych.";
-                                childNode13.InnerText = "Nieznany";
+                                klientNode.InnerText = "Błąd podczas przetwarzania danych.";
+                                kodNode.InnerText = "Nieznany";
 
                                 if (message.Exception.InnerException != null)
                                 {
@@ -67,13 +67,13 @@ namespace ELDETEC.KPWEB.UnhandledExceptionHandler
                             }
                             else
                             {
-                                childNode11.InnerText = tempException.Klient;
-                                childNode13.InnerText = tempException.Kod;
+                                klientNode.InnerText = boException.Klient;
+                                kodNode.InnerText = boException.Kod;
 
                                 serwisBuilder.Append("Message zewnetrznego wyjątku BOException:\r\n");
-                                serwisBuilder.Append(tempException.Serwis);
+                                serwisBuilder.Append(boException.Serwis);
 
-                                uncoveredException = tempException;
+                                uncoveredException = boException;
                             }
 
                             serwisBuilder.Append("\r\n--------------------------\r\n");
@@ -105,27 +105,27 @@ namespace ELDETEC.KPWEB.UnhandledExceptionHandler
                                 serwisBuilder.Append(message.Exception.InnerException.StackTrace);
                             }
 
-                            childNode12.InnerText = serwisBuilder.ToString();
+                            serwisNode.InnerText = serwisBuilder.ToString();
 
                             // zbuduj dokument XML
-                            childNode1.AppendChild(childNode11);
-                            childNode1.AppendChild(childNode12);
-                            childNode1.AppendChild(childNode13);
-                            detailNode.AppendChild(childNode1);
+                            komunikatNode.AppendChild(klientNode);
+                            komunikatNode.AppendChild(serwisNode);
+                            komunikatNode.AppendChild(kodNode);
+                            detailNode.AppendChild(komunikatNode);
 
                             try
                             {
-                                BO.KPWebLogger.ZapiszDoLogu(childNode13.InnerText, childNode11.InnerText , childNode12.InnerText);
+                                BO.KPWebLogger.ZapiszDoLogu(kodNode.InnerText, klientNode.InnerText , serwisNode.InnerText);
                             }
                             catch
                             {
                             }
 
                             // wyjątki i stos tylko w logu, do klienta sam komunikat
-                            childNode12.InnerText = childNode11.InnerText;
+                            serwisNode.InnerText = klientNode.InnerText;
 
                             // Ustaw nowe SoapException z XML'em szczegółu niestandardowego
-                            message.Exception = new SoapException(childNode11.InnerText, SoapException.ClientFaultCode, null, detailNode);
+                            message.Exception = new SoapException(klientNode.InnerText, SoapException.ClientFaultCode, null, detailNode);
                         }
 				    }
 			        catch(Exception finalException)
