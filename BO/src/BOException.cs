@@ -20,20 +20,20 @@ namespace BO
 
 		private void pobierzKomunikaty(string kodBledu)
 		{
-			var x = XDocument.Load(System.IO.Path.Combine(BaseConfiguration.BinPath, "Komunikaty.xml")).Descendants("tresc")
+			var komunikaty = XDocument.Load(System.IO.Path.Combine(BaseConfiguration.BinPath, "Komunikaty.xml")).Descendants("tresc")
 				.Where(tresc => tresc.Attribute("id").Value.Equals(kodBledu)).Select(tresc => new
 				{
 					klient = tresc.Element("klient").Value,
 					serwis = tresc.Element("serwis") == null ? tresc.Element("klient").Value : tresc.Element("serwis").Value
 				});
 
-			if (x.Count() != 1)
+			if (komunikaty.Count() != 1)
 			{
-				throw new Exception("Błąd szukania komunikatu błędu. Kod błędu: " + kodBledu + ", ilość znalezionych: " + x.Count());
+				throw new Exception("Błąd szukania komunikatu błędu. Kod błędu: " + kodBledu + ", ilość znalezionych: " + komunikaty.Count());
 			}
 
-			_klient = x.First().klient;
-			_serwis = x.First().serwis;
+			_klient = komunikaty.First().klient;
+			_serwis = komunikaty.First().serwis;
 			_kod = kodBledu;
 		}
 
@@ -71,11 +71,11 @@ namespace BO
 		public static string SprawdzPlikZKomunikatami()
 		{
 			var xDoc = XDocument.Load(System.IO.Path.Combine(BaseConfiguration.BinPath, "Komunikaty.xml"));
-		    var r = from w in xDoc.Descendants("tresc")
+		    var zdublowaneId = from w in xDoc.Descendants("tresc")
                 where xDoc.Descendants("tresc").Where(ww => ww.Attribute("id").Value.Equals(w.Attribute("id").Value)).Count() > 1
                 select w.Attribute("id");
 			StringBuilder sb = new StringBuilder();
-			foreach (var xAttribute in r)
+			foreach (var xAttribute in zdublowaneId)
 			{
 				sb.AppendLine(xAttribute.Value);
 			}
