@@ -74,25 +74,25 @@ namespace WSModule.Adapters
                     {
                         cp.CommandText = @"select d.OS_USUWAJACA, d.NAZWA from dokumenty d join dokumenty_wersje dw on d.id = dw.id_dokumentu where dw.id = @docVersionId";
                         cp.AddParameter("@docVersionId", docVersionId);
-                        string aktualnyUzytkownik = null;
+                        string osobaUsuwajaca = null;
                         string nazwaPliku = null;
                         using (var dr = cp.ExecuteReader())
                         {
                             if (dr.Read())
                             {
-                                aktualnyUzytkownik = dr["OS_USUWAJACA"] as string;
-                                aktualnyUzytkownik = aktualnyUzytkownik == null ? null : aktualnyUzytkownik.Trim();
+                                osobaUsuwajaca = dr["OS_USUWAJACA"] as string;
+                                osobaUsuwajaca = osobaUsuwajaca == null ? null : osobaUsuwajaca.Trim();
                                 nazwaPliku = ((string)dr["NAZWA"]).Trim();
                             }
                         }
 
-                        if (aktualnyUzytkownik != null && aktualnyUzytkownik.Trim() == currentUserName)
+                        if (osobaUsuwajaca != null && osobaUsuwajaca.Trim() == currentUserName)
                         {
                             
                         }
                         else
                         {
-                            throw new DmsUserFriendlyException(string.Format("Nie można przywrócić pliku '{0}', który został usunięty przez innego użytkownika: {1}.", nazwaPliku, aktualnyUzytkownik));
+                            throw new DmsUserFriendlyException(string.Format("Nie można przywrócić pliku '{0}', który został usunięty przez innego użytkownika: {1}.", nazwaPliku, osobaUsuwajaca));
                         }
                     }
 
@@ -156,8 +156,7 @@ namespace WSModule.Adapters
         public int GetHeadVersionIdByVersionId(ConnectionProvider cp, int sourceVersionId)
         {
             DmsAccess dmsAccess = new DmsAccess(cp);
-            int id = dmsAccess.GetHeadVersionIdByVersionId(sourceVersionId);
-            return id;
+            return dmsAccess.GetHeadVersionIdByVersionId(sourceVersionId);
         }
 
         public int SaveVersion(int documentVersionId, string currentUserName)
@@ -192,8 +191,7 @@ namespace WSModule.Adapters
         public DmsDocumentStatus GetDocumentStatus(ConnectionProvider cp, int docVersionId)
         {
             DmsAccess dmsAccess = new DmsAccess(cp);
-            DmsDocumentStatus status = dmsAccess.GetDocumentStatus(docVersionId);
-            return status;
+            return dmsAccess.GetDocumentStatus(docVersionId);
         }
 
         public DmsDocumentStatus GetDocumentStatus(int docVersionId)
@@ -217,21 +215,21 @@ namespace WSModule.Adapters
                         {
                             cp.CommandText = @"select d.OS_USUWAJACA, d.NAZWA from dokumenty d join dokumenty_wersje dw on d.id = dw.id_dokumentu where dw.id = @docVersionId";
                             cp.AddParameter("@docVersionId", docVersionId);
-                            string aktualnyUzytkownik = null;
+                            string osobaUsuwajaca = null;
                             string nazwaPliku = null;
                             using (var dr = cp.ExecuteReader())
                             {
                                 if (dr.Read())
                                 {
-                                    aktualnyUzytkownik = dr["OS_USUWAJACA"] as string;
-                                    aktualnyUzytkownik = aktualnyUzytkownik == null ? null : aktualnyUzytkownik.Trim();
+                                    osobaUsuwajaca = dr["OS_USUWAJACA"] as string;
+                                    osobaUsuwajaca = osobaUsuwajaca == null ? null : osobaUsuwajaca.Trim();
                                     nazwaPliku = ((string) dr["NAZWA"]).Trim();
                                 }
                             }
 
-                            if (!(aktualnyUzytkownik != null && aktualnyUzytkownik.Trim() == currentUserName))
+                            if (!(osobaUsuwajaca != null && osobaUsuwajaca.Trim() == currentUserName))
                             {
-                                throw new DmsUserFriendlyException(string.Format("Nie można całkowicie usunąć pliku '{0}', który został usunięty przez innego użytkownika: {1}.", nazwaPliku, aktualnyUzytkownik));
+                                throw new DmsUserFriendlyException(string.Format("Nie można całkowicie usunąć pliku '{0}', który został usunięty przez innego użytkownika: {1}.", nazwaPliku, osobaUsuwajaca));
                             }
                         }
 

@@ -290,13 +290,13 @@ namespace WSModule.Adapters
                 logger.Trace("DMS - GetOperations {0};", docVersionId);
                 try
                 {
-                    IntPtr v;
-                    v = new IntPtr();
+                    IntPtr operations;
+                    operations = new IntPtr();
                     int operationsCount;
 
-                    handleDmsSynchronizerResult(dmsGetDocumentOperations(token, docVersionId, userLogin, userLogin.Length, ref v, out operationsCount));
+                    handleDmsSynchronizerResult(dmsGetDocumentOperations(token, docVersionId, userLogin, userLogin.Length, ref operations, out operationsCount));
                     int[] managedArray = new int[operationsCount];
-                    Marshal.Copy(v, managedArray, 0, operationsCount);
+                    Marshal.Copy(operations, managedArray, 0, operationsCount);
                     return managedArray.Select(s => (DmsOperation)s).ToList();
                 }
                 catch (Exception e)
@@ -389,9 +389,7 @@ namespace WSModule.Adapters
                     {
                         handleDmsSynchronizerResult(dmsRead(token, id, fullFilePath, fullFilePath.Length));
 
-                        byte[] bytesFromTempFile = File.ReadAllBytes(fullFilePath);
-
-                        return bytesFromTempFile;
+                        return File.ReadAllBytes(fullFilePath);
                     }
                     finally
                     {

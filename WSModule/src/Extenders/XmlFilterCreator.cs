@@ -70,8 +70,7 @@ namespace WSModule.Extenders
 
         public string GetResult()
         {
-            string result = xDoc.ToString(SaveOptions.DisableFormatting);
-            return "<?xml version=\"1.0\" encoding=\"UTF-8\"?>" + result;
+            return "<?xml version=\"1.0\" encoding=\"UTF-8\"?>" + xDoc.ToString(SaveOptions.DisableFormatting);
         }
     }
 }

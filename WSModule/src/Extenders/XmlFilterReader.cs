@@ -27,11 +27,11 @@ namespace WSModule.Extenders
 
         public void AddValue(string field, string type, string value)
         {
-            XElement x1 = new XElement("property");
-            x1.Add(new XAttribute("name", field));
-            x1.Add(new XAttribute("type", type));
-            x1.Value = value;
-            xDoc.Element("classes").Element("class").Element("properties").Add(x1);
+            XElement property = new XElement("property");
+            property.Add(new XAttribute("name", field));
+            property.Add(new XAttribute("type", type));
+            property.Value = value;
+            xDoc.Element("classes").Element("class").Element("properties").Add(property);
         }
 
         public string GetClientXml()
