@@ -1226,7 +1226,7 @@ namespace WSModule
         {
             if (user.JestKlientem)
                 return false;
-            if (getPrawo(user, user.PrCzynnosciAdmin, user.PrCzynnosci, "czynnosci", id, cp) == 2)
+            if (getPrawo(user, user.PrCzynnosciAdmin, user.PrCzynnosci, "czynnosci", id, cp) == (int)BOUser.Prawo.Edycja)
                 return true;
             return false;
         }

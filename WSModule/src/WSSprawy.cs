@@ -32,7 +32,7 @@ namespace WSModule
 
             int prawo = getPrawo(user, user.PrSprawyAdmin, user.PrSprawy, "sprawy", idSprawy, cp);
 
-            if (prawo == 2)
+            if (prawo == (int)BO.BOUser.Prawo.Edycja)
                 return true;
             else
                 return false;
@@ -1526,7 +1526,7 @@ namespace WSModule
                     anyInterestingFieldChanged = true;
                 }
 
-                var dt = insert(cp, 1, "sprawy", modyfikatorSprawy, wymusUpdate, data, daneSprawy);
+                var dt = insert(cp, DAL.TableId.SPRAWY_TABLE_ID, "sprawy", modyfikatorSprawy, wymusUpdate, data, daneSprawy);
 
                 if ((bool)dt.Rows[0]["UDALO_SIE"])
                 {
