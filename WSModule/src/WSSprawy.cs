@@ -1532,18 +1532,18 @@ namespace WSModule
                 {
                     int responseCaseId = (int)dt.Rows[0]["ID"];
 
-                    object xxx = dt.Rows[0]["ID"];
+                    object idSprawy = dt.Rows[0]["ID"];
                     if (creatingNewCase)
                     {
                         cp.CommandText = "insert into STAWKI_SPRAW (SPRAWA, KATEGORIA, STAWKA, DATA) select @idSprawy, nazwa, stawka, CURRENT_DATE from kategorie";
 
                         cp.ClearParameters();
-                        cp.AddParameter("@idSprawy", xxx);
+                        cp.AddParameter("@idSprawy", idSprawy);
                         cp.ExecuteNonQuery();
                     }                    
 
                     //Repertorium
-                    var xR = dt.Rows[0]["ID"];
+                    var idRepertorium = dt.Rows[0]["ID"];
                     var modyfikatorRepertorium = new InsertModifiers.ModyfikatorInsertaRekorduRepertorium((int)dt.Rows[0]["ID"]);
 
                     cp.ClearParameters();
@@ -1551,14 +1551,12 @@ namespace WSModule
                     // Stworzenie listy ID rekordow
                     var tabids = new List<int>();
                     cp.CommandText = "select id from rep_firmy where id_repertorium = @idRepertorium";
-                    cp.AddParameter("@idRepertorium", xR);
+                    cp.AddParameter("@idRepertorium", idRepertorium);
                     System.Data.Common.DbDataReader rd = cp.ExecuteReader();
 
                     while (rd.Read())
                     {
-                        int rid = rd.GetInt32(0);
-
-                        tabids.Add(rid);
+                        tabids.Add(rd.GetInt32(0));
                     }
 
                     if (!rd.IsClosed) rd.Close();
@@ -1596,7 +1594,7 @@ namespace WSModule
                     }
                     if (somethingToDelete)
                     {
-                        cp.AddParameter("@ID_REPERTORIUM", xR);
+                        cp.AddParameter("@ID_REPERTORIUM", idRepertorium);
                         queryBuilder.Append("ID_REPERTORIUM=@ID_REPERTORIUM");
                         cp.CommandText = queryBuilder.ToString();
 
@@ -1687,12 +1685,12 @@ namespace WSModule
             cp.AddParameter("@idSprawy", idSprawy);
             cp.ExecuteNonQuery();
 
-            foreach (var o in osobyProwadzace)
+            foreach (var symbol in osobyProwadzace)
             {
                 cp.ClearParameters();
                 cp.CommandText = "insert into SPRAWY_INNI_PROWADZACY values(GEN_ID(GEN_SPRAWY_INNI_PROWADZACY,1),@idSprawy,@symbol)";
                 cp.AddParameter("@idSprawy", idSprawy);
-                cp.AddParameter("@symbol", o);
+                cp.AddParameter("@symbol", symbol);
                 cp.ExecuteNonQuery();
             }
 
@@ -1967,8 +1965,8 @@ namespace WSModule
                     cp.AddParameter("@id", rowId);
                     try
                     {
-                        int caseId = (int)cp.ExecuteScalar();
-                        clientCases.Add(rowId, caseId);
+                        int clientId = (int)cp.ExecuteScalar();
+                        clientCases.Add(rowId, clientId);
                     }
                     catch { }
                 }
