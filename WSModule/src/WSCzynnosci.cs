@@ -21,11 +21,11 @@ namespace WSModule
             : base(connectionString, user, prawo)
         { }
 
-        public void DoPolaDolaczModul(int idPola, int id, int numerPola)
+        public void DoPolaDolaczModul(int idCzynnosci, int id, int numerPola)
         {
             using (ConnectionProvider cp = CreateConnectionProvider())
             {
-                DoPolaDolaczModul(cp, idPola, id, numerPola);
+                DoPolaDolaczModul(cp, idCzynnosci, id, numerPola);
             }
         }
 
@@ -792,14 +792,14 @@ namespace WSModule
             }
         }
 
-        public DataTable GetOpisy(string kategoria, int p2)
+        public DataTable GetOpisy(string kategoria, int modul)
         {
-            //p2 - modul, dla ktorego sa opisy (WSModule.Enums.IdTabel: 2 czynnosci, 4 terminy i zadania)
+            //modul - modul, dla ktorego sa opisy (WSModule.Enums.IdTabel: 2 czynnosci, 4 terminy i zadania)
             using (ConnectionProvider cp = CreateConnectionProvider())
             {
                 cp.CommandText = "select ID, OPIS from opisy_czynnosci where kategoria = @kategoria and modul = @modul order by opis";
                 cp.AddParameter("@kategoria", kategoria);
-                cp.AddParameter("@modul", p2);
+                cp.AddParameter("@modul", modul);
                 return cp.GetDataTable("Czynnosci.GetOpisy");
             }
         }
@@ -841,17 +841,17 @@ namespace WSModule
                 cp.AddParameter("@idFirmy", idFirmy);
                 cp.AddParameter("@idCzynnosci", id);
 
-                DataTable tmp = cp.ExecuteReader().ToDataTable();
+                DataTable sprawaCzynnosci = cp.ExecuteReader().ToDataTable();
 
                 if (user.JestKlientem)
                 {
                     return cp.ExecuteReader().ToDataTable();
                 }
 
-                if (tmp.Rows.Count > 0)
+                if (sprawaCzynnosci.Rows.Count > 0)
                 {
                     idSprawyCzynnosciJest = true;
-                    idSprawyCzynnosci = (int)tmp.Rows[0]["ID"];
+                    idSprawyCzynnosci = (int)sprawaCzynnosci.Rows[0]["ID"];
                 }
                 else
                 {
