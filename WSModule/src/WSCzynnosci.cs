@@ -882,8 +882,7 @@ namespace WSModule
         {
             DataTable result = new DataTable("Czynnosci.GetSzablon");
             result.Columns.Add("SZABLON");
-            DataRow row = result.NewRow();
-            result.Rows.Add(row);
+            result.Rows.Add(result.NewRow());
 
             using (ConnectionProvider cp = CreateConnectionProvider())
             {

@@ -1179,8 +1179,7 @@ namespace WSModule
         {
             DataTable result = new DataTable("Sprawy.GetSzablon");
             result.Columns.Add("SZABLON");
-            DataRow row = result.NewRow();
-            result.Rows.Add(row);
+            result.Rows.Add(result.NewRow());
             
             using (var cp = CreateConnectionProvider())
             {
