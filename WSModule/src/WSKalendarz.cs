@@ -1081,11 +1081,11 @@ namespace WSModule
             List<int> idDolaczonychKosztow,
             List<int> idDolaczonychDokumentow)
         {
-            int val = 0;
+            int zakresPrzypomnienia = 0;
             bool cykliczny = daneKalendarza["JEST_CYKL"] == "1";
             bool przypom = !daneKalendarza["ZAKRES_PRZYPOMNIENIA"].Equals("0");
 
-            int miesiac, dzien, parametr, miesiacRoku;
+            int dzienTygodnia, dzien, dzienMiesiaca, miesiacRoku;
             bool nowy = daneKalendarza["ID"] == "0";
 
             bool cyklNowy = daneKalendarza["CYKL_ID"].Equals("0");
@@ -1093,12 +1093,12 @@ namespace WSModule
             
 
 
-            if (!int.TryParse(daneKalendarza["CYKL_DZIEN_TYGODNIA"], out miesiac))
-                miesiac = -1;
+            if (!int.TryParse(daneKalendarza["CYKL_DZIEN_TYGODNIA"], out dzienTygodnia))
+                dzienTygodnia = -1;
             if (!int.TryParse(daneKalendarza["CYKL_DZIEN"], out dzien))
                 dzien = -1;
-            if (!int.TryParse(daneKalendarza["CYKL_MIESIAC_DZIEN"], out parametr))
-                parametr = -1;
+            if (!int.TryParse(daneKalendarza["CYKL_MIESIAC_DZIEN"], out dzienMiesiaca))
+                dzienMiesiaca = -1;
             if (!int.TryParse(daneKalendarza["CYKL_MIESIAC"], out miesiacRoku))
             {
                 miesiacRoku = -1;
@@ -1146,11 +1146,11 @@ namespace WSModule
 
             if (!przypom)
                 daneKalendarza.Add("DATA_PRZYPOMNIENIA", "");
-            else if (int.TryParse(daneKalendarza["ZAKRES_PRZYPOMNIENIA"], out val))
+            else if (int.TryParse(daneKalendarza["ZAKRES_PRZYPOMNIENIA"], out zakresPrzypomnienia))
             {
-                if (val == 1)
-                    val = 0;
-                data_przyp = data_od.AddMinutes(-val);
+                if (zakresPrzypomnienia == 1)
+                    zakresPrzypomnienia = 0;
+                data_przyp = data_od.AddMinutes(-zakresPrzypomnienia);
             }
             else
                 throw new BOException("40010", daneKalendarza["ZAKRES_PRZYPOMNIENIA"]);
@@ -1161,9 +1161,9 @@ namespace WSModule
 
             if (calodzienny)
             {
-                int val1;
-                if (int.TryParse(daneKalendarza["ILOSC_DNI"], out val1))
-                    data_do = data_od.AddDays(val1);
+                int iloscDni;
+                if (int.TryParse(daneKalendarza["ILOSC_DNI"], out iloscDni))
+                    data_do = data_od.AddDays(iloscDni);
                 else
                     throw new BOException("40011",daneKalendarza["ILOSC_DNI"]);
             }
@@ -1267,16 +1267,16 @@ namespace WSModule
                                 dataS = data_cykl_od;
                                 break;
                             case 1:         //co tydzień w dzień tygodnia
-                                if (miesiac.Equals(-1))
+                                if (dzienTygodnia.Equals(-1))
                                 {
                                     throw new BOException("40022", daneKalendarza["CYKL_DZIEN_TYGODNIA"]);
                                 }
-                                daneKalendarza["CYKL_DZIEN_TYGODNIA"] = (miesiac + 1).ToString();
-                                miesiac = (miesiac + 1) % 7;    // poniedziałek = 0 ... niedziela = 6
+                                daneKalendarza["CYKL_DZIEN_TYGODNIA"] = (dzienTygodnia + 1).ToString();
+                                dzienTygodnia = (dzienTygodnia + 1) % 7;    // poniedziałek = 0 ... niedziela = 6
 
                                 // Pierwszy dzień, od którego możemy zacząć cykl, to pierwszy odpowiadający zadanemu dniowi tygodnia.
                                 DayOfWeek day = data_cykl_od.DayOfWeek; // poniedziałek = 1 ... niedziela = 0
-                                int z = miesiac - (int)day;
+                                int z = dzienTygodnia - (int)day;
                                 if (z < 0) z = z + 7;
 
                                 dataS = data_cykl_od.AddDays(z);
@@ -1300,23 +1300,23 @@ namespace WSModule
                                 }
                                 break;
                             case 3:         //co rok, w określonym dniu i miesiącu
-                                if (parametr.Equals(-1) || miesiacRoku.Equals(-1))
+                                if (dzienMiesiaca.Equals(-1) || miesiacRoku.Equals(-1))
                                 {
                                     throw new BOException("40024", daneKalendarza["CYKL_MIESIAC_DZIEN"] + " " + daneKalendarza["CYKL_MIESIAC"]);
                                 }
 
-                                int d1 = Math.Min(DateTime.DaysInMonth(data_cykl_od.Year, miesiacRoku), parametr);
+                                int d1 = Math.Min(DateTime.DaysInMonth(data_cykl_od.Year, miesiacRoku), dzienMiesiaca);
 
                                 if (data_cykl_od >= new DateTime(data_cykl_od.Year, miesiacRoku, d1))
                                 {
-                                    d1 = Math.Min(DateTime.DaysInMonth(data_cykl_od.Year + 1, miesiacRoku), parametr);
+                                    d1 = Math.Min(DateTime.DaysInMonth(data_cykl_od.Year + 1, miesiacRoku), dzienMiesiaca);
                                     dataS = new DateTime(data_cykl_od.Year + 1, miesiacRoku, d1);
-                                    overwriteOfDate = (DateTime.DaysInMonth(data_cykl_od.Year + 1, miesiacRoku) == 28 && parametr > 28);
+                                    overwriteOfDate = (DateTime.DaysInMonth(data_cykl_od.Year + 1, miesiacRoku) == 28 && dzienMiesiaca > 28);
                                 }
                                 else
                                 {
                                     dataS = new DateTime(data_cykl_od.Year, miesiacRoku, d1);
-                                    overwriteOfDate = (DateTime.DaysInMonth(data_cykl_od.Year, miesiacRoku) == 28 && parametr > 28);
+                                    overwriteOfDate = (DateTime.DaysInMonth(data_cykl_od.Year, miesiacRoku) == 28 && dzienMiesiaca > 28);
                                 }
                                 break;
                             default:
@@ -1446,7 +1446,7 @@ namespace WSModule
                                     else
                                         daneKalendarza["DATA_PRZYPOMNIENIA"] = null;
 
-                                    daneKalendarza["ZAKRES_PRZYPOMNIENIA"] = val.ToString();
+                                    daneKalendarza["ZAKRES_PRZYPOMNIENIA"] = zakresPrzypomnienia.ToString();
 
                                     if (!nowy && id_old == int.Parse(daneKalendarza["ID"]) && dmsAdapter != null && checkIfShouldCreateUpdateAlert(cp, daneTerminu))
                                     {
@@ -1480,7 +1480,7 @@ namespace WSModule
                                 daneKalendarza["DATA_DO"] = data_do.ToString("yyyy-MM-dd HH:mm");
 
                                 if (przypom)
-                                    daneKalendarza["DATA_PRZYPOMNIENIA"] = data_od.AddMinutes(-val).ToString("yyyy-MM-dd HH:mm");
+                                    daneKalendarza["DATA_PRZYPOMNIENIA"] = data_od.AddMinutes(-zakresPrzypomnienia).ToString("yyyy-MM-dd HH:mm");
                                 else
                                     daneKalendarza["DATA_PRZYPOMNIENIA"] = null;
 
@@ -1512,19 +1512,19 @@ namespace WSModule
                             {
                                 daneKalendarza["ID"] = ((int)slownik["ID"]).ToString();
 
-                                DateTime nowaData = ((DateTime)slownik["DATA_OD"]).Add(roznicaRzeczywista);
-                                DateTime nowaData2 = nowaData.Add(czasTrwania);
+                                DateTime nowaDataOd = ((DateTime)slownik["DATA_OD"]).Add(roznicaRzeczywista);
+                                DateTime nowaDataDo = nowaDataOd.Add(czasTrwania);
 
-                                nowaData = new DateTime(nowaData.Year, nowaData.Month, nowaData.Day, data_od.Hour, data_od.Minute, 0);
-                                nowaData2 = new DateTime(nowaData2.Year, nowaData2.Month, nowaData2.Day, data_do.Hour, data_do.Minute, 0);
+                                nowaDataOd = new DateTime(nowaDataOd.Year, nowaDataOd.Month, nowaDataOd.Day, data_od.Hour, data_od.Minute, 0);
+                                nowaDataDo = new DateTime(nowaDataDo.Year, nowaDataDo.Month, nowaDataDo.Day, data_do.Hour, data_do.Minute, 0);
 
-                                daneKalendarza["DATA_OD"] = nowaData.ToString("yyyy-MM-dd HH:mm");
-                                daneKalendarza["DATA_DO"] = nowaData2.ToString("yyyy-MM-dd HH:mm");
+                                daneKalendarza["DATA_OD"] = nowaDataOd.ToString("yyyy-MM-dd HH:mm");
+                                daneKalendarza["DATA_DO"] = nowaDataDo.ToString("yyyy-MM-dd HH:mm");
 
                                 if (przypom)
                                 {
-                                    daneKalendarza["DATA_PRZYPOMNIENIA"] = nowaData.AddMinutes(-val).ToString("yyyy-MM-dd HH:mm");
-                                    daneKalendarza["ZAKRES_PRZYPOMNIENIA"] = val.ToString();
+                                    daneKalendarza["DATA_PRZYPOMNIENIA"] = nowaDataOd.AddMinutes(-zakresPrzypomnienia).ToString("yyyy-MM-dd HH:mm");
+                                    daneKalendarza["ZAKRES_PRZYPOMNIENIA"] = zakresPrzypomnienia.ToString();
                                 }
                                 else
                                 {
@@ -1556,19 +1556,19 @@ namespace WSModule
                             daneKalendarza.Remove("DATA_CYKL_OD");
                             daneKalendarza.Remove("DATA_CYKL_DO");
                             daneKalendarza["ID"] = ((int)zmieniane[pozycja]["ID"]).ToString();
-                            DateTime nowaData = ((DateTime)zmieniane[pozycja]["DATA_OD"]).Add(roznicaRzeczywista);
-                            DateTime nowaData2 = nowaData.Add(czasTrwania);
+                            DateTime nowaDataOd = ((DateTime)zmieniane[pozycja]["DATA_OD"]).Add(roznicaRzeczywista);
+                            DateTime nowaDataDo = nowaDataOd.Add(czasTrwania);
 
-                            nowaData = new DateTime(nowaData.Year, nowaData.Month, nowaData.Day, data_od.Hour, data_od.Minute, 0);
-                            nowaData2 = new DateTime(nowaData2.Year, nowaData2.Month, nowaData2.Day, data_do.Hour, data_do.Minute, 0);
+                            nowaDataOd = new DateTime(nowaDataOd.Year, nowaDataOd.Month, nowaDataOd.Day, data_od.Hour, data_od.Minute, 0);
+                            nowaDataDo = new DateTime(nowaDataDo.Year, nowaDataDo.Month, nowaDataDo.Day, data_do.Hour, data_do.Minute, 0);
 
-                            daneKalendarza["DATA_OD"] = nowaData.ToString("yyyy-MM-dd HH:mm");
-                            daneKalendarza["DATA_DO"] = nowaData2.ToString("yyyy-MM-dd HH:mm");
+                            daneKalendarza["DATA_OD"] = nowaDataOd.ToString("yyyy-MM-dd HH:mm");
+                            daneKalendarza["DATA_DO"] = nowaDataDo.ToString("yyyy-MM-dd HH:mm");
                             
                             if (przypom)
                             {
-                                daneKalendarza["DATA_PRZYPOMNIENIA"] = nowaData.AddMinutes(-val).ToString("yyyy-MM-dd HH:mm");
-                                daneKalendarza["ZAKRES_PRZYPOMNIENIA"] = val.ToString();
+                                daneKalendarza["DATA_PRZYPOMNIENIA"] = nowaDataOd.AddMinutes(-zakresPrzypomnienia).ToString("yyyy-MM-dd HH:mm");
+                                daneKalendarza["ZAKRES_PRZYPOMNIENIA"] = zakresPrzypomnienia.ToString();
                             }
                             else
                             {
@@ -1674,7 +1674,7 @@ namespace WSModule
                 if (typOkresu == 1)
                 {
                     naglowek.Append("     Dzień tygodnia: ");
-                    switch ((miesiac + 6) % 7)
+                    switch ((dzienTygodnia + 6) % 7)
                     {
                         case 0:
                             naglowek.Append("Poniedziałek");
@@ -1820,15 +1820,15 @@ namespace WSModule
             using (ConnectionProvider cp = CreateConnectionProvider())
             {
                 #region deklaracje zabezpiecznie dla danywch w cyklu
-                DateTime nowaData = DateTime.Parse(dataOd);
-                DateTime nowaData2 = DateTime.Parse(dataDo);
+                DateTime nowaDataOd = DateTime.Parse(dataOd);
+                DateTime nowaDataDo = DateTime.Parse(dataDo);
                 DateTime data_cykl_od = DateTime.Now;
                 DateTime data_cykl_do = DateTime.Now;
-                DateTime danaStaraData = DateTime.Parse(dataOd);
-                DateTime danaStaraData2 = DateTime.Parse(dataDo);
+                DateTime danaStaraDataOd = DateTime.Parse(dataOd);
+                DateTime danaStaraDataDo = DateTime.Parse(dataDo);
                 int podstawowyTermin = id;
-                DateTime staraData = DateTime.Now;
-                DateTime staraData2 = DateTime.Now;
+                DateTime staraDataOd = DateTime.Now;
+                DateTime staraDataDo = DateTime.Now;
                 #endregion
 
                 int cykl_id = 0;
@@ -1850,13 +1850,13 @@ namespace WSModule
                     aktualizacjaCykliczna = false;
                 }
 
-                TimeSpan priscn = ((DateTime)reader["data_od"]).Subtract(nowaData);
-                TimeSpan todo = ((DateTime)reader["data_do"]).Subtract(nowaData2);
+                TimeSpan przesuniecieOd = ((DateTime)reader["data_od"]).Subtract(nowaDataOd);
+                TimeSpan przesuniecieDo = ((DateTime)reader["data_do"]).Subtract(nowaDataDo);
 
                 if (aktualizacjaCykliczna)
                 {
-                    data_cykl_od = data_cykl_od.Subtract(priscn);
-                    data_cykl_do = data_cykl_do.Subtract(todo);
+                    data_cykl_od = data_cykl_od.Subtract(przesuniecieOd);
+                    data_cykl_do = data_cykl_do.Subtract(przesuniecieDo);
 
                     //pozyskanie danych do edycji dla ciągu cyklicznego 
                     cp.ClearParameters();
@@ -1890,20 +1890,20 @@ namespace WSModule
                         reader = cp.ExecuteReader();
                         reader.Read();
 
-                        nowaData = ((DateTime)reader["data_od"]).Subtract(priscn);
-                        nowaData2 = ((DateTime)reader["data_do"]).Subtract(todo);
+                        nowaDataOd = ((DateTime)reader["data_od"]).Subtract(przesuniecieOd);
+                        nowaDataDo = ((DateTime)reader["data_do"]).Subtract(przesuniecieDo);
 
                         if (podstawowyTermin == id)
                         {
-                            staraData = (DateTime)reader["data_od"];
-                            staraData2 = (DateTime)reader["data_do"];
+                            staraDataOd = (DateTime)reader["data_od"];
+                            staraDataDo = (DateTime)reader["data_do"];
                         }
 
-                        if (nowaData2.Subtract(new TimeSpan(0, 30, 0)) < nowaData)
-                            nowaData2 = nowaData.Add(new TimeSpan(0, 30, 0));
+                        if (nowaDataDo.Subtract(new TimeSpan(0, 30, 0)) < nowaDataOd)
+                            nowaDataDo = nowaDataOd.Add(new TimeSpan(0, 30, 0));
 
-                        dataOd = nowaData.ToString(BOKonfiguracja.MaskaDatyICzasu());
-                        dataDo = nowaData2.ToString(BOKonfiguracja.MaskaDatyICzasu());
+                        dataOd = nowaDataOd.ToString(BOKonfiguracja.MaskaDatyICzasu());
+                        dataDo = nowaDataDo.ToString(BOKonfiguracja.MaskaDatyICzasu());
 
                         if (!reader.IsClosed) reader.Close();
 
@@ -1913,11 +1913,11 @@ namespace WSModule
 
                         parametry.Add("ID", id.ToString());
 
-                        if (nowaData.Hour == 0 && nowaData.Minute == 0 && nowaData2.Hour == 0 && nowaData2.Minute == 0)
+                        if (nowaDataOd.Hour == 0 && nowaDataOd.Minute == 0 && nowaDataDo.Hour == 0 && nowaDataDo.Minute == 0)
                         {
-                            int pomTS = nowaData2.Subtract(nowaData).Days + 1;
-                            nowaData2 = nowaData.Add(new TimeSpan(pomTS, 0, 0, 0));
-                            dataDo = nowaData2.ToString(BOKonfiguracja.MaskaDatyICzasu());
+                            int iloscDni = nowaDataDo.Subtract(nowaDataOd).Days + 1;
+                            nowaDataDo = nowaDataOd.Add(new TimeSpan(iloscDni, 0, 0, 0));
+                            dataDo = nowaDataDo.ToString(BOKonfiguracja.MaskaDatyICzasu());
                         }
 
 
@@ -1938,9 +1938,9 @@ namespace WSModule
                         reader = cp.ExecuteReader();
                         if (reader.Read() && !reader.IsDBNull(reader.GetOrdinal("DATA_PRZYPOMNIENIA")))
                         {
-                            DateTime d1 = (DateTime)reader["DATA_PRZYPOMNIENIA"];
-                            DateTime d2 = (DateTime)reader["DATA_DO"];
-                            parametry.Add("DATA_PRZYPOMNIENIA", DateTime.Parse(dataOd).Add(d1.Subtract(d2)).ToString(BOKonfiguracja.MaskaDatyICzasu()));
+                            DateTime dataPrzypomnienia = (DateTime)reader["DATA_PRZYPOMNIENIA"];
+                            DateTime dataDoTerminu = (DateTime)reader["DATA_DO"];
+                            parametry.Add("DATA_PRZYPOMNIENIA", DateTime.Parse(dataOd).Add(dataPrzypomnienia.Subtract(dataDoTerminu)).ToString(BOKonfiguracja.MaskaDatyICzasu()));
                         }
 
                         ret = insert(cp, (int)DAL.TableId.TERMINY_TABLE_ID, "terminy", new SzybkiModyfikatorKalendarza(), true, DateTime.Now, parametry);
@@ -1979,7 +1979,7 @@ namespace WSModule
                     cp.EndTransaction();
                     if(dmsAdapter != null && user.AreAlertsEnabled)
                     {
-                        if (staraData != danaStaraData || staraData2 != danaStaraData2)
+                        if (staraDataOd != danaStaraDataOd || staraDataDo != danaStaraDataDo)
                             dmsAdapter.DispatchEventChangedEvent(podstawowyTermin);
                     }
                 }
@@ -2065,11 +2065,11 @@ namespace WSModule
             {
                 using (ConnectionProvider cp = CreateConnectionProvider())
                 {
-                    foreach (int val in id)
+                    foreach (int idTerminu in id)
                     {
                         cp.ClearParameters();
                         cp.CommandText = "select id, cykl_id from terminy where cykl_id = (select cykl_id from terminy where id = @id)";
-                        cp.AddParameter("@id",val);
+                        cp.AddParameter("@id",idTerminu);
                         DbDataReader reader = cp.ExecuteReader();
 
                         while (reader.Read())
@@ -2386,9 +2386,9 @@ namespace WSModule
         }
         #endregion
 
-        public DataTable GetSimpleData(int idCzynnosci, string resultTableName)
+        public DataTable GetSimpleData(int idTerminu, string resultTableName)
         {
-            return GetDaneSzczegolowe(idCzynnosci).AsEnumerable().
+            return GetDaneSzczegolowe(idTerminu).AsEnumerable().
                 Select(p => new
                 {
                     ID = p.Field<int>("ID"),
