@@ -30,7 +30,7 @@ namespace WSModule
         {
             if (user.JestKlientem)
                 return false;
-            if( getPrawo(user, user.PrKalendarzAdmin, user.PrKalendarz, "terminy", idTerminu, cp) == 2 )
+            if( getPrawo(user, user.PrKalendarzAdmin, user.PrKalendarz, "terminy", idTerminu, cp) == (int)BOUser.Prawo.Edycja )
                 return true;
             return false;
         }
@@ -1226,7 +1226,7 @@ namespace WSModule
                             shouldCreateUpdateAlert = true;
                         }
 
-                        tabela = insert(cp, (int)DAL.TableId.TERMINY_TABLE_ID, "terminy", modyfikator, wymusUpdate, data, daneKalendarza);
+                        tabela = insert(cp, DAL.TableId.TERMINY_TABLE_ID, "terminy", modyfikator, wymusUpdate, data, daneKalendarza);
 
                         if (!(bool)tabela.Rows[0]["UDALO_SIE"])
                             poprawnie = false;
@@ -1453,7 +1453,7 @@ namespace WSModule
                                         shouldCreateUpdateAlert = true;
                                     }
 
-                                    tabela = insert(cp, (int)DAL.TableId.TERMINY_TABLE_ID, "terminy", modyfikator, wymusUpdate, data, daneKalendarza);
+                                    tabela = insert(cp, DAL.TableId.TERMINY_TABLE_ID, "terminy", modyfikator, wymusUpdate, data, daneKalendarza);
 
                                     if (!(bool)tabela.Rows[0]["UDALO_SIE"])
                                     { poprawnie = false; break; }
@@ -1489,7 +1489,7 @@ namespace WSModule
                                     shouldCreateUpdateAlert = true;
                                 }
 
-                                tabela = insert(cp, (int)DAL.TableId.TERMINY_TABLE_ID, "terminy", modyfikator, wymusUpdate, data, daneKalendarza);
+                                tabela = insert(cp, DAL.TableId.TERMINY_TABLE_ID, "terminy", modyfikator, wymusUpdate, data, daneKalendarza);
 
                                 if (!(bool)tabela.Rows[0]["UDALO_SIE"])
                                     poprawnie = false;
@@ -1536,7 +1536,7 @@ namespace WSModule
                                     shouldCreateUpdateAlert = true;
                                 }
 
-                                tabela = insert(cp, (int)DAL.TableId.TERMINY_TABLE_ID, "terminy", modyfikator, wymusUpdate, data, daneKalendarza);
+                                tabela = insert(cp, DAL.TableId.TERMINY_TABLE_ID, "terminy", modyfikator, wymusUpdate, data, daneKalendarza);
 
                                 if (!(bool)tabela.Rows[0]["UDALO_SIE"])
                                 {
@@ -1582,7 +1582,7 @@ namespace WSModule
                                 shouldCreateUpdateAlert = true;
                             }
 
-                            tabela = insert(cp, (int)DAL.TableId.TERMINY_TABLE_ID, "terminy", modyfikator, wymusUpdate, data, daneKalendarza);
+                            tabela = insert(cp, DAL.TableId.TERMINY_TABLE_ID, "terminy", modyfikator, wymusUpdate, data, daneKalendarza);
 
                             if (!(bool)tabela.Rows[0]["UDALO_SIE"])
                             {
@@ -1943,7 +1943,7 @@ namespace WSModule
                             parametry.Add("DATA_PRZYPOMNIENIA", DateTime.Parse(dataOd).Add(dataPrzypomnienia.Subtract(dataDoTerminu)).ToString(BOKonfiguracja.MaskaDatyICzasu()));
                         }
 
-                        ret = insert(cp, (int)DAL.TableId.TERMINY_TABLE_ID, "terminy", new SzybkiModyfikatorKalendarza(), true, DateTime.Now, parametry);
+                        ret = insert(cp, DAL.TableId.TERMINY_TABLE_ID, "terminy", new SzybkiModyfikatorKalendarza(), true, DateTime.Now, parametry);
 
                         if (!(bool)ret.Rows[0]["UDALO_SIE"])
                         {
@@ -1970,7 +1970,7 @@ namespace WSModule
                 string s = null;
                 while (reader.Read())
                 {
-                    s = !reader.IsDBNull(reader.GetOrdinal("DATA_WYKONANIA")) ? BOColor.szary : ((DateTime)reader.GetDateTime(reader.GetOrdinal("DATA_OD"))).CompareTo(reader.GetDateTime(reader.GetOrdinal("TERAZ"))) >= 0 ? BOColor.czarny : BOColor.czerwony;
+                    s = !reader.IsDBNull(reader.GetOrdinal("DATA_WYKONANIA")) ? BOColor.szary : reader.GetDateTime(reader.GetOrdinal("DATA_OD")).CompareTo(reader.GetDateTime(reader.GetOrdinal("TERAZ"))) >= 0 ? BOColor.czarny : BOColor.czerwony;
                 }
 
                 ret.Rows[0]["KOLOR_CZCIONKI"] = s;
