@@ -356,12 +356,12 @@ namespace WSModule
 
             if (idFirmy == BOKonfiguracja.IdNieprzypisanejFirmy)
             {
-                DataRow nieprzypisaneZadanie = sprawy.NewRow();
-                nieprzypisaneZadanie["ID"] = GetIdSprawyNieprzypisanej();
-                nieprzypisaneZadanie["NAZWA"] = "Nieprzypisany";
-                nieprzypisaneZadanie["DOMYSLNA"] = (idSprawyDomyslnej == GetIdSprawyNieprzypisanej());
+                DataRow nieprzypisanaSprawa = sprawy.NewRow();
+                nieprzypisanaSprawa["ID"] = GetIdSprawyNieprzypisanej();
+                nieprzypisanaSprawa["NAZWA"] = "Nieprzypisany";
+                nieprzypisanaSprawa["DOMYSLNA"] = (idSprawyDomyslnej == GetIdSprawyNieprzypisanej());
 
-                sprawy.Rows.InsertAt(nieprzypisaneZadanie, 0);
+                sprawy.Rows.InsertAt(nieprzypisanaSprawa, 0);
             }
 
             return sprawy;
@@ -692,21 +692,21 @@ namespace WSModule
                         sukces = false;
                     else
                     {
-                        int e_ID = (int)dt.Rows[ 0 ][ "ID" ];
+                        int idZadania = (int)dt.Rows[ 0 ][ "ID" ];
 
-                        UpdatePrivate( cp, priv, e_ID );
+                        UpdatePrivate( cp, priv, idZadania );
 
                         //Aktualizacja czynnosci
-                        this.UpdateCzynnosciZadania( cp, e_ID, idDolaczonychCzynnosci );
+                        this.UpdateCzynnosciZadania( cp, idZadania, idDolaczonychCzynnosci );
 
                         //Aktualizacja kosztow
-                        this.UpdateKosztowZadania( cp, e_ID, idDolaczonychKosztow );
+                        this.UpdateKosztowZadania( cp, idZadania, idDolaczonychKosztow );
 
                         //Aktualizacja terminow
-                        this.UpdateTerminowZadania( cp, e_ID, idDolaczonychTerminow );
+                        this.UpdateTerminowZadania( cp, idZadania, idDolaczonychTerminow );
 
                         //Aktualizacja dokumentow
-                        this.UpdateDokumentowZadania( cp, e_ID, idDolaczonychDokumentow );
+                        this.UpdateDokumentowZadania( cp, idZadania, idDolaczonychDokumentow );
                     }
 
                     if ( sukces )
