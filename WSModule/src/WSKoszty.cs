@@ -11,6 +11,7 @@ using BO;
 using WSModule.ListGenerators;
 using WSModule.Extenders;
 using WSModule.InsertModifiers;
+using WSModule.Enums;
 using System.Xml.Linq;
 
 namespace WSModule
@@ -30,7 +31,7 @@ namespace WSModule
             if ((int)cp.ExecuteScalar() == 0)
                 return false;
             int prawo = getPrawo(user, user.PrKosztyAdmin, user.PrKoszty, "koszty", idKosztu, cp);
-            if (prawo == 2)
+            if (prawo == (int)BOUser.Prawo.Edycja)
                 return true;
             return false;
         }
@@ -617,27 +618,27 @@ namespace WSModule
                     int state = (int)row["STAN"];
                     switch (state)
                     {
-                        case 0:
+                        case (int)DmsDocumentStatus.BIEZACA:
                             status = "Bieżący";
                             break;
-                        case 1:
+                        case (int)DmsDocumentStatus.EDYTOWANY:
                             status = "Edytowany";
                             break;
-                        case 2:
+                        case (int)DmsDocumentStatus.FINALNY:
                             status = "Finalny";
                             break;
-                        case 4:
+                        case (int)DmsDocumentStatus.HISTORYCZNY:
                             status = "Historyczny";
                             break;
-                        case 8:
+                        case (int)DmsDocumentStatus.EDYTOWANY_POZA:
                             status = "Edytowany na zewnątrz";
                             break;
-                        case 16:
+                        case (int)DmsDocumentStatus.ANULOWANY:
                             status = "Anulowany";
                             break;
                     }
                     row["STATUS"] = status;
-                    row["EDYTOWANY"] = state == 1 || state == 8;
+                    row["EDYTOWANY"] = state == (int)DmsDocumentStatus.EDYTOWANY || state == (int)DmsDocumentStatus.EDYTOWANY_POZA;
                     row.EndEdit();
                 }
                 result.Columns.Remove("STAN");
@@ -889,7 +890,7 @@ namespace WSModule
                     daneKosztu.Add("WWW_UDOST", "1");
                 }
 
-                result = insert(cp, 6, "koszty", mod, wymusUpdate, data, daneKosztu);
+                result = insert(cp, TableId.KOSZTY_TABLE_ID, "koszty", mod, wymusUpdate, data, daneKosztu);
 
                 if ((bool)result.Rows[0]["UDALO_SIE"])
                 {
