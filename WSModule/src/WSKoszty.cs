@@ -997,11 +997,11 @@ namespace WSModule
 
         public string GetUstawienieSzukaja()
         {
-            string lista = getUstawieniaSzukaja("kos");
+            string ustawienie = getUstawieniaSzukaja("kos");
 
-            if (lista == null)
+            if (ustawienie == null)
                 return null;
-            if(lista.Equals(String.Empty))
+            if(ustawienie.Equals(String.Empty))
             {
                 using (ConnectionProvider cp = CreateConnectionProvider())
                 {
@@ -1046,11 +1046,11 @@ namespace WSModule
                         zPoleFinDataKoszOdData == 0 ? null : new XElement("property", new XAttribute("name", "FinDataKosztOd"), new XAttribute("type", "DateTime"), zPoleFinDataKoszOdData),
                         zPoleFinDataKoszDoData == 0 ? null : new XElement("property", new XAttribute("name", "FinDataKosztDo"), new XAttribute("type", "DateTime"), zPoleFinDataKoszDoData)
                         ))));
-                    lista = xml.ToString();
+                    ustawienie = xml.ToString();
                 }
                 
             }
-            XmlFilterReader kosztFiltr = new XmlFilterReader(lista);
+            XmlFilterReader kosztFiltr = new XmlFilterReader(ustawienie);
             kosztFiltr.SetField("FinDataKosztOd", "DATA_OD", "DateTime");
             kosztFiltr.SetField("FinDataKosztDo", "DATA_DO", "DateTime");
             kosztFiltr.SetField("KosztFakt", "ZAFAKTUROWANE", "Integer");
