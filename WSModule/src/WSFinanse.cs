@@ -71,7 +71,7 @@ namespace WSModule
 			using (ConnectionProvider cp = CreateConnectionProvider())
 			{
 				cp.CommandText = "select ID, NAZWA from kancelarie";
-				return (DataTable)cp.ExecuteReader().ToDataTable();
+				return cp.ExecuteReader().ToDataTable();
 			}
 		}
 

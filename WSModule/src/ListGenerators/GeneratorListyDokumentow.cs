@@ -231,7 +231,7 @@ namespace WSModule.ListGenerators
             {
                 var creator = new XmlFilterCreator(oldFilter);
                 creator.UpdateFiled("RodzajDok", _rodzaj);
-                creator.UpdateFiled("Zakonczona", (object)_sprawyZakonczone);
+                creator.UpdateFiled("Zakonczona", _sprawyZakonczone);
                 creator.UpdateFiled("DokUwagi", _uwagi);
                 creator.UpdateFiled("NrDokOd", _numerPorzadkowyOd);
                 creator.UpdateFiled("NrDokDo", _numerPorzadkowyDo);
@@ -247,7 +247,7 @@ namespace WSModule.ListGenerators
             if (filterTableId == "spr")
             {
                 var creator = new XmlFilterCreator(oldFilter);
-                creator.UpdateFiled("Zakonczona", (object)_sprawyZakonczone);
+                creator.UpdateFiled("Zakonczona", _sprawyZakonczone);
 
                 return creator.GetResult();
             }
