@@ -610,7 +610,7 @@ namespace WSModule
                 cp.AddParameter("@idFirmy", idFirmy);
                 cp.AddParameter("@idTerminu", idTerminu);
 
-                DataTable tmp = cp.ExecuteReader().ToDataTable();
+                DataTable sprawaTerminu = cp.ExecuteReader().ToDataTable();
 
 
                 if (user.JestKlientem)
@@ -618,10 +618,10 @@ namespace WSModule
                     return cp.ExecuteReader().ToDataTable();
                 }
 
-                if (tmp.Rows.Count > 0)
+                if (sprawaTerminu.Rows.Count > 0)
                 {
                     idSprawyTerminuJest = true;
-                    idSprawyTerminu = (int)tmp.Rows[0]["ID"];
+                    idSprawyTerminu = (int)sprawaTerminu.Rows[0]["ID"];
                 }
                 else
                 {
