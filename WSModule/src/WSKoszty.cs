@@ -11,6 +11,7 @@ using BO;
 using WSModule.ListGenerators;
 using WSModule.Extenders;
 using WSModule.InsertModifiers;
+using WSModule.Enums;
 using System.Xml.Linq;
 
 namespace WSModule
@@ -30,7 +31,7 @@ namespace WSModule
             if ((int)cp.ExecuteScalar() == 0)
                 return false;
             int prawo = getPrawo(user, user.PrKosztyAdmin, user.PrKoszty, "koszty", idKosztu, cp);
-            if (prawo == 2)
+            if (prawo == (int)BOUser.Prawo.Edycja)
                 return true;
             return false;
         }
@@ -617,27 +618,27 @@ namespace WSModule
                     int state = (int)row["STAN"];
                     switch (state)
                     {
-                        case 0:
+                        case (int)DmsDocumentStatus.BIEZACA:
                             status = "Bieżący";
                             break;
-                        case 1:
+                        case (int)DmsDocumentStatus.EDYTOWANY:
                             status = "Edytowany";
                             break;
-                        case 2:
+                        case (int)DmsDocumentStatus.FINALNY:
                             status = "Finalny";
                             break;
-                        case 4:
+                        case (int)DmsDocumentStatus.HISTORYCZNY:
                             status = "Historyczny";
                             break;
-                        case 8:
+                        case (int)DmsDocumentStatus.EDYTOWANY_POZA:
                             status = "Edytowany na zewnątrz";
                             break;
-                        case 16:
+                        case (int)DmsDocumentStatus.ANULOWANY:
                             status = "Anulowany";
                             break;
                     }
                     row["STATUS"] = status;
-                    row["EDYTOWANY"] = state == 1 || state == 8;
+                    row["EDYTOWANY"] = state == (int)DmsDocumentStatus.EDYTOWANY || state == (int)DmsDocumentStatus.EDYTOWANY_POZA;
                     row.EndEdit();
                 }
                 result.Columns.Remove("STAN");
@@ -889,7 +890,7 @@ namespace WSModule
                     daneKosztu.Add("WWW_UDOST", "1");
                 }
 
-                result = insert(cp, 6, "koszty", mod, wymusUpdate, data, daneKosztu);
+                result = insert(cp, TableId.KOSZTY_TABLE_ID, "koszty", mod, wymusUpdate, data, daneKosztu);
 
                 if ((bool)result.Rows[0]["UDALO_SIE"])
                 {
@@ -996,11 +997,11 @@ namespace WSModule
 
         public string GetUstawienieSzukaja()
         {
-            string lista = getUstawieniaSzukaja("kos");
+            string ustawienie = getUstawieniaSzukaja("kos");
 
-            if (lista == null)
+            if (ustawienie == null)
                 return null;
-            if(lista.Equals(String.Empty))
+            if(ustawienie.Equals(String.Empty))
             {
                 using (ConnectionProvider cp = CreateConnectionProvider())
                 {
@@ -1045,11 +1046,11 @@ namespace WSModule
                         zPoleFinDataKoszOdData == 0 ? null : new XElement("property", new XAttribute("name", "FinDataKosztOd"), new XAttribute("type", "DateTime"), zPoleFinDataKoszOdData),
                         zPoleFinDataKoszDoData == 0 ? null : new XElement("property", new XAttribute("name", "FinDataKosztDo"), new XAttribute("type", "DateTime"), zPoleFinDataKoszDoData)
                         ))));
-                    lista = xml.ToString();
+                    ustawienie = xml.ToString();
                 }
                 
             }
-            XmlFilterReader kosztFiltr = new XmlFilterReader(lista);
+            XmlFilterReader kosztFiltr = new XmlFilterReader(ustawienie);
             kosztFiltr.SetField("FinDataKosztOd", "DATA_OD", "DateTime");
             kosztFiltr.SetField("FinDataKosztDo", "DATA_DO", "DateTime");
             kosztFiltr.SetField("KosztFakt", "ZAFAKTUROWANE", "Integer");
