@@ -536,14 +536,14 @@ namespace WSModule
                 return true;
             using (ConnectionProvider cp = CreateConnectionProvider())
             {
-                DateTime dataModyfikacji1 = cp.DataOstatniejModyfikacji(TableId.KONTAKTY_TABLE_ID);
-                DateTime dataModyfikacji2 = cp.DataOstatniejModyfikacji(TableId.SPRAWY_TABLE_ID);
-                DateTime dataModyfikacji3 = cp.DataOstatniejModyfikacji(idTabeli);
-                dataModyfikacji1 = dataModyfikacji1 > dataModyfikacji2 ? dataModyfikacji1 : dataModyfikacji2;
-                dataModyfikacji1 = dataModyfikacji1 > dataModyfikacji3 ? dataModyfikacji1 : dataModyfikacji3;
-                if (poprzedniaGetLista.DataOstatenijAktualizacjiDanychDrzewka < dataModyfikacji1 || (dataModyfikacji1.Equals(DateTime.MinValue) && poprzedniaGetLista.DataOstatenijAktualizacjiDanychDrzewka.Equals(DateTime.MinValue)))
+                DateTime dataModyfikacji = cp.DataOstatniejModyfikacji(TableId.KONTAKTY_TABLE_ID);
+                DateTime dataModyfikacjiSpraw = cp.DataOstatniejModyfikacji(TableId.SPRAWY_TABLE_ID);
+                DateTime dataModyfikacjiTabeli = cp.DataOstatniejModyfikacji(idTabeli);
+                dataModyfikacji = dataModyfikacji > dataModyfikacjiSpraw ? dataModyfikacji : dataModyfikacjiSpraw;
+                dataModyfikacji = dataModyfikacji > dataModyfikacjiTabeli ? dataModyfikacji : dataModyfikacjiTabeli;
+                if (poprzedniaGetLista.DataOstatenijAktualizacjiDanychDrzewka < dataModyfikacji || (dataModyfikacji.Equals(DateTime.MinValue) && poprzedniaGetLista.DataOstatenijAktualizacjiDanychDrzewka.Equals(DateTime.MinValue)))
                 {
-                    poprzedniaGetLista.DataOstatenijAktualizacjiDanychDrzewka = dataModyfikacji1;
+                    poprzedniaGetLista.DataOstatenijAktualizacjiDanychDrzewka = dataModyfikacji;
                     return true;
                 }
             }
@@ -552,10 +552,10 @@ namespace WSModule
 
         protected DataSet GetListaBase(int id, int nrStrony, int iloscNaStronie, string poleSortowania, bool rosnaco, List<int> firmyList, List<int> sprawyList, ListGenerators.IListGenerator generatorListy, PoprzedniaGetLista poprzedniaGetLista, bool pierwszeWejscie, bool odswiezDrzewo)
         {
-            StringBuilder test = new StringBuilder();
+            StringBuilder sprawyTekst = new StringBuilder();
             foreach (int spr in sprawyList)
-                test.Append(spr).Append(",");
-            string postapienieInfo = string.Format("Ladowanie listy. Parametry: id: {0} nrStrony: {1} iloscNaStronie: {2} poleSortowania: {3} pierwszeWejscie: {4} odswiezDrzewo: {5} listaSpraw: {6} generator: {7}", id, nrStrony, iloscNaStronie, poleSortowania, pierwszeWejscie, odswiezDrzewo, test, generatorListy.QueryFilter());
+                sprawyTekst.Append(spr).Append(",");
+            string postapienieInfo = string.Format("Ladowanie listy. Parametry: id: {0} nrStrony: {1} iloscNaStronie: {2} poleSortowania: {3} pierwszeWejscie: {4} odswiezDrzewo: {5} listaSpraw: {6} generator: {7}", id, nrStrony, iloscNaStronie, poleSortowania, pierwszeWejscie, odswiezDrzewo, sprawyTekst, generatorListy.QueryFilter());
             logger.Trace(postapienieInfo);
             try
             {
@@ -567,21 +567,21 @@ namespace WSModule
                     else
                     {
                         //filtrowanie id spraw pod katem uprawnien
-                        List<int> sprawyList2 = IdSprawDlaFirm(user.FirmyKlienta.Select(w => w.Id).ToArray(), new int[] { });
+                        List<int> sprawyKlienta = IdSprawDlaFirm(user.FirmyKlienta.Select(w => w.Id).ToArray(), new int[] { });
                         logger.Trace("przefiltrowane spray klienta");
                         for (int i = 0; i < sprawyList.Count; i++)
-                            if (!sprawyList2.Contains(sprawyList[i]))
+                            if (!sprawyKlienta.Contains(sprawyList[i]))
                             {
                                 sprawyList.RemoveAt(i);
                                 i--;
                             }
                         if (sprawyList.Count == 0)
-                            sprawyList = sprawyList2;
+                            sprawyList = sprawyKlienta;
                     }
-                    test = new StringBuilder();
+                    sprawyTekst = new StringBuilder();
                     foreach (int spr in sprawyList)
-                        test.Append(spr).Append(",");
-                    logger.Trace("wyswietlane sprawy dla klienta: {0}", test.ToString());
+                        sprawyTekst.Append(spr).Append(",");
+                    logger.Trace("wyswietlane sprawy dla klienta: {0}", sprawyTekst.ToString());
                 }
 
                 //sprawdzanie spojnosci danych
@@ -854,9 +854,9 @@ namespace WSModule
                                     cp.CommandText = "select id_firmy from sprawy where id = @id";
                                     cp.ClearParameters();
                                     cp.AddParameter("@id", sprawyList.Max());
-                                    int idFirmy1 = (int)cp.ExecuteScalar();
+                                    int idFirmy = (int)cp.ExecuteScalar();
                                     sprawyList = new List<int>();
-                                    firmyList = new List<int> { idFirmy1 };
+                                    firmyList = new List<int> { idFirmy };
                                     Raz = true;
                                     continue;
                                 }
@@ -1082,7 +1082,7 @@ namespace WSModule
             {
                 using (ConnectionProvider cp = CreateConnectionProvider())
                 {
-                    List<ListRowDeclaration.IListRow> query2 = (List<ListRowDeclaration.IListRow>)query.GetType().GetConstructors()[0].Invoke(null); ;
+                    List<ListRowDeclaration.IListRow> przefiltrowane = (List<ListRowDeclaration.IListRow>)query.GetType().GetConstructors()[0].Invoke(null); ;
                     int count = 2;
                     do
                     {
@@ -1099,7 +1099,7 @@ namespace WSModule
                                 for (; query[j].ID_SPRAWY < idSpraw[i]; j++) ;
                                 while (j < query.Count() && query[j].ID_SPRAWY.Equals(idSpraw[i]))
                                 {
-                                    query2.Add(query[j]);// Powyżej jest Last>=czynnosci[i], poniżej jest czynnosc[i]==Last.idSprawy
+                                    przefiltrowane.Add(query[j]);// Powyżej jest Last>=czynnosci[i], poniżej jest czynnosc[i]==Last.idSprawy
                                     j++;
                                 }
                                 i++;
@@ -1109,7 +1109,7 @@ namespace WSModule
                                 j = index;
                         }
                         count--;
-                        if (query2.Count == 0 && idSpraw.Count == 1)//jeżeli dla danego pojedynczego idSprawy nic nie ma, to może usunięte zostało powiązanie jakiejś sprawy do foldera, a niekoniecznie, ze usunięte sprawy
+                        if (przefiltrowane.Count == 0 && idSpraw.Count == 1)//jeżeli dla danego pojedynczego idSprawy nic nie ma, to może usunięte zostało powiązanie jakiejś sprawy do foldera, a niekoniecznie, ze usunięte sprawy
                         {
                             int idFirmy = cp.IdFirmyDlaSprawy(idSpraw[0]);
                             cp.CommandText = "select ID from sprawy where id_firmy = @idFirmy";
@@ -1123,9 +1123,9 @@ namespace WSModule
                         else
                             count = 0;
                     }
-                    while (query2.Count == 0 && count > 0);
-                    if (query2.Count > 0)
-                        query = query2;
+                    while (przefiltrowane.Count == 0 && count > 0);
+                    if (przefiltrowane.Count > 0)
+                        query = przefiltrowane;
                 }
             }
             return query;
