@@ -426,20 +426,20 @@ namespace WSModule
                 var idSprawy = (int)resultDataTable.Rows[0]["ID_SPRAWY"];
                 resultDataTable.Rows[0]["ID_FIRMY"] = cp.IdFirmyDlaSprawy(idSprawy);
 
-                var resultDataTable2 = new DataTable("Dokumenty.Addons");
-                resultDataTable2.Columns.Add("JEST_PLIK", typeof(System.Boolean));
+                var addonsDataTable = new DataTable("Dokumenty.Addons");
+                addonsDataTable.Columns.Add("JEST_PLIK", typeof(System.Boolean));
 
                 string sciezka = resultDataTable.Rows[0]["LOKALIZACJA_TMP"].ToString() + resultDataTable.Rows[0]["NAZWA"].ToString();
                 logger.Trace(string.Format("Sprawdzenie czy plik istnieje: (typ[{0}], sciezka[{1}]) = ({2},{3})",
                     (int)resultDataTable.Rows[0]["TYP"], sciezka,
                     (int)resultDataTable.Rows[0]["TYP"] == 0, System.IO.File.Exists(sciezka)));
-                resultDataTable2.Rows.Add((((int)resultDataTable.Rows[0]["TYP"] == 0 || (int)resultDataTable.Rows[0]["TYP"] == 4) && System.IO.File.Exists(sciezka)));
+                addonsDataTable.Rows.Add((((int)resultDataTable.Rows[0]["TYP"] == 0 || (int)resultDataTable.Rows[0]["TYP"] == 4) && System.IO.File.Exists(sciezka)));
 
                 resultDataTable.Columns.Remove("LOKALIZACJA_TMP");
                 var ds = new DataSet() {
                     Tables = {
                         resultDataTable,
-                        resultDataTable2
+                        addonsDataTable
                     }
                 };
                 ds.AcceptChanges();
@@ -1107,10 +1107,10 @@ namespace WSModule
                             {
                                 cp.CommandText = (string)("select GEN_ID(GEN_DOKUMENTY_MODYFIKACJE, 1) as ID from RDB$DATABASE");
                                 rdr = cp.ExecuteReader();
-                                int idDok=0;
+                                int idModyfikacji=0;
                                 if (rdr.Read())
                                 {
-                                    idDok = rdr.GetInt32(0);
+                                    idModyfikacji = rdr.GetInt32(0);
                                 }
                                 else
                                 {
@@ -1133,7 +1133,7 @@ namespace WSModule
                                 }
                                 cp.CommandText = "INSERT INTO DOKUMENTY_MODYFIKACJE (ID, ID_DOKUMENTU, CZY_ZAPIS, OSOBA, CZAS_MODYFIKACJI) VALUES (@ID, @ID_DOKUMENTU, 1, CURRENT_USER, CURRENT_TIMESTAMP)";
                                 cp.ClearParameters();
-                                cp.AddParameter("@ID", idDok);
+                                cp.AddParameter("@ID", idModyfikacji);
                                 cp.AddParameter("@ID_DOKUMENTU", daneDokumentow["ID"]);
                                 try
                                 {
@@ -1471,10 +1471,10 @@ namespace WSModule
                 cp.CommandText = "select GEN_ID(GEN_DOKUMENTY_MODYFIKACJE, 1) as ID from RDB$DATABASE";
                 
                 DbDataReader reader = cp.ExecuteReader();
-                int idDok;
+                int idModyfikacji;
                 if (reader.Read())
                 {
-                    idDok = reader.GetInt32(0);
+                    idModyfikacji = reader.GetInt32(0);
                     reader.Close();
                 }
                 else
@@ -1483,7 +1483,7 @@ namespace WSModule
                     cp.Connection.Close();
                     return false;
                 }
-                if (idDok == 0)
+                if (idModyfikacji == 0)
                 {
                     cp.EndTransaction();
                     cp.Connection.Close();
@@ -1496,7 +1496,7 @@ namespace WSModule
                 int r = cp.ExecuteNonQuery();
                 cp.CommandText = "INSERT INTO DOKUMENTY_MODYFIKACJE (ID, ID_DOKUMENTU, CZY_ZAPIS, OSOBA, CZAS_MODYFIKACJI) VALUES (@ID, @ID_DOKUMENTU, @CZY_ZAPIS, @OSOBA, CURRENT_TIMESTAMP);";
                 cp.ClearParameters();
-                cp.AddParameter("@ID", idDok);
+                cp.AddParameter("@ID", idModyfikacji);
                 cp.AddParameter("@ID_DOKUMENTU", idDokumentu);
                 cp.AddParameter("@CZY_ZAPIS", 0);
                 cp.AddParameter("@OSOBA", uzytkownik);
@@ -1662,9 +1662,9 @@ namespace WSModule
                     if (r.Read() && !r.IsDBNull(r.GetOrdinal("spr"))) {
                         var xml = XDocument.Load(new StringReader(Encoding.UTF8.GetString(Encoding.GetEncoding("windows-1250").GetBytes((string)r["spr"]))));
                         var wartosc = xml.Element("classes").Element("class").Element("properties").Elements("property").FirstOrDefault(f => f.Attribute("name").Value == "Zakonczona");
-                        int aaa;
-                        if (wartosc != null && int.TryParse(wartosc.Value, out aaa)) {
-                            sprawyZakonczone = aaa;
+                        int zakonczona;
+                        if (wartosc != null && int.TryParse(wartosc.Value, out zakonczona)) {
+                            sprawyZakonczone = zakonczona;
                             filtr.AddValue("Zakonczona", "Integer", sprawyZakonczone.ToString());
                         }
                     }
