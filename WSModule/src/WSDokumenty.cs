@@ -198,8 +198,8 @@ namespace WSModule
               cp.BeginTransaction();
               cp.CommandText = "INSERT INTO DOKUMENTY_TERMINY_CZYNNOSCI (ID, DOKUMENT_ID, CZYNNOSC_ID) SELECT GEN_ID(GEN_DOK_CZY_TER,1), ID_DOKUMENTY, @idCzynnosci \r\n\t\t\t\t\tFROM DOKUMENTY_ZADANIA \r\n\t\t\t\t\tWHERE ID_ZADANIA=@idZadania";
               cp.ClearParameters();
-              cp.AddParameter("@idCzynnosci", (object) idCzynnosci);
-              cp.AddParameter("@idZadania", (object) idZadania);
+              cp.AddParameter("@idCzynnosci", idCzynnosci);
+              cp.AddParameter("@idZadania", idZadania);
               try
               {
                 cp.ExecuteNonQuery();
@@ -989,7 +989,7 @@ namespace WSModule
                 if (daneDokumentow["ID"] == "0" && user.UdostepnijSzczegolyFirmom == false && !daneDokumentow.ContainsKey("WWW_UDOST")) {
                     daneDokumentow.Add("WWW_UDOST", "1");
                 }
-                DataTable resultDataTable = this.insert(cp, (int?)5, "dokumenty", modyfikator, wymusUpdate, (DateTime?)data, daneDokumentow);
+                DataTable resultDataTable = this.insert(cp, (int?)5, "dokumenty", modyfikator, wymusUpdate, data, daneDokumentow);
 
                 if ((bool)resultDataTable.Rows[0]["UDALO_SIE"]) {
                     var idDokumentu = int.Parse(daneDokumentow["ID"]);
@@ -1105,7 +1105,7 @@ namespace WSModule
                             }
                             if (wymusUpdate | czyZapisaj)
                             {
-                                cp.CommandText = (string)("select GEN_ID(GEN_DOKUMENTY_MODYFIKACJE, 1) as ID from RDB$DATABASE");
+                                cp.CommandText = "select GEN_ID(GEN_DOKUMENTY_MODYFIKACJE, 1) as ID from RDB$DATABASE";
                                 rdr = cp.ExecuteReader();
                                 int idModyfikacji=0;
                                 if (rdr.Read())

@@ -181,7 +181,7 @@ namespace WSModule.InsertModifiers
 
       if (!String.IsNullOrEmpty(pola["DANE_ODBIORCY"]))
       {
-        pola["DANE_ODBIORCY"] = ((String)pola["DANE_ODBIORCY"]).Replace("\n", "\r\n");
+        pola["DANE_ODBIORCY"] = pola["DANE_ODBIORCY"].Replace("\n", "\r\n");
       }
 
       return result;

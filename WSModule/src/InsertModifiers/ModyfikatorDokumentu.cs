@@ -43,12 +43,12 @@ namespace WSModule.InsertModifiers
         {
           pola["LOKALIZACJA"] = pola["LOKALIZACJA"].Substring(ustawienie[0].Length + 2).Insert(0, ustawienie[1]);
           //plik musi zostać w folderze z konfigu
-          if (!Path.GetFullPath(pola["LOKALIZACJA"] + (string)pola["NAZWA"]).StartsWith(Path.GetFullPath(ustawienie[1])))
+          if (!Path.GetFullPath(pola["LOKALIZACJA"] + pola["NAZWA"]).StartsWith(Path.GetFullPath(ustawienie[1])))
           {
             throw new BOException("50020");
           }
                             //Sprawdza czy na docelowej lokalizacji istnieje już plik o takiej nazwie
-          if (System.IO.File.Exists(pola["LOKALIZACJA"] + (string)pola["NAZWA"]))
+          if (System.IO.File.Exists(pola["LOKALIZACJA"] + pola["NAZWA"]))
           {
             throw new BOException("50019");
           }
