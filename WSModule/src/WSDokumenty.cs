@@ -837,7 +837,7 @@ namespace WSModule
 
             int odczytPrawa = getPrawo(user, user.PrDokumentyAdmin, user.PrDokumenty, "dokumenty", idDokumentu, cp);
 
-            if (odczytPrawa == 2)
+            if (odczytPrawa == (int)BOUser.Prawo.Edycja)
             {
                 return true;
             }
@@ -989,7 +989,7 @@ namespace WSModule
                 if (daneDokumentow["ID"] == "0" && user.UdostepnijSzczegolyFirmom == false && !daneDokumentow.ContainsKey("WWW_UDOST")) {
                     daneDokumentow.Add("WWW_UDOST", "1");
                 }
-                DataTable resultDataTable = this.insert(cp, (int?)5, "dokumenty", modyfikator, wymusUpdate, data, daneDokumentow);
+                DataTable resultDataTable = this.insert(cp, TableId.DOKUMENTY_TABLE_ID, "dokumenty", modyfikator, wymusUpdate, data, daneDokumentow);
 
                 if ((bool)resultDataTable.Rows[0]["UDALO_SIE"]) {
                     var idDokumentu = int.Parse(daneDokumentow["ID"]);

@@ -362,7 +362,7 @@ namespace WSModule
                 tabela.Columns.Add("OPERACJE", typeof(string));
                 var wiersz = tabela.Rows[0];
                 wiersz["STAN_OPIS"] = OpisStanu((int)wiersz["STAN"]);
-                wiersz["CZY_EDYTOWALNY"] = prawo == 2 && !user.JestKlientem;
+                wiersz["CZY_EDYTOWALNY"] = prawo == (int)BOUser.Prawo.Edycja && !user.JestKlientem;
                 wiersz["DATA_POBRANIA"] = GetData(connectionString, true);
             }
             tabela.Rows[0]["OPERACJE"] = string.Join(",", dmsAdapter.GetDocumentOperations(id));
@@ -716,7 +716,7 @@ namespace WSModule
             {
                 using (var cp = CreateConnectionProvider())
                 {
-                    if (getPrawo(user, user.PrDokumentyAdmin, user.PrDokumenty, "dokumentyDms", idWersji, cp) != 2 || user.JestKlientem)
+                    if (getPrawo(user, user.PrDokumentyAdmin, user.PrDokumenty, "dokumentyDms", idWersji, cp) != (int)BOUser.Prawo.Edycja || user.JestKlientem)
                         throw new BOException("50005");
                 }
             }
@@ -849,7 +849,7 @@ namespace WSModule
         {
             using (var cp = CreateConnectionProvider())
             {
-                if (user.JestKlientem || getPrawo(user, user.PrDokumentyAdmin, user.PrDokumenty, "dokumentyDms", idWersji, cp) != 2)
+                if (user.JestKlientem || getPrawo(user, user.PrDokumentyAdmin, user.PrDokumenty, "dokumentyDms", idWersji, cp) != (int)BOUser.Prawo.Edycja)
                     throw new BOException("50005");
                 if (!czyLicznikAktualny(cp, idWersji, licznikZmian))
                     return wynikOperacji(nazwa, idWersji, false, "Dokument został zmieniony przez innego użytkownika.");
@@ -966,7 +966,7 @@ namespace WSModule
         {
             using (var cp = CreateConnectionProvider())
             {
-                if (!user.JestKlientem && getPrawo(user, user.PrDokumentyAdmin, user.PrDokumenty, "dokumentyDms", idWersji, cp) == 2)
+                if (!user.JestKlientem && getPrawo(user, user.PrDokumentyAdmin, user.PrDokumenty, "dokumentyDms", idWersji, cp) == (int)BOUser.Prawo.Edycja)
                     return true;
                 komunikaty.Add(string.Format(komunikat, new Adapters.DmsAccess(cp).GetDocumentFileName(idWersji)));
                 return false;
