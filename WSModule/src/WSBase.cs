@@ -1567,8 +1567,7 @@ namespace WSModule
             string filtr = null;
             using (ConnectionProvider cp = CreateConnectionProvider())
             {
-                int flag = getFiltryFlag(cp);
-                switch (flag)
+                switch (getFiltryFlag(cp))
                 {
                     case 0:
                     default:

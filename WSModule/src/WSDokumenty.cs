@@ -1358,8 +1358,7 @@ namespace WSModule
             using (var cp = this.CreateConnectionProvider())
             {
                 cp.CommandText = "select NAZWA, OPIS, LOKALIZACJA from szablony_dok order by NAZWA";
-                var resultDataTable = cp.GetDataTable("Dokumenty.GetSzablony");
-                return resultDataTable;
+                return cp.GetDataTable("Dokumenty.GetSzablony");
             }
         }
 
@@ -1434,8 +1433,7 @@ namespace WSModule
             foreach (var item in BOKonfiguracja.SciezkiSiecioweMapowanychDyskow()) {
                 if (sciezka.ToLower().StartsWith(item.Key.ToLower())) {
 
-                    string nowaSciezka = string.Format("{0}{1}", item.Value, sciezka.Substring(item.Key.Length));
-                    return nowaSciezka;
+                    return string.Format("{0}{1}", item.Value, sciezka.Substring(item.Key.Length));
                 }
             }
             return sciezka;
