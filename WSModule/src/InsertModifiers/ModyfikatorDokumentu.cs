@@ -31,12 +31,12 @@ namespace WSModule.InsertModifiers
 
     private void sprawdzLokalizacjeINazwePliku(Dictionary<string, string> pola)
     {
-      string[] tmpKonfigPath = BOKonfiguracja.KatalogiDokumentow();
+      string[] katalogiDokumentow = BOKonfiguracja.KatalogiDokumentow();
 
       bool foundFlag = false;
 
       //Sprawdza czy dokument meczy się z którymś z parametrów ścieżek ukrytych w konfigu
-      foreach (string p in tmpKonfigPath)
+      foreach (string p in katalogiDokumentow)
       {
         string[] ustawienie = p.Split('=');
         if (pola["LOKALIZACJA"].StartsWith(BOKonfiguracja.PathSeparator() + ustawienie[0] + BOKonfiguracja.PathSeparator()))
