@@ -719,12 +719,12 @@ namespace KPWeb
             czytanie.Columns.Add("CZYNNOSCI_ILOSC_DNI", typeof(System.Int32));
             czytanie.Columns.Add("CZYNNOSCI_BLOKUJ_PRZED_DATA", typeof(System.String));
 
-            int blokada1 = -1;
-            DateTime blokada2 = DateTime.MinValue;
-            wsCommon.GetBlokady(ref blokada1, ref blokada2);
+            int iloscDni = -1;
+            DateTime czynnosciBlokujPrzedData = DateTime.MinValue;
+            wsCommon.GetBlokady(ref iloscDni, ref czynnosciBlokujPrzedData);
 
-            czytanie.Rows[0]["CZYNNOSCI_ILOSC_DNI"] = blokada1;
-            czytanie.Rows[0]["CZYNNOSCI_BLOKUJ_PRZED_DATA"] = blokada2 == DateTime.MinValue ? null : blokada2.ToString(BOKonfiguracja.MaskaDaty());
+            czytanie.Rows[0]["CZYNNOSCI_ILOSC_DNI"] = iloscDni;
+            czytanie.Rows[0]["CZYNNOSCI_BLOKUJ_PRZED_DATA"] = czynnosciBlokujPrzedData == DateTime.MinValue ? null : czynnosciBlokujPrzedData.ToString(BOKonfiguracja.MaskaDaty());
 
             data.Tables.Add(czytanie);
             DataTable gcp = wsCzynnosci.GetKategorie();
@@ -765,8 +765,8 @@ namespace KPWeb
             if (idInstytucji != 0)
             {
                 int poziomInstytucji;
-                int idInstytucji2 = wsCommon.IdRegionuDlaInstytucji(idInstytucji, out poziomInstytucji);
-                DataTable drzewko = wsCommon.GetInstytucjeWybranegoRegionu(false, poziomInstytucji, idInstytucji2);
+                int idRegionu = wsCommon.IdRegionuDlaInstytucji(idInstytucji, out poziomInstytucji);
+                DataTable drzewko = wsCommon.GetInstytucjeWybranegoRegionu(false, poziomInstytucji, idRegionu);
 
                 data.Tables.Add(drzewko);
             }
@@ -835,9 +835,9 @@ namespace KPWeb
                     czynnosci.Columns.Add("CZYNNOSCI_ILOSC_DNI", System.Type.GetType("System.Int32"));
                     czynnosci.Columns.Add("CZYNNOSCI_BLOKUJ_PRZED_DATA", System.Type.GetType("System.String"));
 
-                    int blokada1 = -1;
-                    DateTime blokada2 = DateTime.MinValue;
-                    wscommon.GetBlokady(ref blokada1, ref blokada2);
+                    int iloscDni = -1;
+                    DateTime czynnosciBlokujPrzedData = DateTime.MinValue;
+                    wscommon.GetBlokady(ref iloscDni, ref czynnosciBlokujPrzedData);
 
                     DateTime poczatek = DateTime.Parse(string.Format("{0} {1}", terminy.Rows[0]["DATA_OD"].ToString(), terminy.Rows[0]["GODZINA_OD"].ToString()));
                     DateTime koniec = DateTime.Parse(string.Format("{0} {1}", terminy.Rows[0]["DATA_DO"].ToString(), terminy.Rows[0]["GODZINA_DO"].ToString()));
@@ -890,8 +890,8 @@ namespace KPWeb
                         terminy.Rows[0]["OS_WYKONUJACA"], terminy.Rows[0]["OS_WYKONUJACA"], dataWyk,
                         czasWykonania, (czas.Days * 24 + czas.Hours + ((double)czas.Minutes / 60)).ToString("F2"),
                         terminy.Rows[0]["KATEGORIA"], terminy.Rows[0]["OPIS"], idTerminu.ToString(),
-                        blokada1,
-                        blokada2 == DateTime.MinValue ? null : blokada2.ToString(BOKonfiguracja.MaskaDaty())
+                        iloscDni,
+                        czynnosciBlokujPrzedData == DateTime.MinValue ? null : czynnosciBlokujPrzedData.ToString(BOKonfiguracja.MaskaDaty())
 
                         );
 
@@ -933,9 +933,9 @@ namespace KPWeb
 
                     DataTable zadania = wsZadania.GetDaneSzczegolowe(idZadania);
 
-                    int blokada1 = -1;
-                    DateTime blokada2 = DateTime.MinValue;
-                    wscommon.GetBlokady(ref blokada1, ref blokada2);
+                    int iloscDni = -1;
+                    DateTime czynnosciBlokujPrzedData = DateTime.MinValue;
+                    wscommon.GetBlokady(ref iloscDni, ref czynnosciBlokujPrzedData);
 
                     string dataWykonania = (string)zadania.Rows[0]["DATA_WYKONANIA"];
                     if (string.IsNullOrEmpty(dataWykonania))
@@ -992,7 +992,7 @@ namespace KPWeb
                         czyPrzeniescDokumenty ? "1" : "0",
                         idFirmy, idSprawy, zadania.Rows[0]["OS_WYKONUJACA"], zadania.Rows[0]["OS_WYKONUJACA"], dataWykonania, czasWykonania,
                         zadania.Rows[0]["KATEGORIA"], zadania.Rows[0]["OPIS"], idZadania.ToString(),
-                        blokada2 == DateTime.MinValue ? null : blokada2.ToString(BOKonfiguracja.MaskaDaty())
+                        czynnosciBlokujPrzedData == DateTime.MinValue ? null : czynnosciBlokujPrzedData.ToString(BOKonfiguracja.MaskaDaty())
                         );
 
                     data.Tables.Add(czynnosci);
@@ -1029,13 +1029,13 @@ namespace KPWeb
 
             var czasWykonania = DateTime.Now.ToString("HH:mm");
 
-            int blokada1 = -1;
-            DateTime blokada2 = DateTime.MinValue;
-            wsCzynnosci.GetBlokady(ref blokada1, ref blokada2);
+            int iloscDni = -1;
+            DateTime czynnosciBlokujPrzedData = DateTime.MinValue;
+            wsCzynnosci.GetBlokady(ref iloscDni, ref czynnosciBlokujPrzedData);
 
             czynnosci.Rows.Add("", stanSesji.User.Nazwa, wsCommon.GetData(stanSesji.ConnectionString), wsCommon.GetData(stanSesji.ConnectionString), czasWykonania,
-                blokada1,
-                blokada2 == DateTime.MinValue ? null : blokada2.ToString(BOKonfiguracja.MaskaDaty()),
+                iloscDni,
+                czynnosciBlokujPrzedData == DateTime.MinValue ? null : czynnosciBlokujPrzedData.ToString(BOKonfiguracja.MaskaDaty()),
                 null
             );
 
