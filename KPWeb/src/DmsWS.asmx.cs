@@ -1040,18 +1040,18 @@ namespace KPWeb
             );
 
 
-            bool znalazlemFirme = true;
+            bool nieZnalazlemFirmy = true;
             foreach (var row in lista.Rows)
             {
                 int id = (int)((System.Data.DataRow)row)["ID"];
                 if (id.Equals(idFirmy))
                 {
-                    znalazlemFirme = false;
+                    nieZnalazlemFirmy = false;
                     break;
                 }
             }
 
-            if (idFirmy.Equals(0) | znalazlemFirme)
+            if (idFirmy.Equals(0) | nieZnalazlemFirmy)
                 if (lista.Rows.Count > 0)
                     idFirmy = (int)lista.Rows[0]["ID"];
 
@@ -1522,18 +1522,18 @@ namespace KPWeb
             DataTable lista = wsKontakty.GetFirmyZeSprawamiNiezakonczonymiPlusNieprzypisana("Biblioteka", idFirmy);
             lista.TableName = "Kontakty.GetFirmy";
 
-            bool znalazlemFirme = true;
+            bool nieZnalazlemFirmy = true;
             foreach (var row in lista.Rows)
             {
                 int id = (int)((System.Data.DataRow)row)["ID"];
                 if (id.Equals(idFirmy))
                 {
-                    znalazlemFirme = false;
+                    nieZnalazlemFirmy = false;
                     break;
                 }
             }
 
-            if (idFirmy.Equals(0) | znalazlemFirme)
+            if (idFirmy.Equals(0) | nieZnalazlemFirmy)
                 if (lista.Rows.Count > 0)
                     idFirmy = (int)lista.Rows[0]["ID"];
 
@@ -1885,18 +1885,18 @@ namespace KPWeb
 
             DataTable lista = wsKontakty.GetFirmy(0, true, false);
 
-            bool znalazlemFirme = true;
+            bool nieZnalazlemFirmy = true;
             foreach (var row in lista.Rows)
             {
                 int id = (int)((System.Data.DataRow)row)["ID"];
                 if (id.Equals(idFirmy))
                 {
-                    znalazlemFirme = false;
+                    nieZnalazlemFirmy = false;
                     break;
                 }
             }
 
-            if (idFirmy.Equals(0) | znalazlemFirme)
+            if (idFirmy.Equals(0) | nieZnalazlemFirmy)
                 if (lista.Rows.Count > 0)
                     idFirmy = (int)lista.Rows[0]["ID"];
 
@@ -2314,18 +2314,18 @@ namespace KPWeb
             dokumenty.Columns.Add("DATA_WPROWADZENIA", typeof(string));
             dokumenty.Rows.Add(stanSesji.User.Nazwa, wsCommon.GetData(stanSesji.ConnectionString));
 
-            bool znalazlemFirme = true;
+            bool nieZnalazlemFirmy = true;
             foreach (var row in lista.Rows)
             {
                 int id = (int)((System.Data.DataRow)row)["ID"];
                 if (id.Equals(idFirmy))
                 {
-                    znalazlemFirme = false;
+                    nieZnalazlemFirmy = false;
                     break;
                 }
             }
 
-            if (idFirmy.Equals(0) | znalazlemFirme)
+            if (idFirmy.Equals(0) | nieZnalazlemFirmy)
                 if (lista.Rows.Count > 0)
                     idFirmy = (int)lista.Rows[0]["ID"];
 
@@ -2588,18 +2588,18 @@ namespace KPWeb
             dokumenty.Columns.Add("DATA_WPROWADZENIA", typeof(string));
             dokumenty.Rows.Add(stanSesji.User.Nazwa, wsCommon.GetData(stanSesji.ConnectionString));
 
-            bool znalazlemFirme = true;
+            bool nieZnalazlemFirmy = true;
             foreach (var row in lista.Rows)
             {
                 int id = (int)((System.Data.DataRow)row)["ID"];
                 if (id.Equals(idFirmy))
                 {
-                    znalazlemFirme = false;
+                    nieZnalazlemFirmy = false;
                     break;
                 }
             }
 
-            if (idFirmy.Equals(0) | znalazlemFirme)
+            if (idFirmy.Equals(0) | nieZnalazlemFirmy)
                 if (lista.Rows.Count > 0)
                     idFirmy = (int)lista.Rows[0]["ID"];
 
@@ -3248,7 +3248,7 @@ namespace KPWeb
             var wsKoszty = this.wsObjFactory.CreateWSKoszty();
 
             DataTable lista = wsKontakty.GetFirmy(0, true, true);
-            bool znalazlemFirme = true;
+            bool nieZnalazlemFirmy = true;
 
             lista.Columns.Add("DOMYSLNA", typeof(System.Boolean));
             foreach (var row in lista.Rows)
@@ -3258,12 +3258,12 @@ namespace KPWeb
                 if (id.Equals(idFirmy))
                 {
                     rowd["DOMYSLNA"] = true;
-                    znalazlemFirme = false;
+                    nieZnalazlemFirmy = false;
                     break;
                 }
             }
 
-            if (idFirmy.Equals(0) | znalazlemFirme)
+            if (idFirmy.Equals(0) | nieZnalazlemFirmy)
                 if (lista.Rows.Count > 0)
                     idFirmy = (int)lista.Rows[0]["ID"];
 
