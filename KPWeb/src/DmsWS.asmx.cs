@@ -727,19 +727,19 @@ namespace KPWeb
             czytanie.Rows[0]["CZYNNOSCI_BLOKUJ_PRZED_DATA"] = czynnosciBlokujPrzedData == DateTime.MinValue ? null : czynnosciBlokujPrzedData.ToString(BOKonfiguracja.MaskaDaty());
 
             data.Tables.Add(czytanie);
-            DataTable gcp = wsCzynnosci.GetKategorie();
-            data.Tables.Add(gcp);
+            DataTable kategorie = wsCzynnosci.GetKategorie();
+            data.Tables.Add(kategorie);
 
             string domyslna = "";
 
-            foreach (DataRow d in gcp.Rows)
+            foreach (DataRow d in kategorie.Rows)
             {
                 if ((bool)d["DOMYSLNA"])
                     domyslna = d["NAZWA"].ToString();
             }
 
-            if (domyslna == "" && gcp.Rows.Count > 0)
-                domyslna = gcp.Rows[0]["NAZWA"].ToString();
+            if (domyslna == "" && kategorie.Rows.Count > 0)
+                domyslna = kategorie.Rows[0]["NAZWA"].ToString();
 
             data.Tables.Add(wsCzynnosci.GetOpisy(domyslna, 2));
             data.Tables.Add(wsKontakty.GetFirmy((int)czytanie.Rows[0]["ID_FIRMY"], true, false));
@@ -1058,12 +1058,12 @@ namespace KPWeb
 
             var data = new DataSet();
 
-            DataTable gcp = wsCzynnosci.GetKategorie();
-            data.Tables.Add(gcp);
+            DataTable kategorie = wsCzynnosci.GetKategorie();
+            data.Tables.Add(kategorie);
 
             string domyslna = "";
 
-            foreach (DataRow d in gcp.Rows)
+            foreach (DataRow d in kategorie.Rows)
             {
                 if ((bool)d["DOMYSLNA"])
                     domyslna = d["NAZWA"].ToString();
@@ -1072,8 +1072,8 @@ namespace KPWeb
             var wszystkieFirmy = wsKontakty.GetFirmy(idFirmy, true, true);
             wszystkieFirmy.TableName = "Kontakty.GetWszystkieFirmy";
             data.Tables.Add(wszystkieFirmy);
-            if (domyslna == "" && gcp.Rows.Count > 0)
-                domyslna = gcp.Rows[0]["NAZWA"].ToString();
+            if (domyslna == "" && kategorie.Rows.Count > 0)
+                domyslna = kategorie.Rows[0]["NAZWA"].ToString();
 
             data.Tables.Add(wsCzynnosci.GetOpisy(domyslna, 2));
             data.Tables.Add(lista);
@@ -2336,18 +2336,18 @@ namespace KPWeb
             data.Tables.Add(wsKalendarz.GetPrzypominaczOsoby(0));
 
 
-            DataTable gcp = wsCzynnosci.GetKategorie();
-            data.Tables.Add(gcp);
+            DataTable kategorie = wsCzynnosci.GetKategorie();
+            data.Tables.Add(kategorie);
 
             string domyslna = "";
-            foreach (DataRow d in gcp.Rows)
+            foreach (DataRow d in kategorie.Rows)
             {
                 if ((bool)d["DOMYSLNA"])
                     domyslna = d["NAZWA"].ToString();
             }
 
-            if (domyslna == "" && gcp.Rows.Count > 0)
-                domyslna = gcp.Rows[0]["NAZWA"].ToString();
+            if (domyslna == "" && kategorie.Rows.Count > 0)
+                domyslna = kategorie.Rows[0]["NAZWA"].ToString();
 
             data.Tables.Add(wsCzynnosci.GetOpisy(domyslna, 4));
 
@@ -2540,18 +2540,18 @@ namespace KPWeb
             data.Tables.Add(wsZadania.GetCzynnosci(id));
             data.Tables.Add(wsZadania.GetKoszty(id));
             data.Tables.Add(wsCommon.GetPracownicy(stanSesji.User, false));
-            DataTable gcp = wsCzynnosci.GetKategorie();
-            data.Tables.Add(gcp);
+            DataTable kategorie = wsCzynnosci.GetKategorie();
+            data.Tables.Add(kategorie);
 
             string domyslna = "";
-            foreach (DataRow d in gcp.Rows)
+            foreach (DataRow d in kategorie.Rows)
             {
                 if ((bool)d["DOMYSLNA"])
                     domyslna = d["NAZWA"].ToString();
             }
 
-            if (domyslna == "" && gcp.Rows.Count > 0)
-                domyslna = gcp.Rows[0]["NAZWA"].ToString();
+            if (domyslna == "" && kategorie.Rows.Count > 0)
+                domyslna = kategorie.Rows[0]["NAZWA"].ToString();
 
             data.Tables.Add(wsCzynnosci.GetOpisy(domyslna, 4));
 
@@ -2609,18 +2609,18 @@ namespace KPWeb
             data.Tables.Add(wsCommon.GetPracownicy(stanSesji.User, false));
             data.Tables.Add(wsKalendarz.GetPrzypominaczOsoby(0));
 
-            DataTable gcp = wsCzynnosci.GetKategorie();
-            data.Tables.Add(gcp);
+            DataTable kategorie = wsCzynnosci.GetKategorie();
+            data.Tables.Add(kategorie);
 
             string domyslna = "";
 
-            foreach (DataRow d in gcp.Rows)
+            foreach (DataRow d in kategorie.Rows)
             {
                 if ((bool)d["DOMYSLNA"])
                     domyslna = d["NAZWA"].ToString();
             }
-            if (domyslna == "" && gcp.Rows.Count > 0)
-                domyslna = gcp.Rows[0]["NAZWA"].ToString();
+            if (domyslna == "" && kategorie.Rows.Count > 0)
+                domyslna = kategorie.Rows[0]["NAZWA"].ToString();
 
             data.Tables.Add(wsCzynnosci.GetOpisy(domyslna, 4));
 
@@ -3556,9 +3556,9 @@ namespace KPWeb
             DataSet data = new DataSet();
 
             data.Tables.Add(wsKontakty.GetFirmy(0, true, true));
-            var wssprawykat = wsSprawy.GetKategorie();
-            data.Tables.Add(wssprawykat);
-            foreach (var row in wssprawykat.Rows)
+            var kategorie = wsSprawy.GetKategorie();
+            data.Tables.Add(kategorie);
+            foreach (var row in kategorie.Rows)
             {
                 var rowd = ((System.Data.DataRow)row);
                 if ((bool)rowd["DOMYSLNA"])
