@@ -1148,7 +1148,7 @@ namespace KPWeb
             WSCzynnosci wsCz = this.wsObjFactory.CreateWSCzynnosci();
             WSKontakty wsKont = this.wsObjFactory.CreateWSKontakty();
 
-            DataSet tmp = new DataSet
+            DataSet data = new DataSet
             {
                 Tables = 
                 {
@@ -1162,8 +1162,8 @@ namespace KPWeb
                     wsKont.GetGrupy()
                 }
             };
-            tmp.AcceptChanges();
-            return tmp;
+            data.AcceptChanges();
+            return data;
         }
 
         private Dictionary<string, string> tableToDictionary(string[][][] dane)
@@ -1539,10 +1539,10 @@ namespace KPWeb
 
             DataTable sprawy = wsDokumenty.GetSprawy(0, idFirmy);
 
-            var data2 = new DataSet();
-            data2.Tables.Add(lista);
-            data2.Tables.Add(sprawy);
-            data2.Tables.Add(wsDokumenty.GetRodzaje());
+            var wynik = new DataSet();
+            wynik.Tables.Add(lista);
+            wynik.Tables.Add(sprawy);
+            wynik.Tables.Add(wsDokumenty.GetRodzaje());
 
             //Przypisywanie czynnosci
             if (idCzynnosci > 0)
@@ -1556,7 +1556,7 @@ namespace KPWeb
                             OPIS_WYKONANIA = p.Field<string>("OPIS_WYKONANIA")
                         }
                     );
-                data2.Tables.Add(MyExtenders.ToDataTable(dane, "Dokumenty.Czynnosc"));
+                wynik.Tables.Add(MyExtenders.ToDataTable(dane, "Dokumenty.Czynnosc"));
             }
             //Przypisywanie terminu
             if (idTerminu > 0)
@@ -1572,7 +1572,7 @@ namespace KPWeb
                           OPIS = p.Field<string>("OPIS")
                       }
                   );
-                data2.Tables.Add(MyExtenders.ToDataTable(terminy, "Dokumenty.Termin"));
+                wynik.Tables.Add(MyExtenders.ToDataTable(terminy, "Dokumenty.Termin"));
             }
             //Przypisywanie kosztu
             if (idKosztu > 0)
@@ -1587,7 +1587,7 @@ namespace KPWeb
                            WALUTA = p.Field<string>("WALUTA")
                        }
                    );
-                data2.Tables.Add(MyExtenders.ToDataTable(koszty, "Dokumenty.Koszt"));
+                wynik.Tables.Add(MyExtenders.ToDataTable(koszty, "Dokumenty.Koszt"));
             }
 
             //Dodawanie z zadania
@@ -1608,12 +1608,12 @@ namespace KPWeb
                         CZAS = p.Field<double>("CZAS")
                     }
                 );
-                data2.Tables.Add(MyExtenders.ToDataTable(dane, "Dokumenty.GetZadania"));
+                wynik.Tables.Add(MyExtenders.ToDataTable(dane, "Dokumenty.GetZadania"));
             }
 
-            data2.Tables.Add(dokumenty);
+            wynik.Tables.Add(dokumenty);
 
-            return data2;
+            return wynik;
         }
 
         [WebMethod(Description = "Zwraca dane do wyszukiwania.", EnableSession = true)]
@@ -1623,7 +1623,7 @@ namespace KPWeb
 
             WSDokumenty wsdok = this.wsObjFactory.CreateWSDokumenty();
             WSCommon wscommon = this.wsObjFactory.CreateWSCommon();
-            DataSet tmp = new DataSet()
+            DataSet data = new DataSet()
             {
                 Tables = {
                     wsdok.GetRodzaje(),
@@ -1632,8 +1632,8 @@ namespace KPWeb
                     wscommon.GetPracownicy(stanSesji.User, wscommon.GetUkryjNieaktywneWSzukaju())
                     }
             };
-            tmp.AcceptChanges();
-            return tmp;
+            data.AcceptChanges();
+            return data;
         }
 
         [WebMethod(Description = "Uaktualnia informacje o dokumencie. Jeżeli ID == 0 to wtedy dodaje nowy dokument (insert).", EnableSession = true)]
@@ -1682,15 +1682,15 @@ namespace KPWeb
 
             WSKalendarz wsKalendarz = this.wsObjFactory.CreateWSKalendarz();
             WSCzynnosci wsCzynnosci = this.wsObjFactory.CreateWSCzynnosci();
-            DataSet tmp = new DataSet
+            DataSet data = new DataSet
             {
                 Tables = {
                     wsKalendarz.GetTerminyWybor(idSprawy),
                     wsCzynnosci.GetCzynnosciWybor(idSprawy)
                     }
             };
-            tmp.AcceptChanges();
-            return tmp;
+            data.AcceptChanges();
+            return data;
         }
         [WebMethod(EnableSession = true)]
         public DataSet Dokumenty_GetZmianaFirmy(int idDokumentu, int idFirmy)
@@ -1746,8 +1746,8 @@ namespace KPWeb
                 throw new BOException("50029" /*"Błąd podczas wstawiania informacji o pobraniu. Prawdopodobnie w bazie znajduje się kilka dokumentów, które mają te same ścieżki. Skontaktuj się z administratorem."*/, ex);
             }
 
-            DataSet tmp = wsDoc.GetDaneSzczegolowe(idDokumentu);
-            if (tmp.Tables["Dokumenty.GetDaneSzczegolowe"].Rows.Count == 0)
+            DataSet daneDokumentu = wsDoc.GetDaneSzczegolowe(idDokumentu);
+            if (daneDokumentu.Tables["Dokumenty.GetDaneSzczegolowe"].Rows.Count == 0)
             {
                 throw new BOException("50030" /*"Brak dokumentu w bazie danych."*/);
             }
@@ -1845,22 +1845,22 @@ namespace KPWeb
             //Zeby se nie inicjowal za kazdym callem
             var wsDokumenty = this.wsObjFactory.CreateWSDokumenty();
 
-            var setsssione = DokumentyDms_GetDaneSzczegolowe(id);
+            var data = DokumentyDms_GetDaneSzczegolowe(id);
 
-            setsssione.Tables["DokumentyDms.GetDaneSzczegolowe"].Rows[0]["SESSION_ID"] = this.stanSesji.SessionID();
+            data.Tables["DokumentyDms.GetDaneSzczegolowe"].Rows[0]["SESSION_ID"] = this.stanSesji.SessionID();
 
-            setsssione.Tables["DokumentyDms.GetDaneSzczegolowe"].Rows[0]["NUMER_PORZADKOWY"] = "";
-            setsssione.Tables["DokumentyDms.GetDaneSzczegolowe"].Rows[0]["NUMER_WEWNETRZNY"] = "";
-            setsssione.Tables["DokumentyDms.GetDaneSzczegolowe"].Rows[0]["ID"] = 0;
-            setsssione.Tables["DokumentyDms.GetDaneSzczegolowe"].Rows[0]["STAN"] = 1;
-            setsssione.Tables["DokumentyDms.GetDaneSzczegolowe"].Rows[0]["STAN_OPIS"] = "Edytowany";
+            data.Tables["DokumentyDms.GetDaneSzczegolowe"].Rows[0]["NUMER_PORZADKOWY"] = "";
+            data.Tables["DokumentyDms.GetDaneSzczegolowe"].Rows[0]["NUMER_WEWNETRZNY"] = "";
+            data.Tables["DokumentyDms.GetDaneSzczegolowe"].Rows[0]["ID"] = 0;
+            data.Tables["DokumentyDms.GetDaneSzczegolowe"].Rows[0]["STAN"] = 1;
+            data.Tables["DokumentyDms.GetDaneSzczegolowe"].Rows[0]["STAN_OPIS"] = "Edytowany";
 
             //identyfikator dokumentu źródłowego
-            setsssione.Tables["DokumentyDms.GetDaneSzczegolowe"].Columns.Add("idDokumentuZrodlowego", typeof(int));
-            setsssione.Tables["DokumentyDms.GetDaneSzczegolowe"].Rows[0]["idDokumentuZrodlowego"] = id;
+            data.Tables["DokumentyDms.GetDaneSzczegolowe"].Columns.Add("idDokumentuZrodlowego", typeof(int));
+            data.Tables["DokumentyDms.GetDaneSzczegolowe"].Rows[0]["idDokumentuZrodlowego"] = id;
 
-            setsssione.AcceptChanges();
-            return setsssione;
+            data.AcceptChanges();
+            return data;
         }
 
         [WebMethod(EnableSession = true)]
@@ -2199,7 +2199,7 @@ namespace KPWeb
             WSCommon wscommon = this.wsObjFactory.CreateWSCommon();
             WSCzynnosci wsCzyn = this.wsObjFactory.CreateWSCzynnosci();
 
-            DataSet tmp = new DataSet
+            DataSet data = new DataSet
             {
                 Tables = 
                 {
@@ -2208,8 +2208,8 @@ namespace KPWeb
                     wscommon.GetGrupy()
                 }
             };
-            tmp.AcceptChanges();
-            return tmp;
+            data.AcceptChanges();
+            return data;
         }
 
         [WebMethod(Description = "Zwraca dane szczegółowe wybranego terminu.", EnableSession = true)]
@@ -2710,7 +2710,7 @@ namespace KPWeb
 
             WSCommon cm = this.wsObjFactory.CreateWSCommon();
             WSCzynnosci cz = this.wsObjFactory.CreateWSCzynnosci();
-            DataSet tmp = new DataSet
+            DataSet data = new DataSet
             {
                 Tables = 
                 {
@@ -2719,8 +2719,8 @@ namespace KPWeb
                     cm.GetGrupy()
                 }
             };
-            tmp.AcceptChanges();
-            return tmp;
+            data.AcceptChanges();
+            return data;
         }
 
         [WebMethod(Description = "Zwraca sprawy.", EnableSession = true)]
@@ -3082,7 +3082,7 @@ namespace KPWeb
 
             WSKontakty kont = this.wsObjFactory.CreateWSKontakty();
             WSCommon wscommon = this.wsObjFactory.CreateWSCommon();
-            DataSet tmp = new DataSet
+            DataSet data = new DataSet
             {
                 Tables = 
                     {   
@@ -3095,8 +3095,8 @@ namespace KPWeb
                         wscommon.GetPracownicy(stanSesji.User, wscommon.GetUkryjNieaktywneWSzukaju())
                     }
             };
-            tmp.AcceptChanges();
-            return tmp;
+            data.AcceptChanges();
+            return data;
         }
 
         [WebMethod(EnableSession = true)]
@@ -3162,7 +3162,7 @@ namespace KPWeb
 
             WSKoszty kz = this.wsObjFactory.CreateWSKoszty();
             WSCommon wscommon = this.wsObjFactory.CreateWSCommon();
-            DataSet tmp = new DataSet
+            DataSet data = new DataSet
             {
                 Tables = 
                 {
@@ -3170,8 +3170,8 @@ namespace KPWeb
                     wscommon.GetPracownicy(stanSesji.User, wscommon.GetUkryjNieaktywneWSzukaju())
                 }
             };
-            tmp.AcceptChanges();
-            return tmp;
+            data.AcceptChanges();
+            return data;
         }
 
         [WebMethod(EnableSession = true)]
@@ -3778,7 +3778,7 @@ namespace KPWeb
             var wscommon = this.wsObjFactory.CreateWSCommon();
             var wssprawy = this.wsObjFactory.CreateWSSprawy();
 
-            DataSet tmp = new DataSet
+            DataSet data = new DataSet
             {
                 Tables = 
                 {
@@ -3794,8 +3794,8 @@ namespace KPWeb
 
                 }
             };
-            tmp.AcceptChanges();
-            return tmp;
+            data.AcceptChanges();
+            return data;
         }
 
         [WebMethod(EnableSession = true)]
@@ -3806,31 +3806,31 @@ namespace KPWeb
             var wscommon = this.wsObjFactory.CreateWSCommon();
             var wssprawy = this.wsObjFactory.CreateWSSprawy();
 
-            DataSet wyconieKalKl = new DataSet();
+            DataSet data = new DataSet();
             //Baza sadow jest zainstalowana
             if (proszePrzyslacZBazySadow)
             {
-                wyconieKalKl = wscommon.GetDrzewkoInstytucji();
+                data = wscommon.GetDrzewkoInstytucji();
             }
             else
             {
-                wyconieKalKl = new DataSet();
+                data = new DataSet();
             }
 
             //Drzewko sadow
             DataTable drzewko = wscommon.GetInstytucjeWybranegoRegionu(true, 0, 0);
-            wyconieKalKl.Tables.Add(drzewko);
+            data.Tables.Add(drzewko);
 
             //Wydzialy wybranej instytucji
             DataTable wydziały = wscommon.GetWydzialyWybranejInstytucji(idInstytucji);
-            wyconieKalKl.Tables.Add(wydziały);
+            data.Tables.Add(wydziały);
 
             //Drzewo spraw w programie
             DataTable repertoriumSadyZBazyProgramu = wssprawy.GetRepertoriumSadyZBazyProgramu();
-            wyconieKalKl.Tables.Add(repertoriumSadyZBazyProgramu);
+            data.Tables.Add(repertoriumSadyZBazyProgramu);
 
-            wyconieKalKl.AcceptChanges();
-            return wyconieKalKl;
+            data.AcceptChanges();
+            return data;
         }
 
         [WebMethod(EnableSession = true)]
@@ -3929,15 +3929,15 @@ namespace KPWeb
 
             var wsFinanse = this.wsObjFactory.CreateFinanse();
 
-            DataSet tmp = new DataSet
+            DataSet data = new DataSet
             {
                 Tables = 
                 {
                     wsFinanse.GetSprzedawcy()
                 }
             };
-            tmp.AcceptChanges();
-            return tmp;
+            data.AcceptChanges();
+            return data;
         }
     }
 }
