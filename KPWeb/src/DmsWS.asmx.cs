@@ -456,9 +456,9 @@ namespace KPWeb
 
                 try
                 {
-                    var wsObj = this.wsObjFactory.CreateWSDokumentyDms();
+                    var wsDokDms = this.wsObjFactory.CreateWSDokumentyDms();
 
-                    if (wsObj == null)
+                    if (wsDokDms == null)
                     {
                         stanSesji.DmsDziala = false;
 
@@ -1124,14 +1124,12 @@ namespace KPWeb
 
             if (idKosztu > 0)
             {
-                System.Data.DataTable tabElKosztow = wsObjFactory.CreateWSKoszty().GetSimpleData(idKosztu, "Koszty.GetKosztyCzynnosci");
-                data.Tables.Add(tabElKosztow);
+                data.Tables.Add(wsObjFactory.CreateWSKoszty().GetSimpleData(idKosztu, "Koszty.GetKosztyCzynnosci"));
             }
 
             if (idDokumentu > 0)
             {
-                System.Data.DataTable tabElKosztow = wsObjFactory.CreateIWSDokumenty().GetSimpleData(idDokumentu, "Dokumenty.GetDokumentyCzynnosci");
-                data.Tables.Add(tabElKosztow);
+                data.Tables.Add(wsObjFactory.CreateIWSDokumenty().GetSimpleData(idDokumentu, "Dokumenty.GetDokumentyCzynnosci"));
             }
 
             data.Tables.Add(czynnosci);
@@ -1243,9 +1241,9 @@ namespace KPWeb
 
                 if (wsDokumenty != null)
                 {
-                    var danee = wsDokumenty.GetDokumentyCzynnosci((int)insertTable.Rows[0]["ID"]);
-                    if (danee.Rows.Count > 0)
-                        wynik.Tables.Add(danee);
+                    var dokumenty = wsDokumenty.GetDokumentyCzynnosci((int)insertTable.Rows[0]["ID"]);
+                    if (dokumenty.Rows.Count > 0)
+                        wynik.Tables.Add(dokumenty);
                 }
                 if (!string.IsNullOrEmpty(polaSprawaId) && !string.IsNullOrEmpty(polaNumer))
                 {
@@ -2309,10 +2307,10 @@ namespace KPWeb
             }
 
 
-            var dokumenty = new System.Data.DataTable("Kalendarz.GetReset");
-            dokumenty.Columns.Add("OS_WPROWADZAJACA", typeof(string));
-            dokumenty.Columns.Add("DATA_WPROWADZENIA", typeof(string));
-            dokumenty.Rows.Add(stanSesji.User.Nazwa, wsCommon.GetData(stanSesji.ConnectionString));
+            var reset = new System.Data.DataTable("Kalendarz.GetReset");
+            reset.Columns.Add("OS_WPROWADZAJACA", typeof(string));
+            reset.Columns.Add("DATA_WPROWADZENIA", typeof(string));
+            reset.Rows.Add(stanSesji.User.Nazwa, wsCommon.GetData(stanSesji.ConnectionString));
 
             bool nieZnalazlemFirmy = true;
             foreach (var row in lista.Rows)
@@ -2399,7 +2397,7 @@ namespace KPWeb
                 data.Tables.Add(wsKoszty.GetSimpleData(idKosztu, "Kalendarz.GetKoszty"));
             }
 
-            data.Tables.Add(dokumenty);
+            data.Tables.Add(reset);
             data.AcceptChanges();
             return data;
         }
@@ -2583,10 +2581,10 @@ namespace KPWeb
                 lista.Rows.InsertAt(nw, 0);
             }
 
-            var dokumenty = new System.Data.DataTable("Kalendarz.GetReset");
-            dokumenty.Columns.Add("OS_WPROWADZAJACA", typeof(string));
-            dokumenty.Columns.Add("DATA_WPROWADZENIA", typeof(string));
-            dokumenty.Rows.Add(stanSesji.User.Nazwa, wsCommon.GetData(stanSesji.ConnectionString));
+            var reset = new System.Data.DataTable("Kalendarz.GetReset");
+            reset.Columns.Add("OS_WPROWADZAJACA", typeof(string));
+            reset.Columns.Add("DATA_WPROWADZENIA", typeof(string));
+            reset.Rows.Add(stanSesji.User.Nazwa, wsCommon.GetData(stanSesji.ConnectionString));
 
             bool nieZnalazlemFirmy = true;
             foreach (var row in lista.Rows)
@@ -2624,7 +2622,7 @@ namespace KPWeb
 
             data.Tables.Add(wsCzynnosci.GetOpisy(domyslna, 4));
 
-            data.Tables.Add(dokumenty);
+            data.Tables.Add(reset);
 
             if (idCzynnosci > 0)
             {
@@ -3202,14 +3200,14 @@ namespace KPWeb
             }
 
             DataTable czytanie = kosz.GetDaneSzczegolowe(id);
-            int firmy = (int)czytanie.Rows[0]["ID_FIRMY"];
-            int sprawy = (int)czytanie.Rows[0]["ID_SPRAWY"];
+            int idFirmy = (int)czytanie.Rows[0]["ID_FIRMY"];
+            int idSprawy = (int)czytanie.Rows[0]["ID_SPRAWY"];
 
             DataSet data = new DataSet();
 
             data.Tables.Add(czytanie);
-            data.Tables.Add(kont.GetFirmy(firmy, true, true));
-            data.Tables.Add(kosz.GetSprawy(id, firmy, sprawy));
+            data.Tables.Add(kont.GetFirmy(idFirmy, true, true));
+            data.Tables.Add(kosz.GetSprawy(id, idFirmy, idSprawy));
             data.Tables.Add(kosz.GetCzynnosci(id));
             data.Tables.Add(kosz.GetTerminy(id));
             if (stanSesji.Licencja.TypKlucza == BOLicencja.TKluczProgramType.DMS
@@ -3334,8 +3332,7 @@ namespace KPWeb
 
             if (idDokumentu > 0)
             {
-                System.Data.DataTable tabElKosztow = wsObjFactory.CreateIWSDokumenty().GetSimpleData(idDokumentu, "Koszty.GetDokumenty");
-                data.Tables.Add(tabElKosztow);
+                data.Tables.Add(wsObjFactory.CreateIWSDokumenty().GetSimpleData(idDokumentu, "Koszty.GetDokumenty"));
             }
 
             return data;
@@ -3548,10 +3545,10 @@ namespace KPWeb
             var wsSprawy = this.wsObjFactory.CreateWSSprawy();
             var wsCommon = this.wsObjFactory.CreateWSCommon();
 
-            var dokumenty = new System.Data.DataTable("Sprawy.GetReset");
-            dokumenty.Columns.Add("OS_WPISUJACA", typeof(string));
-            dokumenty.Columns.Add("DATA_WPROWADZENIA", typeof(string));
-            dokumenty.Rows.Add(stanSesji.User.Nazwa, wsCommon.GetData(stanSesji.ConnectionString));
+            var reset = new System.Data.DataTable("Sprawy.GetReset");
+            reset.Columns.Add("OS_WPISUJACA", typeof(string));
+            reset.Columns.Add("DATA_WPROWADZENIA", typeof(string));
+            reset.Rows.Add(stanSesji.User.Nazwa, wsCommon.GetData(stanSesji.ConnectionString));
 
             DataSet data = new DataSet();
 
@@ -3570,7 +3567,7 @@ namespace KPWeb
             }
             data.Tables.Add(wsCommon.GetPracownicy(stanSesji.User, false));
             data.Tables.Add(wsSprawy.GetProwadzaceOsoby(0));
-            data.Tables.Add(dokumenty);
+            data.Tables.Add(reset);
             data.AcceptChanges();
             return data;
         }
