@@ -741,7 +741,7 @@ namespace KPWeb
             if (domyslna == "" && kategorie.Rows.Count > 0)
                 domyslna = kategorie.Rows[0]["NAZWA"].ToString();
 
-            data.Tables.Add(wsCzynnosci.GetOpisy(domyslna, 2));
+            data.Tables.Add(wsCzynnosci.GetOpisy(domyslna, (int)IdTabel.czy));
             data.Tables.Add(wsKontakty.GetFirmy((int)czytanie.Rows[0]["ID_FIRMY"], true, false));
 
             DataTable wszystkieFirmy = wsKontakty.GetFirmy((int)czytanie.Rows[0]["ID_FIRMY"], true, true);
@@ -1075,7 +1075,7 @@ namespace KPWeb
             if (domyslna == "" && kategorie.Rows.Count > 0)
                 domyslna = kategorie.Rows[0]["NAZWA"].ToString();
 
-            data.Tables.Add(wsCzynnosci.GetOpisy(domyslna, 2));
+            data.Tables.Add(wsCzynnosci.GetOpisy(domyslna, (int)IdTabel.czy));
             data.Tables.Add(lista);
 
 
@@ -1349,7 +1349,7 @@ namespace KPWeb
                 Tables = 
                 {
                     wsCz.GetSzablon(kategoria),
-                    wsCz.GetOpisy(kategoria, 2)
+                    wsCz.GetOpisy(kategoria, (int)IdTabel.czy)
                 }
             };
         }
@@ -1850,7 +1850,7 @@ namespace KPWeb
             data.Tables["DokumentyDms.GetDaneSzczegolowe"].Rows[0]["NUMER_PORZADKOWY"] = "";
             data.Tables["DokumentyDms.GetDaneSzczegolowe"].Rows[0]["NUMER_WEWNETRZNY"] = "";
             data.Tables["DokumentyDms.GetDaneSzczegolowe"].Rows[0]["ID"] = 0;
-            data.Tables["DokumentyDms.GetDaneSzczegolowe"].Rows[0]["STAN"] = 1;
+            data.Tables["DokumentyDms.GetDaneSzczegolowe"].Rows[0]["STAN"] = (int)DmsDocumentStatus.EDYTOWANY;
             data.Tables["DokumentyDms.GetDaneSzczegolowe"].Rows[0]["STAN_OPIS"] = "Edytowany";
 
             //identyfikator dokumentu źródłowego
@@ -2269,7 +2269,7 @@ namespace KPWeb
 
             if (domyslna == "" && kategorie.Rows.Count > 0)
                 domyslna = kategorie.Rows[0]["NAZWA"].ToString();
-            data.Tables.Add(wsCzynnosci.GetOpisy(domyslna, 4));
+            data.Tables.Add(wsCzynnosci.GetOpisy(domyslna, (int)IdTabel.kal));
 
             if (wsDokumenty != null)
             {
@@ -2347,7 +2347,7 @@ namespace KPWeb
             if (domyslna == "" && kategorie.Rows.Count > 0)
                 domyslna = kategorie.Rows[0]["NAZWA"].ToString();
 
-            data.Tables.Add(wsCzynnosci.GetOpisy(domyslna, 4));
+            data.Tables.Add(wsCzynnosci.GetOpisy(domyslna, (int)IdTabel.kal));
 
 
             if (idZadania > 0)
@@ -2445,7 +2445,7 @@ namespace KPWeb
         [WebMethod(EnableSession = true)]
         public DataTable Kalendarz_GetOpisyCzynnosci(string kategoria)
         {
-            return this.wsObjFactory.CreateWSCzynnosci().GetOpisy(kategoria, 2);
+            return this.wsObjFactory.CreateWSCzynnosci().GetOpisy(kategoria, (int)IdTabel.czy);
         }
 
         [WebMethod(Description = "Zwraca liste zadan.", EnableSession = true)]
@@ -2551,7 +2551,7 @@ namespace KPWeb
             if (domyslna == "" && kategorie.Rows.Count > 0)
                 domyslna = kategorie.Rows[0]["NAZWA"].ToString();
 
-            data.Tables.Add(wsCzynnosci.GetOpisy(domyslna, 4));
+            data.Tables.Add(wsCzynnosci.GetOpisy(domyslna, (int)IdTabel.kal));
 
             data.AcceptChanges();
             return data;
@@ -2620,7 +2620,7 @@ namespace KPWeb
             if (domyslna == "" && kategorie.Rows.Count > 0)
                 domyslna = kategorie.Rows[0]["NAZWA"].ToString();
 
-            data.Tables.Add(wsCzynnosci.GetOpisy(domyslna, 4));
+            data.Tables.Add(wsCzynnosci.GetOpisy(domyslna, (int)IdTabel.kal));
 
             data.Tables.Add(reset);
 
