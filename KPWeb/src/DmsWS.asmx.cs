@@ -3734,10 +3734,10 @@ namespace KPWeb
 
             var result = new DataSet();
             var spr = this.wsObjFactory.CreateWSSprawy();
-            DataTable @insert = spr.Insert(wymusUpdate, date, dictionary, ar_repertorium, osobyProwadzace);
-            result.Tables.Add(@insert);
+            DataTable insert = spr.Insert(wymusUpdate, date, dictionary, ar_repertorium, osobyProwadzace);
+            result.Tables.Add(insert);
 
-            if ((bool)@insert.Rows[0]["UDALO_SIE"])
+            if ((bool)insert.Rows[0]["UDALO_SIE"])
             {
                 var wscz = this.wsObjFactory.CreateWSCzynnosci();
                 var wske = this.wsObjFactory.CreateWSKalendarz();
@@ -3746,18 +3746,18 @@ namespace KPWeb
                 var wssp = this.wsObjFactory.CreateWSSprawy();
 
 
-                result.Tables.Add(wscz.GetCzynnosci((int)@insert.Rows[0]["ID"]));
-                result.Tables.Add(wske.GetTerminy((int)@insert.Rows[0]["ID"]));
+                result.Tables.Add(wscz.GetCzynnosci((int)insert.Rows[0]["ID"]));
+                result.Tables.Add(wske.GetTerminy((int)insert.Rows[0]["ID"]));
 
                 if (wsDokumenty != null)
                 {
-                    DataTable dokumenty = wsDokumenty.GetDokumentySprawy((int)@insert.Rows[0]["ID"]);
+                    DataTable dokumenty = wsDokumenty.GetDokumentySprawy((int)insert.Rows[0]["ID"]);
                     if (dokumenty.Rows.Count > 0)
                         result.Tables.Add(dokumenty);
                 }
 
-                result.Tables.Add(wskos.GetKosztySprawy((int)@insert.Rows[0]["ID"]));
-                int idSprawy = (int)@insert.Rows[0]["ID"];
+                result.Tables.Add(wskos.GetKosztySprawy((int)insert.Rows[0]["ID"]));
+                int idSprawy = (int)insert.Rows[0]["ID"];
                 result.Tables.Add(wssp.GetTabelkiRepertorium(idSprawy, 2));//partnerzy
                 result.Tables.Add(wssp.GetTabelkiRepertorium(idSprawy, 0));//poz.strona
                 result.Tables.Add(wssp.GetTabelkiRepertorium(idSprawy, 1));//przeciwn.
