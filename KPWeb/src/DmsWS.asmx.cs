@@ -456,9 +456,9 @@ namespace KPWeb
 
                 try
                 {
-                    var wsObj = this.wsObjFactory.CreateWSDokumentyDms();
+                    var wsDokDms = this.wsObjFactory.CreateWSDokumentyDms();
 
-                    if (wsObj == null)
+                    if (wsDokDms == null)
                     {
                         stanSesji.DmsDziala = false;
 
@@ -719,29 +719,29 @@ namespace KPWeb
             czytanie.Columns.Add("CZYNNOSCI_ILOSC_DNI", typeof(System.Int32));
             czytanie.Columns.Add("CZYNNOSCI_BLOKUJ_PRZED_DATA", typeof(System.String));
 
-            int blokada1 = -1;
-            DateTime blokada2 = DateTime.MinValue;
-            wsCommon.GetBlokady(ref blokada1, ref blokada2);
+            int iloscDni = -1;
+            DateTime czynnosciBlokujPrzedData = DateTime.MinValue;
+            wsCommon.GetBlokady(ref iloscDni, ref czynnosciBlokujPrzedData);
 
-            czytanie.Rows[0]["CZYNNOSCI_ILOSC_DNI"] = blokada1;
-            czytanie.Rows[0]["CZYNNOSCI_BLOKUJ_PRZED_DATA"] = blokada2 == DateTime.MinValue ? null : blokada2.ToString(BOKonfiguracja.MaskaDaty());
+            czytanie.Rows[0]["CZYNNOSCI_ILOSC_DNI"] = iloscDni;
+            czytanie.Rows[0]["CZYNNOSCI_BLOKUJ_PRZED_DATA"] = czynnosciBlokujPrzedData == DateTime.MinValue ? null : czynnosciBlokujPrzedData.ToString(BOKonfiguracja.MaskaDaty());
 
             data.Tables.Add(czytanie);
-            DataTable gcp = wsCzynnosci.GetKategorie();
-            data.Tables.Add(gcp);
+            DataTable kategorie = wsCzynnosci.GetKategorie();
+            data.Tables.Add(kategorie);
 
             string domyslna = "";
 
-            foreach (DataRow d in gcp.Rows)
+            foreach (DataRow d in kategorie.Rows)
             {
                 if ((bool)d["DOMYSLNA"])
                     domyslna = d["NAZWA"].ToString();
             }
 
-            if (domyslna == "" && gcp.Rows.Count > 0)
-                domyslna = gcp.Rows[0]["NAZWA"].ToString();
+            if (domyslna == "" && kategorie.Rows.Count > 0)
+                domyslna = kategorie.Rows[0]["NAZWA"].ToString();
 
-            data.Tables.Add(wsCzynnosci.GetOpisy(domyslna, 2));
+            data.Tables.Add(wsCzynnosci.GetOpisy(domyslna, (int)IdTabel.czy));
             data.Tables.Add(wsKontakty.GetFirmy((int)czytanie.Rows[0]["ID_FIRMY"], true, false));
 
             DataTable wszystkieFirmy = wsKontakty.GetFirmy((int)czytanie.Rows[0]["ID_FIRMY"], true, true);
@@ -765,8 +765,8 @@ namespace KPWeb
             if (idInstytucji != 0)
             {
                 int poziomInstytucji;
-                int idInstytucji2 = wsCommon.IdRegionuDlaInstytucji(idInstytucji, out poziomInstytucji);
-                DataTable drzewko = wsCommon.GetInstytucjeWybranegoRegionu(false, poziomInstytucji, idInstytucji2);
+                int idRegionu = wsCommon.IdRegionuDlaInstytucji(idInstytucji, out poziomInstytucji);
+                DataTable drzewko = wsCommon.GetInstytucjeWybranegoRegionu(false, poziomInstytucji, idRegionu);
 
                 data.Tables.Add(drzewko);
             }
@@ -835,9 +835,9 @@ namespace KPWeb
                     czynnosci.Columns.Add("CZYNNOSCI_ILOSC_DNI", System.Type.GetType("System.Int32"));
                     czynnosci.Columns.Add("CZYNNOSCI_BLOKUJ_PRZED_DATA", System.Type.GetType("System.String"));
 
-                    int blokada1 = -1;
-                    DateTime blokada2 = DateTime.MinValue;
-                    wscommon.GetBlokady(ref blokada1, ref blokada2);
+                    int iloscDni = -1;
+                    DateTime czynnosciBlokujPrzedData = DateTime.MinValue;
+                    wscommon.GetBlokady(ref iloscDni, ref czynnosciBlokujPrzedData);
 
                     DateTime poczatek = DateTime.Parse(string.Format("{0} {1}", terminy.Rows[0]["DATA_OD"].ToString(), terminy.Rows[0]["GODZINA_OD"].ToString()));
                     DateTime koniec = DateTime.Parse(string.Format("{0} {1}", terminy.Rows[0]["DATA_DO"].ToString(), terminy.Rows[0]["GODZINA_DO"].ToString()));
@@ -890,8 +890,8 @@ namespace KPWeb
                         terminy.Rows[0]["OS_WYKONUJACA"], terminy.Rows[0]["OS_WYKONUJACA"], dataWyk,
                         czasWykonania, (czas.Days * 24 + czas.Hours + ((double)czas.Minutes / 60)).ToString("F2"),
                         terminy.Rows[0]["KATEGORIA"], terminy.Rows[0]["OPIS"], idTerminu.ToString(),
-                        blokada1,
-                        blokada2 == DateTime.MinValue ? null : blokada2.ToString(BOKonfiguracja.MaskaDaty())
+                        iloscDni,
+                        czynnosciBlokujPrzedData == DateTime.MinValue ? null : czynnosciBlokujPrzedData.ToString(BOKonfiguracja.MaskaDaty())
 
                         );
 
@@ -933,9 +933,9 @@ namespace KPWeb
 
                     DataTable zadania = wsZadania.GetDaneSzczegolowe(idZadania);
 
-                    int blokada1 = -1;
-                    DateTime blokada2 = DateTime.MinValue;
-                    wscommon.GetBlokady(ref blokada1, ref blokada2);
+                    int iloscDni = -1;
+                    DateTime czynnosciBlokujPrzedData = DateTime.MinValue;
+                    wscommon.GetBlokady(ref iloscDni, ref czynnosciBlokujPrzedData);
 
                     string dataWykonania = (string)zadania.Rows[0]["DATA_WYKONANIA"];
                     if (string.IsNullOrEmpty(dataWykonania))
@@ -992,7 +992,7 @@ namespace KPWeb
                         czyPrzeniescDokumenty ? "1" : "0",
                         idFirmy, idSprawy, zadania.Rows[0]["OS_WYKONUJACA"], zadania.Rows[0]["OS_WYKONUJACA"], dataWykonania, czasWykonania,
                         zadania.Rows[0]["KATEGORIA"], zadania.Rows[0]["OPIS"], idZadania.ToString(),
-                        blokada2 == DateTime.MinValue ? null : blokada2.ToString(BOKonfiguracja.MaskaDaty())
+                        czynnosciBlokujPrzedData == DateTime.MinValue ? null : czynnosciBlokujPrzedData.ToString(BOKonfiguracja.MaskaDaty())
                         );
 
                     data.Tables.Add(czynnosci);
@@ -1029,41 +1029,41 @@ namespace KPWeb
 
             var czasWykonania = DateTime.Now.ToString("HH:mm");
 
-            int blokada1 = -1;
-            DateTime blokada2 = DateTime.MinValue;
-            wsCzynnosci.GetBlokady(ref blokada1, ref blokada2);
+            int iloscDni = -1;
+            DateTime czynnosciBlokujPrzedData = DateTime.MinValue;
+            wsCzynnosci.GetBlokady(ref iloscDni, ref czynnosciBlokujPrzedData);
 
             czynnosci.Rows.Add("", stanSesji.User.Nazwa, wsCommon.GetData(stanSesji.ConnectionString), wsCommon.GetData(stanSesji.ConnectionString), czasWykonania,
-                blokada1,
-                blokada2 == DateTime.MinValue ? null : blokada2.ToString(BOKonfiguracja.MaskaDaty()),
+                iloscDni,
+                czynnosciBlokujPrzedData == DateTime.MinValue ? null : czynnosciBlokujPrzedData.ToString(BOKonfiguracja.MaskaDaty()),
                 null
             );
 
 
-            bool znalazlemFirme = true;
+            bool nieZnalazlemFirmy = true;
             foreach (var row in lista.Rows)
             {
                 int id = (int)((System.Data.DataRow)row)["ID"];
                 if (id.Equals(idFirmy))
                 {
-                    znalazlemFirme = false;
+                    nieZnalazlemFirmy = false;
                     break;
                 }
             }
 
-            if (idFirmy.Equals(0) | znalazlemFirme)
+            if (idFirmy.Equals(0) | nieZnalazlemFirmy)
                 if (lista.Rows.Count > 0)
                     idFirmy = (int)lista.Rows[0]["ID"];
 
 
             var data = new DataSet();
 
-            DataTable gcp = wsCzynnosci.GetKategorie();
-            data.Tables.Add(gcp);
+            DataTable kategorie = wsCzynnosci.GetKategorie();
+            data.Tables.Add(kategorie);
 
             string domyslna = "";
 
-            foreach (DataRow d in gcp.Rows)
+            foreach (DataRow d in kategorie.Rows)
             {
                 if ((bool)d["DOMYSLNA"])
                     domyslna = d["NAZWA"].ToString();
@@ -1072,10 +1072,10 @@ namespace KPWeb
             var wszystkieFirmy = wsKontakty.GetFirmy(idFirmy, true, true);
             wszystkieFirmy.TableName = "Kontakty.GetWszystkieFirmy";
             data.Tables.Add(wszystkieFirmy);
-            if (domyslna == "" && gcp.Rows.Count > 0)
-                domyslna = gcp.Rows[0]["NAZWA"].ToString();
+            if (domyslna == "" && kategorie.Rows.Count > 0)
+                domyslna = kategorie.Rows[0]["NAZWA"].ToString();
 
-            data.Tables.Add(wsCzynnosci.GetOpisy(domyslna, 2));
+            data.Tables.Add(wsCzynnosci.GetOpisy(domyslna, (int)IdTabel.czy));
             data.Tables.Add(lista);
 
 
@@ -1124,14 +1124,12 @@ namespace KPWeb
 
             if (idKosztu > 0)
             {
-                System.Data.DataTable tabElKosztow = wsObjFactory.CreateWSKoszty().GetSimpleData(idKosztu, "Koszty.GetKosztyCzynnosci");
-                data.Tables.Add(tabElKosztow);
+                data.Tables.Add(wsObjFactory.CreateWSKoszty().GetSimpleData(idKosztu, "Koszty.GetKosztyCzynnosci"));
             }
 
             if (idDokumentu > 0)
             {
-                System.Data.DataTable tabElKosztow = wsObjFactory.CreateIWSDokumenty().GetSimpleData(idDokumentu, "Dokumenty.GetDokumentyCzynnosci");
-                data.Tables.Add(tabElKosztow);
+                data.Tables.Add(wsObjFactory.CreateIWSDokumenty().GetSimpleData(idDokumentu, "Dokumenty.GetDokumentyCzynnosci"));
             }
 
             data.Tables.Add(czynnosci);
@@ -1148,7 +1146,7 @@ namespace KPWeb
             WSCzynnosci wsCz = this.wsObjFactory.CreateWSCzynnosci();
             WSKontakty wsKont = this.wsObjFactory.CreateWSKontakty();
 
-            DataSet tmp = new DataSet
+            DataSet data = new DataSet
             {
                 Tables = 
                 {
@@ -1162,8 +1160,8 @@ namespace KPWeb
                     wsKont.GetGrupy()
                 }
             };
-            tmp.AcceptChanges();
-            return tmp;
+            data.AcceptChanges();
+            return data;
         }
 
         private Dictionary<string, string> tableToDictionary(string[][][] dane)
@@ -1243,9 +1241,9 @@ namespace KPWeb
 
                 if (wsDokumenty != null)
                 {
-                    var danee = wsDokumenty.GetDokumentyCzynnosci((int)insertTable.Rows[0]["ID"]);
-                    if (danee.Rows.Count > 0)
-                        wynik.Tables.Add(danee);
+                    var dokumenty = wsDokumenty.GetDokumentyCzynnosci((int)insertTable.Rows[0]["ID"]);
+                    if (dokumenty.Rows.Count > 0)
+                        wynik.Tables.Add(dokumenty);
                 }
                 if (!string.IsNullOrEmpty(polaSprawaId) && !string.IsNullOrEmpty(polaNumer))
                 {
@@ -1351,7 +1349,7 @@ namespace KPWeb
                 Tables = 
                 {
                     wsCz.GetSzablon(kategoria),
-                    wsCz.GetOpisy(kategoria, 2)
+                    wsCz.GetOpisy(kategoria, (int)IdTabel.czy)
                 }
             };
         }
@@ -1522,27 +1520,27 @@ namespace KPWeb
             DataTable lista = wsKontakty.GetFirmyZeSprawamiNiezakonczonymiPlusNieprzypisana("Biblioteka", idFirmy);
             lista.TableName = "Kontakty.GetFirmy";
 
-            bool znalazlemFirme = true;
+            bool nieZnalazlemFirmy = true;
             foreach (var row in lista.Rows)
             {
                 int id = (int)((System.Data.DataRow)row)["ID"];
                 if (id.Equals(idFirmy))
                 {
-                    znalazlemFirme = false;
+                    nieZnalazlemFirmy = false;
                     break;
                 }
             }
 
-            if (idFirmy.Equals(0) | znalazlemFirme)
+            if (idFirmy.Equals(0) | nieZnalazlemFirmy)
                 if (lista.Rows.Count > 0)
                     idFirmy = (int)lista.Rows[0]["ID"];
 
             DataTable sprawy = wsDokumenty.GetSprawy(0, idFirmy);
 
-            var data2 = new DataSet();
-            data2.Tables.Add(lista);
-            data2.Tables.Add(sprawy);
-            data2.Tables.Add(wsDokumenty.GetRodzaje());
+            var wynik = new DataSet();
+            wynik.Tables.Add(lista);
+            wynik.Tables.Add(sprawy);
+            wynik.Tables.Add(wsDokumenty.GetRodzaje());
 
             //Przypisywanie czynnosci
             if (idCzynnosci > 0)
@@ -1556,7 +1554,7 @@ namespace KPWeb
                             OPIS_WYKONANIA = p.Field<string>("OPIS_WYKONANIA")
                         }
                     );
-                data2.Tables.Add(MyExtenders.ToDataTable(dane, "Dokumenty.Czynnosc"));
+                wynik.Tables.Add(MyExtenders.ToDataTable(dane, "Dokumenty.Czynnosc"));
             }
             //Przypisywanie terminu
             if (idTerminu > 0)
@@ -1572,7 +1570,7 @@ namespace KPWeb
                           OPIS = p.Field<string>("OPIS")
                       }
                   );
-                data2.Tables.Add(MyExtenders.ToDataTable(terminy, "Dokumenty.Termin"));
+                wynik.Tables.Add(MyExtenders.ToDataTable(terminy, "Dokumenty.Termin"));
             }
             //Przypisywanie kosztu
             if (idKosztu > 0)
@@ -1587,7 +1585,7 @@ namespace KPWeb
                            WALUTA = p.Field<string>("WALUTA")
                        }
                    );
-                data2.Tables.Add(MyExtenders.ToDataTable(koszty, "Dokumenty.Koszt"));
+                wynik.Tables.Add(MyExtenders.ToDataTable(koszty, "Dokumenty.Koszt"));
             }
 
             //Dodawanie z zadania
@@ -1608,12 +1606,12 @@ namespace KPWeb
                         CZAS = p.Field<double>("CZAS")
                     }
                 );
-                data2.Tables.Add(MyExtenders.ToDataTable(dane, "Dokumenty.GetZadania"));
+                wynik.Tables.Add(MyExtenders.ToDataTable(dane, "Dokumenty.GetZadania"));
             }
 
-            data2.Tables.Add(dokumenty);
+            wynik.Tables.Add(dokumenty);
 
-            return data2;
+            return wynik;
         }
 
         [WebMethod(Description = "Zwraca dane do wyszukiwania.", EnableSession = true)]
@@ -1623,7 +1621,7 @@ namespace KPWeb
 
             WSDokumenty wsdok = this.wsObjFactory.CreateWSDokumenty();
             WSCommon wscommon = this.wsObjFactory.CreateWSCommon();
-            DataSet tmp = new DataSet()
+            DataSet data = new DataSet()
             {
                 Tables = {
                     wsdok.GetRodzaje(),
@@ -1632,8 +1630,8 @@ namespace KPWeb
                     wscommon.GetPracownicy(stanSesji.User, wscommon.GetUkryjNieaktywneWSzukaju())
                     }
             };
-            tmp.AcceptChanges();
-            return tmp;
+            data.AcceptChanges();
+            return data;
         }
 
         [WebMethod(Description = "Uaktualnia informacje o dokumencie. Jeżeli ID == 0 to wtedy dodaje nowy dokument (insert).", EnableSession = true)]
@@ -1682,15 +1680,15 @@ namespace KPWeb
 
             WSKalendarz wsKalendarz = this.wsObjFactory.CreateWSKalendarz();
             WSCzynnosci wsCzynnosci = this.wsObjFactory.CreateWSCzynnosci();
-            DataSet tmp = new DataSet
+            DataSet data = new DataSet
             {
                 Tables = {
                     wsKalendarz.GetTerminyWybor(idSprawy),
                     wsCzynnosci.GetCzynnosciWybor(idSprawy)
                     }
             };
-            tmp.AcceptChanges();
-            return tmp;
+            data.AcceptChanges();
+            return data;
         }
         [WebMethod(EnableSession = true)]
         public DataSet Dokumenty_GetZmianaFirmy(int idDokumentu, int idFirmy)
@@ -1746,8 +1744,8 @@ namespace KPWeb
                 throw new BOException("50029" /*"Błąd podczas wstawiania informacji o pobraniu. Prawdopodobnie w bazie znajduje się kilka dokumentów, które mają te same ścieżki. Skontaktuj się z administratorem."*/, ex);
             }
 
-            DataSet tmp = wsDoc.GetDaneSzczegolowe(idDokumentu);
-            if (tmp.Tables["Dokumenty.GetDaneSzczegolowe"].Rows.Count == 0)
+            DataSet daneDokumentu = wsDoc.GetDaneSzczegolowe(idDokumentu);
+            if (daneDokumentu.Tables["Dokumenty.GetDaneSzczegolowe"].Rows.Count == 0)
             {
                 throw new BOException("50030" /*"Brak dokumentu w bazie danych."*/);
             }
@@ -1845,22 +1843,22 @@ namespace KPWeb
             //Zeby se nie inicjowal za kazdym callem
             var wsDokumenty = this.wsObjFactory.CreateWSDokumenty();
 
-            var setsssione = DokumentyDms_GetDaneSzczegolowe(id);
+            var data = DokumentyDms_GetDaneSzczegolowe(id);
 
-            setsssione.Tables["DokumentyDms.GetDaneSzczegolowe"].Rows[0]["SESSION_ID"] = this.stanSesji.SessionID();
+            data.Tables["DokumentyDms.GetDaneSzczegolowe"].Rows[0]["SESSION_ID"] = this.stanSesji.SessionID();
 
-            setsssione.Tables["DokumentyDms.GetDaneSzczegolowe"].Rows[0]["NUMER_PORZADKOWY"] = "";
-            setsssione.Tables["DokumentyDms.GetDaneSzczegolowe"].Rows[0]["NUMER_WEWNETRZNY"] = "";
-            setsssione.Tables["DokumentyDms.GetDaneSzczegolowe"].Rows[0]["ID"] = 0;
-            setsssione.Tables["DokumentyDms.GetDaneSzczegolowe"].Rows[0]["STAN"] = 1;
-            setsssione.Tables["DokumentyDms.GetDaneSzczegolowe"].Rows[0]["STAN_OPIS"] = "Edytowany";
+            data.Tables["DokumentyDms.GetDaneSzczegolowe"].Rows[0]["NUMER_PORZADKOWY"] = "";
+            data.Tables["DokumentyDms.GetDaneSzczegolowe"].Rows[0]["NUMER_WEWNETRZNY"] = "";
+            data.Tables["DokumentyDms.GetDaneSzczegolowe"].Rows[0]["ID"] = 0;
+            data.Tables["DokumentyDms.GetDaneSzczegolowe"].Rows[0]["STAN"] = (int)DmsDocumentStatus.EDYTOWANY;
+            data.Tables["DokumentyDms.GetDaneSzczegolowe"].Rows[0]["STAN_OPIS"] = "Edytowany";
 
             //identyfikator dokumentu źródłowego
-            setsssione.Tables["DokumentyDms.GetDaneSzczegolowe"].Columns.Add("idDokumentuZrodlowego", typeof(int));
-            setsssione.Tables["DokumentyDms.GetDaneSzczegolowe"].Rows[0]["idDokumentuZrodlowego"] = id;
+            data.Tables["DokumentyDms.GetDaneSzczegolowe"].Columns.Add("idDokumentuZrodlowego", typeof(int));
+            data.Tables["DokumentyDms.GetDaneSzczegolowe"].Rows[0]["idDokumentuZrodlowego"] = id;
 
-            setsssione.AcceptChanges();
-            return setsssione;
+            data.AcceptChanges();
+            return data;
         }
 
         [WebMethod(EnableSession = true)]
@@ -1885,18 +1883,18 @@ namespace KPWeb
 
             DataTable lista = wsKontakty.GetFirmy(0, true, false);
 
-            bool znalazlemFirme = true;
+            bool nieZnalazlemFirmy = true;
             foreach (var row in lista.Rows)
             {
                 int id = (int)((System.Data.DataRow)row)["ID"];
                 if (id.Equals(idFirmy))
                 {
-                    znalazlemFirme = false;
+                    nieZnalazlemFirmy = false;
                     break;
                 }
             }
 
-            if (idFirmy.Equals(0) | znalazlemFirme)
+            if (idFirmy.Equals(0) | nieZnalazlemFirmy)
                 if (lista.Rows.Count > 0)
                     idFirmy = (int)lista.Rows[0]["ID"];
 
@@ -2199,7 +2197,7 @@ namespace KPWeb
             WSCommon wscommon = this.wsObjFactory.CreateWSCommon();
             WSCzynnosci wsCzyn = this.wsObjFactory.CreateWSCzynnosci();
 
-            DataSet tmp = new DataSet
+            DataSet data = new DataSet
             {
                 Tables = 
                 {
@@ -2208,8 +2206,8 @@ namespace KPWeb
                     wscommon.GetGrupy()
                 }
             };
-            tmp.AcceptChanges();
-            return tmp;
+            data.AcceptChanges();
+            return data;
         }
 
         [WebMethod(Description = "Zwraca dane szczegółowe wybranego terminu.", EnableSession = true)]
@@ -2271,7 +2269,7 @@ namespace KPWeb
 
             if (domyslna == "" && kategorie.Rows.Count > 0)
                 domyslna = kategorie.Rows[0]["NAZWA"].ToString();
-            data.Tables.Add(wsCzynnosci.GetOpisy(domyslna, 4));
+            data.Tables.Add(wsCzynnosci.GetOpisy(domyslna, (int)IdTabel.kal));
 
             if (wsDokumenty != null)
             {
@@ -2309,23 +2307,23 @@ namespace KPWeb
             }
 
 
-            var dokumenty = new System.Data.DataTable("Kalendarz.GetReset");
-            dokumenty.Columns.Add("OS_WPROWADZAJACA", typeof(string));
-            dokumenty.Columns.Add("DATA_WPROWADZENIA", typeof(string));
-            dokumenty.Rows.Add(stanSesji.User.Nazwa, wsCommon.GetData(stanSesji.ConnectionString));
+            var reset = new System.Data.DataTable("Kalendarz.GetReset");
+            reset.Columns.Add("OS_WPROWADZAJACA", typeof(string));
+            reset.Columns.Add("DATA_WPROWADZENIA", typeof(string));
+            reset.Rows.Add(stanSesji.User.Nazwa, wsCommon.GetData(stanSesji.ConnectionString));
 
-            bool znalazlemFirme = true;
+            bool nieZnalazlemFirmy = true;
             foreach (var row in lista.Rows)
             {
                 int id = (int)((System.Data.DataRow)row)["ID"];
                 if (id.Equals(idFirmy))
                 {
-                    znalazlemFirme = false;
+                    nieZnalazlemFirmy = false;
                     break;
                 }
             }
 
-            if (idFirmy.Equals(0) | znalazlemFirme)
+            if (idFirmy.Equals(0) | nieZnalazlemFirmy)
                 if (lista.Rows.Count > 0)
                     idFirmy = (int)lista.Rows[0]["ID"];
 
@@ -2336,20 +2334,20 @@ namespace KPWeb
             data.Tables.Add(wsKalendarz.GetPrzypominaczOsoby(0));
 
 
-            DataTable gcp = wsCzynnosci.GetKategorie();
-            data.Tables.Add(gcp);
+            DataTable kategorie = wsCzynnosci.GetKategorie();
+            data.Tables.Add(kategorie);
 
             string domyslna = "";
-            foreach (DataRow d in gcp.Rows)
+            foreach (DataRow d in kategorie.Rows)
             {
                 if ((bool)d["DOMYSLNA"])
                     domyslna = d["NAZWA"].ToString();
             }
 
-            if (domyslna == "" && gcp.Rows.Count > 0)
-                domyslna = gcp.Rows[0]["NAZWA"].ToString();
+            if (domyslna == "" && kategorie.Rows.Count > 0)
+                domyslna = kategorie.Rows[0]["NAZWA"].ToString();
 
-            data.Tables.Add(wsCzynnosci.GetOpisy(domyslna, 4));
+            data.Tables.Add(wsCzynnosci.GetOpisy(domyslna, (int)IdTabel.kal));
 
 
             if (idZadania > 0)
@@ -2399,7 +2397,7 @@ namespace KPWeb
                 data.Tables.Add(wsKoszty.GetSimpleData(idKosztu, "Kalendarz.GetKoszty"));
             }
 
-            data.Tables.Add(dokumenty);
+            data.Tables.Add(reset);
             data.AcceptChanges();
             return data;
         }
@@ -2447,7 +2445,7 @@ namespace KPWeb
         [WebMethod(EnableSession = true)]
         public DataTable Kalendarz_GetOpisyCzynnosci(string kategoria)
         {
-            return this.wsObjFactory.CreateWSCzynnosci().GetOpisy(kategoria, 2);
+            return this.wsObjFactory.CreateWSCzynnosci().GetOpisy(kategoria, (int)IdTabel.czy);
         }
 
         [WebMethod(Description = "Zwraca liste zadan.", EnableSession = true)]
@@ -2540,20 +2538,20 @@ namespace KPWeb
             data.Tables.Add(wsZadania.GetCzynnosci(id));
             data.Tables.Add(wsZadania.GetKoszty(id));
             data.Tables.Add(wsCommon.GetPracownicy(stanSesji.User, false));
-            DataTable gcp = wsCzynnosci.GetKategorie();
-            data.Tables.Add(gcp);
+            DataTable kategorie = wsCzynnosci.GetKategorie();
+            data.Tables.Add(kategorie);
 
             string domyslna = "";
-            foreach (DataRow d in gcp.Rows)
+            foreach (DataRow d in kategorie.Rows)
             {
                 if ((bool)d["DOMYSLNA"])
                     domyslna = d["NAZWA"].ToString();
             }
 
-            if (domyslna == "" && gcp.Rows.Count > 0)
-                domyslna = gcp.Rows[0]["NAZWA"].ToString();
+            if (domyslna == "" && kategorie.Rows.Count > 0)
+                domyslna = kategorie.Rows[0]["NAZWA"].ToString();
 
-            data.Tables.Add(wsCzynnosci.GetOpisy(domyslna, 4));
+            data.Tables.Add(wsCzynnosci.GetOpisy(domyslna, (int)IdTabel.kal));
 
             data.AcceptChanges();
             return data;
@@ -2583,23 +2581,23 @@ namespace KPWeb
                 lista.Rows.InsertAt(nw, 0);
             }
 
-            var dokumenty = new System.Data.DataTable("Kalendarz.GetReset");
-            dokumenty.Columns.Add("OS_WPROWADZAJACA", typeof(string));
-            dokumenty.Columns.Add("DATA_WPROWADZENIA", typeof(string));
-            dokumenty.Rows.Add(stanSesji.User.Nazwa, wsCommon.GetData(stanSesji.ConnectionString));
+            var reset = new System.Data.DataTable("Kalendarz.GetReset");
+            reset.Columns.Add("OS_WPROWADZAJACA", typeof(string));
+            reset.Columns.Add("DATA_WPROWADZENIA", typeof(string));
+            reset.Rows.Add(stanSesji.User.Nazwa, wsCommon.GetData(stanSesji.ConnectionString));
 
-            bool znalazlemFirme = true;
+            bool nieZnalazlemFirmy = true;
             foreach (var row in lista.Rows)
             {
                 int id = (int)((System.Data.DataRow)row)["ID"];
                 if (id.Equals(idFirmy))
                 {
-                    znalazlemFirme = false;
+                    nieZnalazlemFirmy = false;
                     break;
                 }
             }
 
-            if (idFirmy.Equals(0) | znalazlemFirme)
+            if (idFirmy.Equals(0) | nieZnalazlemFirmy)
                 if (lista.Rows.Count > 0)
                     idFirmy = (int)lista.Rows[0]["ID"];
 
@@ -2609,22 +2607,22 @@ namespace KPWeb
             data.Tables.Add(wsCommon.GetPracownicy(stanSesji.User, false));
             data.Tables.Add(wsKalendarz.GetPrzypominaczOsoby(0));
 
-            DataTable gcp = wsCzynnosci.GetKategorie();
-            data.Tables.Add(gcp);
+            DataTable kategorie = wsCzynnosci.GetKategorie();
+            data.Tables.Add(kategorie);
 
             string domyslna = "";
 
-            foreach (DataRow d in gcp.Rows)
+            foreach (DataRow d in kategorie.Rows)
             {
                 if ((bool)d["DOMYSLNA"])
                     domyslna = d["NAZWA"].ToString();
             }
-            if (domyslna == "" && gcp.Rows.Count > 0)
-                domyslna = gcp.Rows[0]["NAZWA"].ToString();
+            if (domyslna == "" && kategorie.Rows.Count > 0)
+                domyslna = kategorie.Rows[0]["NAZWA"].ToString();
 
-            data.Tables.Add(wsCzynnosci.GetOpisy(domyslna, 4));
+            data.Tables.Add(wsCzynnosci.GetOpisy(domyslna, (int)IdTabel.kal));
 
-            data.Tables.Add(dokumenty);
+            data.Tables.Add(reset);
 
             if (idCzynnosci > 0)
             {
@@ -2710,7 +2708,7 @@ namespace KPWeb
 
             WSCommon cm = this.wsObjFactory.CreateWSCommon();
             WSCzynnosci cz = this.wsObjFactory.CreateWSCzynnosci();
-            DataSet tmp = new DataSet
+            DataSet data = new DataSet
             {
                 Tables = 
                 {
@@ -2719,8 +2717,8 @@ namespace KPWeb
                     cm.GetGrupy()
                 }
             };
-            tmp.AcceptChanges();
-            return tmp;
+            data.AcceptChanges();
+            return data;
         }
 
         [WebMethod(Description = "Zwraca sprawy.", EnableSession = true)]
@@ -3082,7 +3080,7 @@ namespace KPWeb
 
             WSKontakty kont = this.wsObjFactory.CreateWSKontakty();
             WSCommon wscommon = this.wsObjFactory.CreateWSCommon();
-            DataSet tmp = new DataSet
+            DataSet data = new DataSet
             {
                 Tables = 
                     {   
@@ -3095,8 +3093,8 @@ namespace KPWeb
                         wscommon.GetPracownicy(stanSesji.User, wscommon.GetUkryjNieaktywneWSzukaju())
                     }
             };
-            tmp.AcceptChanges();
-            return tmp;
+            data.AcceptChanges();
+            return data;
         }
 
         [WebMethod(EnableSession = true)]
@@ -3162,7 +3160,7 @@ namespace KPWeb
 
             WSKoszty kz = this.wsObjFactory.CreateWSKoszty();
             WSCommon wscommon = this.wsObjFactory.CreateWSCommon();
-            DataSet tmp = new DataSet
+            DataSet data = new DataSet
             {
                 Tables = 
                 {
@@ -3170,8 +3168,8 @@ namespace KPWeb
                     wscommon.GetPracownicy(stanSesji.User, wscommon.GetUkryjNieaktywneWSzukaju())
                 }
             };
-            tmp.AcceptChanges();
-            return tmp;
+            data.AcceptChanges();
+            return data;
         }
 
         [WebMethod(EnableSession = true)]
@@ -3202,14 +3200,14 @@ namespace KPWeb
             }
 
             DataTable czytanie = kosz.GetDaneSzczegolowe(id);
-            int firmy = (int)czytanie.Rows[0]["ID_FIRMY"];
-            int sprawy = (int)czytanie.Rows[0]["ID_SPRAWY"];
+            int idFirmy = (int)czytanie.Rows[0]["ID_FIRMY"];
+            int idSprawy = (int)czytanie.Rows[0]["ID_SPRAWY"];
 
             DataSet data = new DataSet();
 
             data.Tables.Add(czytanie);
-            data.Tables.Add(kont.GetFirmy(firmy, true, true));
-            data.Tables.Add(kosz.GetSprawy(id, firmy, sprawy));
+            data.Tables.Add(kont.GetFirmy(idFirmy, true, true));
+            data.Tables.Add(kosz.GetSprawy(id, idFirmy, idSprawy));
             data.Tables.Add(kosz.GetCzynnosci(id));
             data.Tables.Add(kosz.GetTerminy(id));
             if (stanSesji.Licencja.TypKlucza == BOLicencja.TKluczProgramType.DMS
@@ -3248,7 +3246,7 @@ namespace KPWeb
             var wsKoszty = this.wsObjFactory.CreateWSKoszty();
 
             DataTable lista = wsKontakty.GetFirmy(0, true, true);
-            bool znalazlemFirme = true;
+            bool nieZnalazlemFirmy = true;
 
             lista.Columns.Add("DOMYSLNA", typeof(System.Boolean));
             foreach (var row in lista.Rows)
@@ -3258,12 +3256,12 @@ namespace KPWeb
                 if (id.Equals(idFirmy))
                 {
                     rowd["DOMYSLNA"] = true;
-                    znalazlemFirme = false;
+                    nieZnalazlemFirmy = false;
                     break;
                 }
             }
 
-            if (idFirmy.Equals(0) | znalazlemFirme)
+            if (idFirmy.Equals(0) | nieZnalazlemFirmy)
                 if (lista.Rows.Count > 0)
                     idFirmy = (int)lista.Rows[0]["ID"];
 
@@ -3334,8 +3332,7 @@ namespace KPWeb
 
             if (idDokumentu > 0)
             {
-                System.Data.DataTable tabElKosztow = wsObjFactory.CreateIWSDokumenty().GetSimpleData(idDokumentu, "Koszty.GetDokumenty");
-                data.Tables.Add(tabElKosztow);
+                data.Tables.Add(wsObjFactory.CreateIWSDokumenty().GetSimpleData(idDokumentu, "Koszty.GetDokumenty"));
             }
 
             return data;
@@ -3548,17 +3545,17 @@ namespace KPWeb
             var wsSprawy = this.wsObjFactory.CreateWSSprawy();
             var wsCommon = this.wsObjFactory.CreateWSCommon();
 
-            var dokumenty = new System.Data.DataTable("Sprawy.GetReset");
-            dokumenty.Columns.Add("OS_WPISUJACA", typeof(string));
-            dokumenty.Columns.Add("DATA_WPROWADZENIA", typeof(string));
-            dokumenty.Rows.Add(stanSesji.User.Nazwa, wsCommon.GetData(stanSesji.ConnectionString));
+            var reset = new System.Data.DataTable("Sprawy.GetReset");
+            reset.Columns.Add("OS_WPISUJACA", typeof(string));
+            reset.Columns.Add("DATA_WPROWADZENIA", typeof(string));
+            reset.Rows.Add(stanSesji.User.Nazwa, wsCommon.GetData(stanSesji.ConnectionString));
 
             DataSet data = new DataSet();
 
             data.Tables.Add(wsKontakty.GetFirmy(0, true, true));
-            var wssprawykat = wsSprawy.GetKategorie();
-            data.Tables.Add(wssprawykat);
-            foreach (var row in wssprawykat.Rows)
+            var kategorie = wsSprawy.GetKategorie();
+            data.Tables.Add(kategorie);
+            foreach (var row in kategorie.Rows)
             {
                 var rowd = ((System.Data.DataRow)row);
                 if ((bool)rowd["DOMYSLNA"])
@@ -3570,7 +3567,7 @@ namespace KPWeb
             }
             data.Tables.Add(wsCommon.GetPracownicy(stanSesji.User, false));
             data.Tables.Add(wsSprawy.GetProwadzaceOsoby(0));
-            data.Tables.Add(dokumenty);
+            data.Tables.Add(reset);
             data.AcceptChanges();
             return data;
         }
@@ -3737,10 +3734,10 @@ namespace KPWeb
 
             var result = new DataSet();
             var spr = this.wsObjFactory.CreateWSSprawy();
-            DataTable @insert = spr.Insert(wymusUpdate, date, dictionary, ar_repertorium, osobyProwadzace);
-            result.Tables.Add(@insert);
+            DataTable insert = spr.Insert(wymusUpdate, date, dictionary, ar_repertorium, osobyProwadzace);
+            result.Tables.Add(insert);
 
-            if ((bool)@insert.Rows[0]["UDALO_SIE"])
+            if ((bool)insert.Rows[0]["UDALO_SIE"])
             {
                 var wscz = this.wsObjFactory.CreateWSCzynnosci();
                 var wske = this.wsObjFactory.CreateWSKalendarz();
@@ -3749,18 +3746,18 @@ namespace KPWeb
                 var wssp = this.wsObjFactory.CreateWSSprawy();
 
 
-                result.Tables.Add(wscz.GetCzynnosci((int)@insert.Rows[0]["ID"]));
-                result.Tables.Add(wske.GetTerminy((int)@insert.Rows[0]["ID"]));
+                result.Tables.Add(wscz.GetCzynnosci((int)insert.Rows[0]["ID"]));
+                result.Tables.Add(wske.GetTerminy((int)insert.Rows[0]["ID"]));
 
                 if (wsDokumenty != null)
                 {
-                    DataTable dokumenty = wsDokumenty.GetDokumentySprawy((int)@insert.Rows[0]["ID"]);
+                    DataTable dokumenty = wsDokumenty.GetDokumentySprawy((int)insert.Rows[0]["ID"]);
                     if (dokumenty.Rows.Count > 0)
                         result.Tables.Add(dokumenty);
                 }
 
-                result.Tables.Add(wskos.GetKosztySprawy((int)@insert.Rows[0]["ID"]));
-                int idSprawy = (int)@insert.Rows[0]["ID"];
+                result.Tables.Add(wskos.GetKosztySprawy((int)insert.Rows[0]["ID"]));
+                int idSprawy = (int)insert.Rows[0]["ID"];
                 result.Tables.Add(wssp.GetTabelkiRepertorium(idSprawy, 2));//partnerzy
                 result.Tables.Add(wssp.GetTabelkiRepertorium(idSprawy, 0));//poz.strona
                 result.Tables.Add(wssp.GetTabelkiRepertorium(idSprawy, 1));//przeciwn.
@@ -3778,7 +3775,7 @@ namespace KPWeb
             var wscommon = this.wsObjFactory.CreateWSCommon();
             var wssprawy = this.wsObjFactory.CreateWSSprawy();
 
-            DataSet tmp = new DataSet
+            DataSet data = new DataSet
             {
                 Tables = 
                 {
@@ -3794,8 +3791,8 @@ namespace KPWeb
 
                 }
             };
-            tmp.AcceptChanges();
-            return tmp;
+            data.AcceptChanges();
+            return data;
         }
 
         [WebMethod(EnableSession = true)]
@@ -3806,31 +3803,31 @@ namespace KPWeb
             var wscommon = this.wsObjFactory.CreateWSCommon();
             var wssprawy = this.wsObjFactory.CreateWSSprawy();
 
-            DataSet wyconieKalKl = new DataSet();
+            DataSet data = new DataSet();
             //Baza sadow jest zainstalowana
             if (proszePrzyslacZBazySadow)
             {
-                wyconieKalKl = wscommon.GetDrzewkoInstytucji();
+                data = wscommon.GetDrzewkoInstytucji();
             }
             else
             {
-                wyconieKalKl = new DataSet();
+                data = new DataSet();
             }
 
             //Drzewko sadow
             DataTable drzewko = wscommon.GetInstytucjeWybranegoRegionu(true, 0, 0);
-            wyconieKalKl.Tables.Add(drzewko);
+            data.Tables.Add(drzewko);
 
             //Wydzialy wybranej instytucji
             DataTable wydziały = wscommon.GetWydzialyWybranejInstytucji(idInstytucji);
-            wyconieKalKl.Tables.Add(wydziały);
+            data.Tables.Add(wydziały);
 
             //Drzewo spraw w programie
             DataTable repertoriumSadyZBazyProgramu = wssprawy.GetRepertoriumSadyZBazyProgramu();
-            wyconieKalKl.Tables.Add(repertoriumSadyZBazyProgramu);
+            data.Tables.Add(repertoriumSadyZBazyProgramu);
 
-            wyconieKalKl.AcceptChanges();
-            return wyconieKalKl;
+            data.AcceptChanges();
+            return data;
         }
 
         [WebMethod(EnableSession = true)]
@@ -3929,15 +3926,15 @@ namespace KPWeb
 
             var wsFinanse = this.wsObjFactory.CreateFinanse();
 
-            DataSet tmp = new DataSet
+            DataSet data = new DataSet
             {
                 Tables = 
                 {
                     wsFinanse.GetSprzedawcy()
                 }
             };
-            tmp.AcceptChanges();
-            return tmp;
+            data.AcceptChanges();
+            return data;
         }
     }
 }
